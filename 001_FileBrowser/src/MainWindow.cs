@@ -1,0 +1,2492 @@
+using Microsoft.Win32;
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Effects;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using Uranium.Net.Components;
+
+namespace FileBrowser
+{
+	public sealed partial class MainWindow : Window
+	{
+		private bool autoRefresh;
+
+		public bool IsElevated;
+
+		public string CurrentArchive;
+
+		public string CurrentArchiveKey;
+
+		public string SelectedTarget;
+
+		public string PendingPath;
+
+		private bea storage;
+
+		private bool suppressSelection;
+
+		private static ConcurrentQueue<cvc> downloadQueue = new ConcurrentQueue<cvc>();
+
+		private static ConcurrentQueue<cvc> uploadQueue = new ConcurrentQueue<cvc>();
+
+		public bqt LeftLimiter;
+
+		public bqt RightLimiter;
+
+		private Thread downloadThread;
+
+		private Thread uploadThread;
+
+		private Thread downloadPrepareThread;
+
+		private Thread uploadPrepareThread;
+
+		private Thread monitorThread;
+
+		private static beb rootWorker = new beb();
+
+		private static beb folderWorker = new beb();
+
+		public string CurrentFolder = string.Empty;
+
+		private List<bea> storages = new List<bea>();
+
+		private string currentPath = string.Empty;
+
+		private int leftLimit = 2;
+
+		private int rightLimit = 2;
+
+		public List<int> processIds = new List<int>();
+
+		public List<cvc> activeItems = new List<cvc>();
+
+		private List<cvc> pausedItems = new List<cvc>();
+
+		public List<cvc> completedItems = new List<cvc>();
+
+		private AutoResetEvent resumeEvent = new AutoResetEvent(initialState: false);
+
+		private static MainWindow instance = null;
+
+		public string BasePath = string.Empty;
+
+		private bool isLoading;
+
+		private bool targetMode;
+
+		public int WindowTop;
+
+		public int WindowLeft;
+
+		private bool isQueueing;
+
+		private bool isListing;
+
+		private bool isPaused;
+
+		private bool isStopped;
+
+		private Thickness loadingMargin = default(Thickness);
+
+		private bool listingSucceeded = true;
+
+		public int FailureCount = 0;
+
+		private int blurRadius = 15;
+
+		private int blurDuration = 150;
+
+		private Point dragStartPoint;
+
+		private List<string> loadedRoots = new List<string>();
+
+		public string CopyLabel { get; set; }
+
+		public string MoveLabel { get; set; }
+
+		public string DeleteLabel { get; set; }
+
+		public string SearchLabel { get; set; }
+
+		public string RefreshLabel { get; set; }
+
+		public string OpenLabel { get; set; }
+
+		public MainWindow(string basePath, string mode, bool elevated = false)
+		{
+			BasePath = basePath;
+			if (mode == diq.xum(1774003808))
+			{
+				targetMode = true;
+			}
+			// InitializeComponent must run before any named element is touched. The elevated menus
+			// and the icon are set after it.
+			InitializeComponent();
+			if (elevated)
+			{
+				IsElevated = true;
+				ElevatedMenu.Visibility = Visibility.Visible;
+				AdminMenu.Visibility = Visibility.Visible;
+				ElevatedOnlyMenu.Visibility = Visibility.Visible;
+				RootWindow.Icon = new BitmapImage(new Uri(diq.xum(1774003816)));
+			}
+			else
+			{
+				RootWindow.Icon = new BitmapImage(new Uri(diq.xum(1774003760)));
+			}
+			ApplyTexts();
+			DisableControls();
+			// instance is assigned only after the texts are set and the controls are disabled.
+			instance = this;
+		}
+
+		private void ApplyTexts()
+		{
+			FileMenu.Header = cmf.urw(diq.xum(1774003967));
+			SourceMenu.Header = diq.xum(1774172526) + cmf.urw(diq.xum(1774003907));
+			ExitMenu.Header = diq.xum(1774172526) + cmf.urw(diq.xum(1774003933));
+			ChangeSourceMenu.Header = diq.xum(1774172526) + cmf.urw(diq.xum(1774003874));
+			PathText.Text = cmf.urw(diq.xum(1774003844));
+			NameColumn.Header = Capitalize(cmf.urw(diq.xum(1774003857)));
+			QueueSizeColumn.Header = cmf.urw(diq.xum(1774002531));
+			QueueStateColumn.Header = cmf.urw(diq.xum(1774002547));
+			QueueProgressColumn.Header = cmf.urw(diq.xum(1774002505));
+			CopyButton.ToolTip = cmf.urw(diq.xum(1774002471));
+			MoveButton.ToolTip = cmf.urw(diq.xum(1774002486));
+			DeleteButton.ToolTip = cmf.urw(diq.xum(1774002447));
+			RenameButton.ToolTip = cmf.urw(diq.xum(1774002660));
+			DownloadButton.ToolTip = cmf.urw(diq.xum(1774002666));
+			UploadButton.ToolTip = cmf.urw(diq.xum(1774002680));
+			ActiveNameColumn.Header = cmf.urw(diq.xum(1774002637));
+			ActiveSizeColumn.Header = cmf.urw(diq.xum(1774002651));
+			ActiveStateColumn.Header = cmf.urw(diq.xum(1774002609));
+			ActiveProgressColumn.Header = string.Empty;
+			ActiveSpeedColumn.Header = Capitalize(cmf.urw(diq.xum(1774002565)));
+			ActiveEtaColumn.Header = cmf.urw(diq.xum(1774002582));
+			TrashNameColumn.Header = cmf.urw(diq.xum(1774002637));
+			TrashSizeColumn.Header = cmf.urw(diq.xum(1774002651));
+			TrashDateColumn.Header = cmf.urw(diq.xum(1774002609));
+			TrashTypeColumn.Header = cmf.urw(diq.xum(1774002582));
+			HistoryNameColumn.Header = cmf.urw(diq.xum(1774002637));
+			HistorySizeColumn.Header = cmf.urw(diq.xum(1774002651));
+			HistoryDateColumn.Header = cmf.urw(diq.xum(1774002609));
+			HistoryStateColumn.Header = cmf.urw(diq.xum(1774002582));
+			CancelButton.Content = cmf.urw(diq.xum(1774002279));
+			LoadingLabel.Content = cmf.urw(diq.xum(1774002293)) + diq.xum(1774159690);
+			CopyLabel = cmf.urw(diq.xum(1774002660));
+			MoveLabel = cmf.urw(diq.xum(1774002666));
+			DeleteLabel = cmf.urw(diq.xum(1774002660));
+			SearchLabel = cmf.urw(diq.xum(1774002248));
+			RefreshLabel = cmf.urw(diq.xum(1774002214));
+			OpenLabel = cmf.urw(diq.xum(1774002228));
+			LeftLimitLabel.Content = cmf.urw(diq.xum(1774002191)) + diq.xum(1774004667);
+			RightLimitLabel.Content = cmf.urw(diq.xum(1774002402)) + diq.xum(1774004667);
+			Binding binding = new Binding();
+			binding.ElementName = diq.xum(1774002375);
+			binding.Path = new PropertyPath(diq.xum(1774002399));
+			binding.StringFormat = Capitalize(cmf.urw(diq.xum(1774002565))) + diq.xum(1774002345);
+			TotalSizeText.SetBinding(TextBlock.TextProperty, binding);
+			Binding binding2 = new Binding();
+			binding2.ElementName = diq.xum(1774002366);
+			binding2.Path = new PropertyPath(diq.xum(1774002399));
+			binding2.StringFormat = cmf.urw(diq.xum(1774005146)) + diq.xum(1774002345);
+			SpeedText.SetBinding(TextBlock.TextProperty, binding2);
+			Binding binding3 = new Binding();
+			binding3.ElementName = diq.xum(1774002325);
+			binding3.Path = new PropertyPath(diq.xum(1774002399));
+			binding3.StringFormat = Capitalize(cmf.urw(diq.xum(1774003041))) + diq.xum(1774002345);
+			TrashCountText.SetBinding(TextBlock.TextProperty, binding3);
+			ActionLabel.Content = cmf.urw(diq.xum(1774003062)) + diq.xum(1774159690);
+			FooterLabel.Content = cmf.urw(diq.xum(1774003062)) + diq.xum(1774159690);
+			AdminMenu.Header = diq.xum(1774172526) + cmf.urw(diq.xum(1774003021));
+			ResumeButton.ToolTip = diq.xum(1774003026);
+		}
+
+		/// <summary>
+		/// Only the first character is upper-cased. Null or empty input returns an empty string
+		/// rather than throwing.
+		/// </summary>
+		private string Capitalize(string text)
+		{
+			if (string.IsNullOrEmpty(text))
+			{
+				return string.Empty;
+			}
+			char[] array = text.ToCharArray();
+			array[0] = char.ToUpper(array[0]);
+			return new string(array);
+		}
+
+		private void OnWindowLoaded(object sender, RoutedEventArgs e)
+		{
+			RootWindow.Focus();
+			LoadingProgress.IsIndeterminate = false;
+			LeftLimiter = new bqt(leftLimit);
+			RightLimiter = new bqt(rightLimit);
+			if (CurrentArchive == null)
+			{
+				II11IliI1lI1 dialog = new II11IliI1lI1(BasePath, IsElevated);
+				dialog.Owner = this;
+				dialog.ShowDialog();
+				cva source = dialog.zrz();
+				// Closing the source dialog without a choice leaves the window empty and its
+				// controls disabled.
+				if (source == null)
+				{
+					return;
+				}
+				CurrentArchive = source.wfm();
+				CurrentArchiveKey = source.wfn();
+				cda.tcb(diq.xum(1774002981));
+				DisableControls();
+				// Centres the 250×100 loading panel over the overlay grid. In an 800×600 grid its
+				// margin is Left 275 and Top 250.
+				loadingMargin.Left = OverlayGrid.ActualWidth / 2.0 - 125.0;
+				loadingMargin.Top = OverlayGrid.ActualHeight / 2.0 - 50.0;
+				LoadingPanel.Margin = loadingMargin;
+				ShowLoading();
+				isLoading = true;
+				listingSucceeded = true;
+				PendingPath = source.aehs();
+				OpenSource(PendingPath, false);
+			}
+			else
+			{
+				DisableControls();
+				loadingMargin.Left = OverlayGrid.ActualWidth / 2.0 - 125.0;
+				loadingMargin.Top = OverlayGrid.ActualHeight / 2.0 - 50.0;
+				LoadingPanel.Margin = loadingMargin;
+				ShowLoading();
+				isLoading = true;
+				listingSucceeded = true;
+				if (SelectedTarget != null)
+				{
+					OpenSource(PendingPath, true);
+				}
+				else
+				{
+					OpenSource(PendingPath, false);
+				}
+			}
+			// The window position is stored here and on every move. Worker threads read these
+			// numbers to place the overwrite dialog, because they cannot read the window's
+			// properties directly.
+			WindowLeft = Convert.ToInt32(Application.Current.MainWindow.Left);
+			WindowTop = Convert.ToInt32(Application.Current.MainWindow.Top);
+		}
+
+		private void OnHomepageClick(object sender, RoutedEventArgs e)
+		{
+			Process.Start(diq.xum(1774003000));
+		}
+
+		/// <summary>
+		/// Each view option passes a different key to cmf.urw along with CurrentFolder. Every label
+		/// is then reapplied so that the change shows straight away.
+		/// </summary>
+		private void OnViewOption1Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774003138), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption2Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774003152), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption3Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774003110), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption4Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774003115), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption5Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774003129), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption6Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774003086), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption7Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774003097), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption8Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774002799), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption9Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774002812), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption10Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774002752), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption11Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774002771), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption12Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774002733), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnViewOption13Click(object sender, RoutedEventArgs e)
+		{
+			cmf.urw(diq.xum(1774002748), CurrentFolder);
+			ApplyTexts();
+		}
+
+		private void OnChangeSourceClick(object sender, RoutedEventArgs e)
+		{
+			II11IliI1lI1 dialog = new II11IliI1lI1(BasePath, IsElevated);
+			dialog.Owner = this;
+			dialog.ShowDialog();
+			cva source = dialog.zrz();
+			if (source == null)
+			{
+				return;
+			}
+			CurrentArchive = source.wfm();
+			CurrentArchiveKey = source.wfn();
+			loadingMargin.Left = OverlayGrid.ActualWidth / 2.0 - 125.0;
+			loadingMargin.Top = OverlayGrid.ActualHeight / 2.0 - 50.0;
+			LoadingPanel.Margin = loadingMargin;
+			ShowLoading();
+			isLoading = true;
+			listingSucceeded = true;
+			OpenSource(source.aehs(), false);
+		}
+
+		private void EnableControls()
+		{
+			NewFolderButton.IsEnabled = true;
+			PathText.IsEnabled = true;
+			MoveButton.IsEnabled = true;
+			EntryList.IsEnabled = true;
+			QueueList.IsEnabled = true;
+			CopyButton.IsEnabled = true;
+			DeleteButton.IsEnabled = true;
+			RenameButton.IsEnabled = true;
+			DownloadButton.IsEnabled = true;
+			UploadButton.IsEnabled = true;
+		}
+
+		private void DisableControls()
+		{
+			NewFolderButton.IsEnabled = false;
+			PathText.IsEnabled = false;
+			MoveButton.IsEnabled = false;
+			EntryList.IsEnabled = false;
+			QueueList.IsEnabled = false;
+			CopyButton.IsEnabled = false;
+			DeleteButton.IsEnabled = false;
+			RenameButton.IsEnabled = false;
+			DownloadButton.IsEnabled = false;
+			UploadButton.IsEnabled = false;
+		}
+
+		/// <summary>
+		/// Reuses a storage whose oto test matches the name and the current keys. Otherwise it
+		/// creates a new one only for a known name. An unknown name just hides the loading overlay.
+		/// </summary>
+		private void OpenSource(string name, bool selectTarget)
+		{
+			bool found = false;
+			foreach (bea item in storages)
+			{
+				if (item.oto(name.ToLower(), CurrentArchive, CurrentArchiveKey))
+				{
+					found = true;
+					storage = item;
+					break;
+				}
+			}
+			if (!found)
+			{
+				string text = name.ToLower();
+				if (text == diq.xum(1774002689))
+				{
+					storage = new bqs(this);
+					storages.Add(storage);
+				}
+				else if (text != diq.xum(1774002709))
+				{
+					HideLoading();
+					return;
+				}
+			}
+			try
+			{
+				if (!found)
+				{
+					// Only a newly created storage is given the archive and key. A reused one is
+					// already configured.
+					storage.oto(CurrentArchive, CurrentArchiveKey);
+				}
+				storage.oto();
+				currentPath = string.Empty;
+				CountLabel.Content = storage.oto(currentPath);
+				LoadRoots(true);
+				QueueList.Items.Clear();
+			}
+			catch (Exception ex)
+			{
+				StatusLabel.Content = cmf.urw(diq.xum(1774005099)) + diq.xum(1774004667) + ex.Message;
+				isLoading = false;
+				EntryList.Items.Clear();
+				QueueList.Items.Clear();
+				HideLoading();
+				DisableControls();
+				return;
+			}
+			// Opens the target given at start-up, but only if the storage reports that it exists.
+			if (selectTarget && storage.ots(SelectedTarget))
+			{
+				EntryList.SelectedValue = SelectedTarget;
+				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
+			}
+			StatusLabel.Content = cmf.urw(diq.xum(1774002718));
+		}
+
+		private void HideLoading()
+		{
+			EnableControls();
+			LoadingProgress.IsIndeterminate = false;
+			DoubleAnimation doubleAnimation = new DoubleAnimation(blurRadius, 0.0, new TimeSpan(0, 0, 0, 0, blurDuration));
+			ContentBlur.BeginAnimation(BlurEffect.RadiusProperty, doubleAnimation);
+			LoadingCanvas.Visibility = Visibility.Hidden;
+		}
+
+		private void ShowLoading()
+		{
+			DisableControls();
+			LoadingProgress.IsIndeterminate = true;
+			DoubleAnimation doubleAnimation = new DoubleAnimation(0.0, blurRadius, new TimeSpan(0, 0, 0, 0, blurDuration));
+			ContentBlur.BeginAnimation(BlurEffect.RadiusProperty, doubleAnimation);
+			LoadingCanvas.Visibility = Visibility.Visible;
+		}
+
+		private void LoadRoots(bool inBackground)
+		{
+			// Set so that refilling EntryList does not fire OnEntrySelectionChanged and open a
+			// folder part-way through the refill.
+			suppressSelection = true;
+			if (inBackground)
+			{
+				rootWorker.WorkerSupportsCancellation = true;
+				rootWorker.DoWork += LoadRootsWork;
+				rootWorker.RunWorkerCompleted += OnRootsLoaded;
+				rootWorker.RunWorkerAsync();
+				return;
+			}
+			EntryList.Items.Clear();
+			foreach (string item in storage.oto())
+			{
+				EntryList.Items.Add(item);
+			}
+			suppressSelection = false;
+		}
+
+		/// <summary>
+		/// Runs on the UI thread after the background load. Roots are copied from loadedRoots here,
+		/// because the worker must not touch EntryList.
+		/// </summary>
+		private void OnRootsLoaded(object sender, RunWorkerCompletedEventArgs e)
+		{
+			EntryList.Items.Clear();
+			foreach (string root in loadedRoots)
+			{
+				EntryList.Items.Add(root);
+			}
+			suppressSelection = false;
+			HideLoading();
+			// The error is reported only while the load is still wanted. After a cancel, isLoading
+			// is already false and the message is not shown.
+			if (!listingSucceeded && isLoading)
+			{
+				StatusLabel.Content = cmf.urw(diq.xum(1774005099));
+			}
+			isLoading = false;
+		}
+
+		private void LoadRootsWork(object sender, DoWorkEventArgs e)
+		{
+			loadedRoots.Clear();
+			try
+			{
+				foreach (string item in storage.oto())
+				{
+					loadedRoots.Add(item);
+				}
+			}
+			catch (Exception)
+			{
+				listingSucceeded = false;
+				return;
+			}
+		}
+
+		private void OnEntrySelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if (!suppressSelection && EntryList.SelectedValue != null)
+			{
+				currentPath = string.Empty;
+				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
+				CountLabel.Content = storage.oto(currentPath);
+			}
+		}
+
+		protected void OnEntryDoubleClick(object sender, MouseButtonEventArgs e)
+		{
+			cuz entry = ((ListViewItem)sender).Content as cuz;
+			if (entry.ii1i1i1IIlll == null)
+			{
+				OpenFolder(EntryList.SelectedValue.ToString(), entry.fileName);
+			}
+		}
+
+		protected void OnEntryDoubleClickEmpty(object sender, MouseButtonEventArgs e)
+		{
+		}
+
+		/// <summary>
+		/// Joins the folder onto currentPath and trims one trailing separator. Any listing still in
+		/// progress is cancelled through otu, and a new worker is started for the root followed by
+		/// the path.
+		/// </summary>
+		private void OpenFolder(string root, string folder)
+		{
+			string text = string.Empty;
+			if (currentPath.Length == 0)
+			{
+				text = folder;
+			}
+			else
+			{
+				text = currentPath + diq.xum(1774168040) + folder;
+			}
+			currentPath = text;
+			if (currentPath.EndsWith(diq.xum(1774168040)))
+			{
+				currentPath = currentPath.Substring(0, currentPath.Length - 1);
+			}
+			CountLabel.Content = storage.oto(currentPath);
+			if (isListing)
+			{
+				folderWorker.otu();
+			}
+			// A new worker is used for each listing, so the completion of an older listing only
+			// updates the panel state.
+			folderWorker = new beb();
+			folderWorker.WorkerSupportsCancellation = true;
+			folderWorker.DoWork += LoadFolderWork;
+			folderWorker.RunWorkerCompleted += OnFolderLoaded;
+			folderWorker.RunWorkerAsync(root + '/' + currentPath);
+			isListing = true;
+			ActionPanel.Visibility = Visibility.Visible;
+			ActionProgress.IsIndeterminate = true;
+		}
+
+		private void OnFolderLoaded(object sender, RunWorkerCompletedEventArgs e)
+		{
+			bool completed = true;
+			try
+			{
+				// RunWorkerCompletedEventArgs.Result throws when the work failed or was cancelled.
+				// In those cases the progress panel is left for whichever listing replaced this
+				// one.
+				_ = e.Result;
+			}
+			catch
+			{
+				completed = false;
+			}
+			if (completed)
+			{
+				isListing = false;
+				ActionPanel.Visibility = Visibility.Hidden;
+				ActionProgress.IsIndeterminate = false;
+			}
+		}
+
+		/// <summary>
+		/// Runs on a worker thread. Every change to list items goes through the dispatcher, and
+		/// each icon is frozen so the UI thread is allowed to use it.
+		/// </summary>
+		private void LoadFolderWork(object sender, DoWorkEventArgs e)
+		{
+			IconContext iconContext = new IconContext();
+			iconContext.owner = this;
+			// Invoke blocks until the list is cleared, so no entry from this listing can be added
+			// before the clear.
+			QueueList.Dispatcher.Invoke(new Action(ClearQueueList));
+			string text = (string)e.Argument;
+			try
+			{
+				foreach (cuz item in storage.oto(text, false, true))
+				{
+					ItemIconContext itemContext = new ItemIconContext();
+					itemContext.iconContext = iconContext;
+					itemContext.entry = item;
+					if (itemContext.entry.ii1i1i1IIlll != null && itemContext.entry.ii1i1i1IIlll.Length > 0)
+					{
+						string extension = string.Empty;
+						try
+						{
+							// A name with no dot makes LastIndexOf return -1, so Substring throws
+							// and the fallback extension is used instead.
+							extension = itemContext.entry.fileName.Substring(itemContext.entry.fileName.LastIndexOf('.'));
+						}
+						catch (Exception)
+						{
+							extension = diq.xum(1774002925);
+						}
+						try
+						{
+							if (itemContext.entry.aehn())
+							{
+								iconContext.icon = cdd.tch(iconHelper.aauw(extension, iconHelper.duc.Small)).Clone();
+								// A frozen ImageSource can be shared across threads. Without
+								// Freeze the UI thread could not read an icon created here.
+								iconContext.icon.Freeze();
+								Dispatcher dispatcher = Dispatcher;
+								Action method = itemContext.ApplyIcon;
+								dispatcher.Invoke(method);
+							}
+						}
+						catch (Exception)
+						{
+						}
+					}
+					else
+					{
+						try
+						{
+							if (itemContext.entry.aehn())
+							{
+								iconContext.icon = cdd.tch(iconHelper.aauv(iconHelper.duc.Small));
+								iconContext.icon.Freeze();
+								Dispatcher dispatcher2 = Dispatcher;
+								Action method2 = itemContext.ApplyIconFallback;
+								dispatcher2.Invoke(method2);
+							}
+						}
+						catch (Exception)
+						{
+						}
+					}
+					Dispatcher dispatcher3 = QueueList.Dispatcher;
+					Action method3 = itemContext.AddEntryToList;
+					dispatcher3.Invoke(method3);
+				}
+			}
+			catch (Exception ex2)
+			{
+				// A failed listing only writes its message to the status label. The entries
+				// already added stay in the list.
+				ErrorContext errorContext = new ErrorContext();
+				errorContext.iconContext = iconContext;
+				errorContext.error = ex2;
+				StatusLabel.Dispatcher.Invoke(new Action(errorContext.ShowError));
+			}
+		}
+
+		private void OnUpClick(object sender, RoutedEventArgs e)
+		{
+			if (currentPath.Length > 0)
+			{
+				int num = -1;
+				try
+				{
+					num = currentPath.LastIndexOf('/');
+				}
+				catch (Exception)
+				{
+				}
+				if (num != -1)
+				{
+					string text = currentPath.Substring(0, num);
+					currentPath = string.Empty;
+					OpenFolder(EntryList.SelectedValue.ToString(), text);
+				}
+				else
+				{
+					currentPath = string.Empty;
+					OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
+				}
+			}
+			else
+			{
+				OpenFolder(EntryList.SelectedValue.ToString(), currentPath);
+			}
+		}
+
+		private void OnNewFolderClick(object sender, RoutedEventArgs e)
+		{
+			lIl11lilI1ll inputDialog = new lIl11lilI1ll(cmf.urw(diq.xum(1774002885)), cmf.urw(diq.xum(1774002844)), IsElevated);
+			inputDialog.Owner = this;
+			inputDialog.ShowDialog();
+			if (inputDialog.aaip().Length > 0)
+			{
+				try
+				{
+					if (storage.otp(inputDialog.aaip()))
+					{
+						LoadRoots(false);
+					}
+					else
+					{
+						MessageBox.Show(cmf.urw(diq.xum(1774009706)));
+					}
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(ex.Message);
+				}
+			}
+		}
+
+		private void OnDeleteRootClick(object sender, RoutedEventArgs e)
+		{
+			DeleteEntry(EntryList.SelectedValue.ToString());
+		}
+
+		public void DeleteEntry(string name)
+		{
+			if (name.Length <= 0)
+			{
+				return;
+			}
+			if (MessageBox.Show(cmf.urw(diq.xum(1774009694)), cmf.urw(diq.xum(1774009617)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.No)
+			{
+				if (storage.otq(name))
+				{
+					LoadRoots(false);
+					QueueList.Items.Clear();
+				}
+				else
+				{
+					MessageBox.Show(cmf.urw(diq.xum(1774009824)));
+				}
+			}
+		}
+
+		private void OnEntryKeyUp(object sender, KeyEventArgs e)
+		{
+			if (e.Key == Key.Delete)
+			{
+				DeleteEntry(EntryList.SelectedValue.ToString());
+			}
+		}
+
+		private void OnRefreshRootsClick(object sender, RoutedEventArgs e)
+		{
+			LoadRoots(false);
+		}
+
+		private void OnCreateFolderClick(object sender, RoutedEventArgs e)
+		{
+			if (EntryList.SelectedValue == null)
+			{
+				return;
+			}
+			lIl11lilI1ll inputDialog = new lIl11lilI1ll(cmf.urw(diq.xum(1774009802)), cmf.urw(diq.xum(1774002447)), IsElevated);
+			inputDialog.Owner = this;
+			inputDialog.ShowDialog();
+			if (inputDialog.aaip().Length == 0)
+			{
+				return;
+			}
+			string text = currentPath;
+			if (text.Length > 0)
+			{
+				text += diq.xum(1774168040);
+			}
+			try
+			{
+				if (storage.otr(text + inputDialog.aaip()))
+				{
+					OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
+				}
+				else
+				{
+					MessageBox.Show(cmf.urw(diq.xum(1774009784)));
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message);
+			}
+		}
+
+		private void OnDeleteItemsClick(object sender, RoutedEventArgs e)
+		{
+			DeleteSelectedItems();
+		}
+
+		/// <summary>
+		/// Asks for confirmation with the number of selected entries, cancels any listing in
+		/// progress, and deletes on a worker thread behind the loading overlay.
+		/// </summary>
+		private void DeleteSelectedItems()
+		{
+			IList selectedItems = QueueList.SelectedItems;
+			if (selectedItems == null || selectedItems.Count == 0)
+			{
+				return;
+			}
+			string text = cmf.urw(diq.xum(1774009452)) + diq.xum(1774117714) + cmf.urw(diq.xum(1774009431)) + diq.xum(1774004667) + selectedItems.Count;
+			if (MessageBox.Show(text, cmf.urw(diq.xum(1774009386)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+			{
+				return;
+			}
+			if (isListing)
+			{
+				folderWorker.otu();
+			}
+			isListing = false;
+			ActionPanel.Visibility = Visibility.Hidden;
+			ActionProgress.IsIndeterminate = false;
+			loadingMargin.Left = OverlayGrid.ActualWidth / 2.0 - 125.0;
+			loadingMargin.Top = OverlayGrid.ActualHeight / 2.0 - 50.0;
+			LoadingPanel.Margin = loadingMargin;
+			// Cancel is disabled during a delete, since that button only cancels root loading.
+			// OnDeleteCompleted enables it again.
+			CancelButton.IsEnabled = false;
+			LoadingLabel.Content = cmf.urw(diq.xum(1774009359)) + diq.xum(1774159690);
+			ShowLoading();
+			BackgroundWorker backgroundWorker = new BackgroundWorker();
+			backgroundWorker.DoWork += DeleteItemsWork;
+			backgroundWorker.RunWorkerCompleted += OnDeleteCompleted;
+			// FailureCount is reset before the worker starts and read only in the completion
+			// handler, after every delete has run.
+			FailureCount = 0;
+			backgroundWorker.RunWorkerAsync(selectedItems);
+		}
+
+		private void OnDeleteCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			// The folder is reloaded only when every delete succeeded. After any failure the count
+			// is shown and the list is left as it was.
+			if (FailureCount > 0)
+			{
+				MessageBox.Show(cmf.urw(diq.xum(1774009568)) + diq.xum(1774004667) + FailureCount, cmf.urw(diq.xum(1774004988)), MessageBoxButton.OK, MessageBoxImage.Hand);
+			}
+			else
+			{
+				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
+			}
+			HideLoading();
+			LoadingLabel.Content = cmf.urw(diq.xum(1774002293)) + diq.xum(1774159690);
+			CancelButton.IsEnabled = true;
+		}
+
+		private void DeleteItemsWork(object sender, DoWorkEventArgs e)
+		{
+			IList iList = (IList)e.Argument;
+			foreach (cuz item in iList)
+			{
+				int result;
+				// An entry with no ii1i1i1IIlll value is treated as a folder when it is deleted.
+				if (item.ii1i1i1IIlll != null)
+				{
+					result = 0;
+				}
+				else
+				{
+					result = 1;
+				}
+				bool isFolder = result != 0;
+				string text = string.Empty;
+				if (currentPath.Length > 0)
+				{
+					text = currentPath + diq.xum(1774168040) + item.fileName;
+				}
+				else
+				{
+					text = item.fileName;
+				}
+				if (!storage.oto(text, isFolder))
+				{
+					FailureCount++;
+				}
+			}
+		}
+
+		private void OnRefreshClick(object sender, RoutedEventArgs e)
+		{
+			object selectedItem = new object();
+			bool hadSelection = false;
+			if (EntryList.SelectedValue != null)
+			{
+				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
+				selectedItem = EntryList.SelectedItem;
+				hadSelection = true;
+			}
+			LoadRoots(false);
+			if (hadSelection)
+			{
+				// The selection is restored with the handler muted, so the folder opened above is
+				// not loaded a second time.
+				suppressSelection = true;
+				EntryList.SelectedItem = selectedItem;
+				suppressSelection = false;
+			}
+		}
+
+		private void OnDownloadClick(object sender, RoutedEventArgs e)
+		{
+			DownloadSelected();
+		}
+
+		private void DownloadSelected()
+		{
+			DownloadContext context = new DownloadContext();
+			context.owner = this;
+			IList selectedItems = QueueList.SelectedItems;
+			if (selectedItems == null || selectedItems.Count == 0)
+			{
+				return;
+			}
+			context.destinationPath = string.Empty;
+			cda.tcb(diq.xum(1774009565));
+			context.selectedItems = new List<cuz>();
+			try
+			{
+				foreach (cuz item in selectedItems)
+				{
+					context.selectedItems.Add(item);
+				}
+			}
+			catch
+			{
+			}
+			try
+			{
+				anw folderDialog = new anw();
+				folderDialog.mhr(true);
+				xy result = folderDialog.acej();
+				if (result != xy.Ok)
+				{
+					return;
+				}
+				context.destinationPath = folderDialog.acep();
+			}
+			catch (Exception)
+			{
+				System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
+				folderBrowserDialog.Description = diq.xum(1774009512);
+				// This is the folder picker used when anw throws. An empty selection cancels the
+				// download.
+				folderBrowserDialog.ShowDialog();
+				if (folderBrowserDialog.SelectedPath == string.Empty)
+				{
+					return;
+				}
+				context.destinationPath = folderBrowserDialog.SelectedPath;
+			}
+			FooterPanel.Visibility = Visibility.Visible;
+			FooterProgress.IsIndeterminate = true;
+			DownloadButton.IsEnabled = false;
+			UploadButton.IsEnabled = false;
+			isQueueing = true;
+			DownloadIcon.Opacity = 0.5;
+			UploadIcon.Opacity = 0.5;
+			// The selected entries are copied into the context before the thread starts, so later
+			// selection changes in QueueList do not affect it.
+			downloadPrepareThread = new Thread(context.zzv);
+			downloadPrepareThread.SetApartmentState(ApartmentState.STA);
+			downloadPrepareThread.IsBackground = true;
+			downloadPrepareThread.Start();
+		}
+
+		/// <summary>
+		/// Builds a queue item for a file and starts the download loop if none is running. A folder
+		/// is expanded by recursion, with the folder name added to the local destination.
+		/// </summary>
+		private void QueueDownload(cuz entry, string destination)
+		{
+			CacheContext context = new CacheContext();
+			context.owner = this;
+			// Queueing stops as soon as the footer cancel clears isQueueing, including in the
+			// middle of a recursive folder walk.
+			if (!isQueueing)
+			{
+				return;
+			}
+			string text;
+			// An entry without a path is looked up again by name. If that lookup fails, its
+			// children are listed and queued instead.
+			if (entry.aehp() == string.Empty)
+			{
+				try
+				{
+					entry = storage.oto(EntryList.SelectedValue.ToString() + '/' + entry.fileName + '/');
+				}
+				catch (Exception)
+				{
+					try
+					{
+						string text2 = string.Empty;
+						text2 = ((!(currentPath == string.Empty)) ? (EntryList.SelectedValue.ToString() + '/' + currentPath + '/' + entry.fileName + '/') : (EntryList.SelectedValue.ToString() + '/' + entry.fileName + '/'));
+						foreach (cuz child in storage.oto(text2, true, false))
+						{
+							QueueDownload(child, destination + diq.xum(1774158564) + entry.fileName);
+						}
+						return;
+					}
+					catch (Exception ex2)
+					{
+						MessageBox.Show(ex2.Message, cmf.urw(diq.xum(1774004988)), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+						if (EntryList.SelectedValue == null)
+						{
+							return;
+						}
+						OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
+					}
+				}
+			}
+			if (entry.ii1i1i1IIlll != null && !entry.fileName.EndsWith(diq.xum(1774168040)))
+			{
+				text = entry.aehp();
+				bool alreadyQueued = false;
+				try
+				{
+					// A path that is already downloading or queued is not added again. Finished or
+					// failed copies of it may be queued again.
+					foreach (cvc item in QueueListView.Items)
+					{
+						if (item.l1lilliIililI == text && (item.aehz() == cvc.cvg.Downloading || item.aehz() == cvc.cvg.Queued))
+						{
+							alreadyQueued = true;
+						}
+					}
+				}
+				catch
+				{
+				}
+				if (alreadyQueued)
+				{
+					return;
+				}
+				context.item = new cvc();
+				context.item.wgu(entry);
+				context.item.wgu(storage.oto());
+				context.item.wgu(storage);
+				context.item.fileName = entry.fileName;
+				context.item.l1lilliIililI = text;
+				context.item.ii1i1i1IIlll = storage.otp(text, destination, entry.fileName);
+				context.item.wgu(cvc.cvg.Queued);
+				context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774005146));
+				context.item.iilIIiiiliIl = entry.ii1i1i1IIlll;
+				context.item.wgu(DateTime.Now);
+				context.item.wgv(entry.aehm());
+				context.item.wgu(cvc.cvh.Download);
+				context.item.wha('/' + storage.otp() + '/' + context.item.l1lilliIililI.Replace('\\', '/'));
+				QueueListView.Dispatcher.Invoke(new Action(context.zzz));
+				// The dequeue side takes the same lock, on top of the concurrent queue's own
+				// safety.
+				lock (downloadQueue)
+				{
+					downloadQueue.Enqueue(context.item);
+				}
+				// After a stop, new items only wait in the queue. The toggle button is what starts
+				// them again.
+				if (!isStopped && (downloadThread == null || !downloadThread.IsAlive))
+				{
+					downloadThread = new Thread(DownloadThreadStart);
+					downloadThread.SetApartmentState(ApartmentState.STA);
+					downloadThread.IsBackground = true;
+					if (!isPaused)
+					{
+						ToggleIcon.Dispatcher.Invoke(new Action(ShowRunningIconOnDownload));
+					}
+					downloadThread.Start();
+				}
+			}
+			else
+			{
+				foreach (cuz child in storage.oto(entry.aehp(), true, false))
+				{
+					QueueDownload(child, destination + diq.xum(1774158564) + entry.fileName);
+				}
+			}
+		}
+
+		/// <summary>
+		/// A local folder is walked top-down. Its files and subfolders are queued under a remote
+		/// folder with the same name, so C:\a\b with remote root/x gives remote root/x/b.
+		/// </summary>
+		private void QueueUpload(string localPath, string remotePath)
+		{
+			UploadContext context = new UploadContext();
+			context.owner = this;
+			bool alreadyQueued = false;
+			FileAttributes attributes = File.GetAttributes(localPath);
+			if ((attributes & FileAttributes.Directory) == FileAttributes.Directory)
+			{
+				IEnumerator<string> enumerator = Directory.EnumerateFiles(localPath, diq.xum(1774009493), SearchOption.TopDirectoryOnly).GetEnumerator();
+				while (enumerator.MoveNext())
+				{
+					string current = enumerator.Current;
+					// Avoids a doubled separator when the remote path already ends with one.
+					if (remotePath.EndsWith(diq.xum(1774168040)))
+					{
+						QueueUpload(current, remotePath + localPath.Substring(localPath.LastIndexOf('\\') + 1));
+					}
+					else
+					{
+						QueueUpload(current, remotePath + '/' + localPath.Substring(localPath.LastIndexOf('\\') + 1));
+					}
+				}
+				IEnumerable<string> enumerable = Directory.EnumerateDirectories(localPath);
+				foreach (string item in enumerable)
+				{
+					if (remotePath.EndsWith(diq.xum(1774168040)))
+					{
+						QueueUpload(item, remotePath + localPath.Substring(localPath.LastIndexOf('\\') + 1));
+					}
+					else
+					{
+						QueueUpload(item, remotePath + '/' + localPath.Substring(localPath.LastIndexOf('\\') + 1));
+					}
+				}
+			}
+			else
+			{
+				context.item = new cvc();
+				cuz entry = new cuz();
+				entry.wfa(false);
+				// Files that aehq rejects are dropped without a message.
+				if (!entry.aehq(localPath))
+				{
+					return;
+				}
+				string text = string.Empty;
+				if (remotePath.EndsWith(diq.xum(1774168040)))
+				{
+					text = remotePath + entry.fileName;
+				}
+				else
+				{
+					text = remotePath + '/' + entry.fileName;
+				}
+				try
+				{
+					foreach (cvc item2 in QueueListView.Items)
+					{
+						if (item2.l1lilliIililI == text && (item2.aehz() == cvc.cvg.Uploading || item2.aehz() == cvc.cvg.Queued))
+						{
+							alreadyQueued = true;
+						}
+					}
+				}
+				catch
+				{
+				}
+				if (alreadyQueued)
+				{
+					return;
+				}
+				context.item.wgu(entry);
+				context.item.wgu(storage.oto());
+				context.item.wgu(storage);
+				context.item.fileName = entry.fileName;
+				context.item.l1lilliIililI = text;
+				context.item.ii1i1i1IIlll = localPath;
+				context.item.wgu(cvc.cvg.Queued);
+				context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774005146));
+				context.item.iilIIiiiliIl = entry.ii1i1i1IIlll;
+				context.item.wgu(DateTime.Now);
+				context.item.wgv(entry.aehm());
+				context.item.wgu(cvc.cvh.Upload);
+				context.item.wha('/' + storage.otp() + '/' + context.item.l1lilliIililI.Replace('\\', '/'));
+				// Stores the part of the remote path before its first '/', which is the root name.
+				context.item.whb(remotePath.Substring(0, remotePath.IndexOf('/')));
+				QueueListView.Dispatcher.Invoke(new Action(context.aaac));
+				uploadQueue.Enqueue(context.item);
+				if (!isStopped && (uploadThread == null || !uploadThread.IsAlive))
+				{
+					uploadThread = new Thread(UploadThreadStart);
+					uploadThread.SetApartmentState(ApartmentState.STA);
+					uploadThread.IsBackground = true;
+					if (!isPaused)
+					{
+						ToggleIcon.Dispatcher.Invoke(new Action(ShowRunningIconOnUpload));
+					}
+					uploadThread.Start();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Items parked by a stop are handed out before anything new in the queues. Each call takes
+		/// at most one item of the requested direction.
+		/// </summary>
+		private cvc NextItem(bool download)
+		{
+			cvc item = new cvc();
+			if (pausedItems.Count == 0)
+			{
+				return DequeueItem(download);
+			}
+			lock (pausedItems)
+			{
+				foreach (cvc paused in pausedItems)
+				{
+					if (download)
+					{
+						if (paused.aeia() == cvc.cvh.Download)
+						{
+							item = paused;
+							// Removing inside the foreach is allowed here only because the method
+							// returns straight away, before the enumerator moves on.
+							pausedItems.Remove(paused);
+							return item;
+						}
+					}
+					else if (paused.aeia() == cvc.cvh.Upload)
+					{
+						item = paused;
+						pausedItems.Remove(paused);
+						return item;
+					}
+				}
+			}
+			return DequeueItem(download);
+		}
+
+		/// <summary>
+		/// Returns null when the queue for that direction is empty. The transfer loops treat null
+		/// as the end of their work.
+		/// </summary>
+		private cvc DequeueItem(bool download)
+		{
+			cvc result = new cvc();
+			if (download)
+			{
+				lock (downloadQueue)
+				{
+					if (downloadQueue.TryDequeue(out result))
+					{
+						return result;
+					}
+				}
+			}
+			else
+			{
+				lock (uploadQueue)
+				{
+					if (uploadQueue.TryDequeue(out result))
+					{
+						return result;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Runs on the download thread. It takes items one at a time and starts one worker thread
+		/// per item, within the limit held by LeftLimiter. Every path that does not start a worker
+		/// calls qwl to give back the slot taken by adnf. Any path that skipped qwl would slowly
+		/// shrink the number of parallel transfers.
+		/// </summary>
+		private void ProcessDownloads()
+		{
+			try
+			{
+				cuz entry = new cuz();
+				bool rememberChoice = false;
+				bool overwrite = false;
+				cvc next = new cvc();
+				bool hasNext = true;
+				next = NextItem(true);
+				if (next == null)
+				{
+					hasNext = false;
+				}
+				while (hasNext)
+				{
+					QueueItemContext context = new QueueItemContext();
+					context.owner = this;
+					context.item = next;
+					// Takes a slot before checking pause and stop, so both of those branches must
+					// release it again.
+					LeftLimiter.adnf();
+					if (isPaused)
+					{
+						// An AutoResetEvent releases one waiting thread per Set. Each transfer
+						// loop therefore needs its own Set to continue after a pause.
+						resumeEvent.WaitOne();
+					}
+					if (isStopped)
+					{
+						// A stopped item goes back into pausedItems, so that NextItem hands it out
+						// first when transfers are started again.
+						lock (pausedItems)
+						{
+							pausedItems.Add(context.item);
+						}
+						LeftLimiter.qwl();
+						break;
+					}
+					try
+					{
+						if (File.Exists(context.item.ii1i1i1IIlll))
+						{
+							// Once the user has ticked "remember" in the overwrite dialog, the
+							// dialog is not shown again for the rest of this run. The stored
+							// overwrite choice then decides every later conflict.
+							if (!rememberChoice)
+							{
+								if (!entry.aehq(context.item.ii1i1i1IIlll))
+								{
+									Dispatcher dispatcher = QueueListView.Dispatcher;
+									Action method = context.aaah;
+									dispatcher.BeginInvoke(method);
+									LeftLimiter.qwl();
+									next = NextItem(true);
+									if (next == null)
+									{
+										hasNext = false;
+									}
+									continue;
+								}
+								l1I1il1I1lI1i overwriteDialog = new l1I1il1I1lI1i(context.item.aehu(), entry, IsElevated);
+								overwriteDialog.WindowStartupLocation = WindowStartupLocation.Manual;
+								overwriteDialog.Top = WindowTop + 100;
+								overwriteDialog.Left = WindowLeft + 100;
+								overwriteDialog.ShowDialog();
+								// A value of 1 in aafx stores the answer for later conflicts. A
+								// value of 0 in aafw means skip this file and move on to the next
+								// one.
+								if (overwriteDialog.aafx == 1)
+								{
+									rememberChoice = true;
+								}
+								if (overwriteDialog.aafx == 0)
+								{
+									rememberChoice = false;
+								}
+								if (overwriteDialog.aafw == 1)
+								{
+									overwrite = true;
+								}
+								if (overwriteDialog.aafw == 0)
+								{
+									overwrite = false;
+									Dispatcher dispatcher2 = QueueListView.Dispatcher;
+									Action method2 = context.aaai;
+									dispatcher2.BeginInvoke(method2);
+									LeftLimiter.qwl();
+									next = NextItem(true);
+									if (next == null)
+									{
+										hasNext = false;
+									}
+									continue;
+								}
+							}
+							else if (!overwrite)
+							{
+								Dispatcher dispatcher3 = QueueListView.Dispatcher;
+								Action method3 = context.aaaj;
+								dispatcher3.BeginInvoke(method3);
+								LeftLimiter.qwl();
+								next = NextItem(true);
+								if (next == null)
+								{
+									hasNext = false;
+								}
+								continue;
+							}
+						}
+					}
+					catch (Exception)
+					{
+						LeftLimiter.qwl();
+						next = NextItem(true);
+						if (next == null)
+						{
+							hasNext = false;
+						}
+						continue;
+					}
+					// One monitor thread serves both directions. A new one is started only when
+					// the previous one has exited.
+					if (monitorThread == null || !monitorThread.IsAlive)
+					{
+						monitorThread = new Thread(DownloadMonitorStart);
+						monitorThread.SetApartmentState(ApartmentState.STA);
+						monitorThread.IsBackground = true;
+						monitorThread.Start();
+					}
+					// An item with no entry path is marked through aaak and skipped without ever
+					// starting a worker.
+					if (context.item.aehu().ii1i1i1IIlll == null)
+					{
+						Dispatcher dispatcher4 = QueueListView.Dispatcher;
+						Action method4 = context.aaak;
+						dispatcher4.BeginInvoke(method4);
+						LeftLimiter.qwl();
+						next = NextItem(true);
+						if (next == null)
+						{
+							hasNext = false;
+						}
+						continue;
+					}
+					context.item.wgu(cvc.cvg.Running);
+					context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774002293));
+					context.item.wgv(0);
+					if (autoRefresh)
+					{
+						Dispatcher dispatcher5 = QueueListView.Dispatcher;
+						Action method5 = RefreshOnDownloadStart;
+						dispatcher5.BeginInvoke(method5);
+					}
+					try
+					{
+						ThreadStart start = context.aaal;
+						Thread thread = new Thread(start);
+						thread.SetApartmentState(ApartmentState.STA);
+						// The worker is a foreground thread, so the process keeps running until a
+						// transfer that has started either finishes or is released.
+						thread.IsBackground = false;
+						thread.Start();
+					}
+					catch (Exception)
+					{
+						LeftLimiter.qwl();
+						context.item.wgu(cvc.cvg.Failed);
+						context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774004988));
+						if (autoRefresh)
+						{
+							Dispatcher dispatcher6 = QueueListView.Dispatcher;
+							Action method6 = RefreshOnDownloadError;
+							dispatcher6.BeginInvoke(method6);
+						}
+					}
+					next = NextItem(true);
+					if (next == null)
+					{
+						hasNext = false;
+					}
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		/// <summary>
+		/// The upload counterpart of ProcessDownloads, limited by RightLimiter. Here a conflict
+		/// means the remote path already exists in storage, not the local file.
+		/// </summary>
+		private void ProcessUploads()
+		{
+			try
+			{
+				cuz entry = new cuz();
+				bool rememberChoice = false;
+				bool overwrite = false;
+				cvc next = new cvc();
+				bool hasNext = true;
+				next = NextItem(false);
+				if (next == null)
+				{
+					hasNext = false;
+				}
+				while (hasNext)
+				{
+					ActiveItemContext context = new ActiveItemContext();
+					context.owner = this;
+					context.item = next;
+					RightLimiter.adnf();
+					if (isPaused)
+					{
+						resumeEvent.WaitOne();
+					}
+					if (isStopped)
+					{
+						lock (pausedItems)
+						{
+							pausedItems.Add(context.item);
+						}
+						RightLimiter.qwl();
+						break;
+					}
+					try
+					{
+						if (storage.oto(context.item.l1lilliIililI))
+						{
+							if (!rememberChoice)
+							{
+								entry = storage.oto(context.item.l1lilliIililI);
+								l1I1il1I1lI1i overwriteDialog = new l1I1il1I1lI1i(context.item.aehu(), entry, IsElevated);
+								overwriteDialog.WindowStartupLocation = WindowStartupLocation.Manual;
+								overwriteDialog.Top = WindowTop + 100;
+								overwriteDialog.Left = WindowLeft + 100;
+								overwriteDialog.ShowDialog();
+								if (overwriteDialog.aafx == 1)
+								{
+									rememberChoice = true;
+								}
+								if (overwriteDialog.aafx == 0)
+								{
+									rememberChoice = false;
+								}
+								if (overwriteDialog.aafw == 1)
+								{
+									overwrite = true;
+								}
+								if (overwriteDialog.aafw == 0)
+								{
+									overwrite = false;
+									Dispatcher dispatcher = QueueListView.Dispatcher;
+									Action method = context.aaat;
+									dispatcher.BeginInvoke(method);
+									RightLimiter.qwl();
+									next = NextItem(false);
+									if (next == null)
+									{
+										hasNext = false;
+									}
+									continue;
+								}
+							}
+							else if (!overwrite)
+							{
+								Dispatcher dispatcher2 = QueueListView.Dispatcher;
+								Action method2 = context.aaau;
+								dispatcher2.BeginInvoke(method2);
+								RightLimiter.qwl();
+								next = NextItem(false);
+								if (next == null)
+								{
+									hasNext = false;
+								}
+								continue;
+							}
+						}
+					}
+					catch (Exception)
+					{
+						RightLimiter.qwl();
+						next = NextItem(false);
+						if (next == null)
+						{
+							hasNext = false;
+						}
+						continue;
+					}
+					if (monitorThread == null || !monitorThread.IsAlive)
+					{
+						monitorThread = new Thread(UploadMonitorStart);
+						monitorThread.SetApartmentState(ApartmentState.STA);
+						monitorThread.IsBackground = true;
+						monitorThread.Start();
+					}
+					context.item.wgu(cvc.cvg.Running);
+					context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774002293));
+					context.item.wgv(0);
+					if (autoRefresh)
+					{
+						Dispatcher dispatcher3 = QueueListView.Dispatcher;
+						Action method3 = RefreshOnUploadStart;
+						dispatcher3.BeginInvoke(method3);
+					}
+					try
+					{
+						ThreadStart start = context.aaav;
+						Thread thread = new Thread(start);
+						thread.SetApartmentState(ApartmentState.STA);
+						thread.IsBackground = false;
+						thread.Start();
+					}
+					catch (Exception)
+					{
+						RightLimiter.qwl();
+						context.item.wgu(cvc.cvg.Failed);
+						context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774004988));
+						if (autoRefresh)
+						{
+							Dispatcher dispatcher4 = QueueListView.Dispatcher;
+							Action method4 = RefreshOnUploadError;
+							dispatcher4.BeginInvoke(method4);
+						}
+					}
+					next = NextItem(false);
+					if (next == null)
+					{
+						hasNext = false;
+					}
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		/// <summary>
+		/// Polls on its own thread while transfers run. It refreshes the active list and watches
+		/// the ids in processIds until none of those threads are still alive.
+		/// </summary>
+		private void MonitorTransfers(MainWindow window)
+		{
+			int num = 0;
+			bool running = true;
+			while (running)
+			{
+				Thread.Sleep(300);
+				Dispatcher dispatcher = QueueListView.Dispatcher;
+				Action method = RefreshActiveList;
+				dispatcher.BeginInvoke(method);
+				// With a 300 ms sleep, the thread scan below runs every 7th pass, which is roughly
+				// every 2.1 seconds. The list refresh above runs on every pass.
+				if (num % 7 == 0)
+				{
+					List<int> list = new List<int>();
+					ProcessThreadCollection threads = Process.GetCurrentProcess().Threads;
+					// The ids are pruned under the lock, so threads that add or remove ids never
+					// see the list part-way through an update.
+					lock (processIds)
+					{
+						foreach (int item in processIds)
+						{
+							bool alive = false;
+							foreach (ProcessThread item2 in threads)
+							{
+								if (item2.Id == item)
+								{
+									alive = true;
+									break;
+								}
+							}
+							if (!alive)
+							{
+								list.Add(item);
+							}
+						}
+						foreach (int item3 in list)
+						{
+							processIds.Remove(item3);
+						}
+					}
+					// The monitor ends only after every recorded thread id has disappeared from
+					// the process. The current folder is then reloaded once.
+					if (processIds.Count == 0)
+					{
+						running = false;
+					}
+				}
+				num++;
+				// Wrapping well before int.MaxValue keeps num++ from overflowing on very long
+				// runs. After the wrap the modulo-7 cadence simply restarts.
+				if (num > 2000000000)
+				{
+					num = 0;
+				}
+			}
+			QueueList.Dispatcher.BeginInvoke(new Action(ReloadCurrentFolder));
+		}
+
+		/// <summary>
+		/// Uploads go into the selected root and current folder. Nothing happens while no root is
+		/// selected.
+		/// </summary>
+		private void OnUploadClick(object sender, RoutedEventArgs e)
+		{
+			if (EntryList.SelectedValue == null || EntryList.SelectedValue.ToString() == string.Empty)
+			{
+				return;
+			}
+			OpenFileDialog openFileDialog = new OpenFileDialog();
+			openFileDialog.Multiselect = true;
+			bool? flag = openFileDialog.ShowDialog();
+			bool? flag2 = flag;
+			if (flag2 == true)
+			{
+				DropUploadContext context = new DropUploadContext();
+				context.owner = this;
+				cda.tcb(diq.xum(1774009503));
+				context.fileNames = openFileDialog.FileNames;
+				FooterPanel.Visibility = Visibility.Visible;
+				FooterProgress.IsIndeterminate = true;
+				DownloadButton.IsEnabled = false;
+				UploadButton.IsEnabled = false;
+				isQueueing = true;
+				DownloadIcon.Opacity = 0.5;
+				UploadIcon.Opacity = 0.5;
+				context.targetPath = EntryList.SelectedValue.ToString() + '/' + currentPath;
+				uploadPrepareThread = new Thread(context.aabe);
+				uploadPrepareThread.SetApartmentState(ApartmentState.STA);
+				uploadPrepareThread.IsBackground = true;
+				uploadPrepareThread.Start();
+			}
+		}
+
+		public static string FormatBytes(long bytes)
+		{
+			string[] array = new string[7]
+			{
+				diq.xum(1774063485),
+				diq.xum(1774010216),
+				diq.xum(1774010225),
+				diq.xum(1774010234),
+				diq.xum(1774010179),
+				diq.xum(1774010196),
+				diq.xum(1774010205)
+			};
+			// Zero is handled separately because Math.Log(0) is negative infinity, and that would
+			// not convert to a usable index.
+			if (bytes == 0L)
+			{
+				return diq.xum(1774010150) + array[0];
+			}
+			// The size is formatted from its magnitude, and Math.Sign puts the sign back on the
+			// result. A value of -2048 comes out as -2 in the second unit.
+			long value = Math.Abs(bytes);
+			// The unit index is the floor of log base 1024 of the size. For 1536 bytes that gives
+			// 1, and the value becomes 1536 / 1024 = 1.5. The largest long is about 8·1024^6, so
+			// the index never goes above 6, the last of the seven units.
+			int num = Convert.ToInt32(Math.Floor(Math.Log(value, 1024.0)));
+			// Rounds to two decimals, so 1,234,567 bytes shows as 1.18 in the third unit.
+			double num2 = Math.Round((double)value / Math.Pow(1024.0, num), 2);
+			return (Math.Sign(bytes) * num2) + diq.xum(1774117714) + array[num];
+		}
+
+		private void OnQueueMouseDown(object sender, MouseButtonEventArgs e)
+		{
+			dragStartPoint = e.GetPosition(null);
+		}
+
+		/// <summary>
+		/// Before shutting down, each active transfer is flagged and its aeic() is released. Worker
+		/// threads are foreground threads, and a blocked worker would otherwise keep the process
+		/// alive.
+		/// </summary>
+		private void OnWindowClosing(object sender, CancelEventArgs e)
+		{
+			if (activeItems.Count != 0)
+			{
+				lock (activeItems)
+				{
+					foreach (cvc item in activeItems)
+					{
+						item.wgv(true);
+						item.wgu(false);
+						try
+						{
+							// Release can throw when the item holds nothing, so failures are
+							// ignored and the rest of the list is still handled.
+							item.aeic().Release();
+						}
+						catch
+						{
+						}
+					}
+				}
+			}
+			Application.Current.Shutdown();
+		}
+
+		private void OnQueueKeyUp(object sender, KeyEventArgs e)
+		{
+			if (e.Key == Key.Delete)
+			{
+				DeleteSelectedItems();
+			}
+		}
+
+		private void OnQueueDragEnter(object sender, DragEventArgs e)
+		{
+			if (e.Data.GetDataPresent(DataFormats.FileDrop, autoConvert: false))
+			{
+				e.Effects = DragDropEffects.All;
+			}
+			else
+			{
+				e.Effects = DragDropEffects.None;
+			}
+		}
+
+		private void OnQueueDrop(object sender, DragEventArgs e)
+		{
+			DropWorkerContext context = new DropWorkerContext();
+			context.owner = this;
+			// A drop is ignored while another queueing pass is running, or while no root is
+			// selected.
+			if (!isQueueing && EntryList.SelectedValue != null)
+			{
+				FooterPanel.Visibility = Visibility.Visible;
+				FooterProgress.IsIndeterminate = true;
+				DownloadButton.IsEnabled = false;
+				UploadButton.IsEnabled = false;
+				isQueueing = true;
+				DownloadIcon.Opacity = 0.5;
+				UploadIcon.Opacity = 0.5;
+				context.targetPath = EntryList.SelectedValue.ToString() + '/' + currentPath;
+				context.localPaths = (string[])e.Data.GetData(DataFormats.FileDrop, autoConvert: false);
+				if (context.localPaths.Length > 0)
+				{
+					cda.tcb(diq.xum(1774009503));
+				}
+				uploadPrepareThread = new Thread(context.CopyFilesWork);
+				uploadPrepareThread.SetApartmentState(ApartmentState.STA);
+				uploadPrepareThread.IsBackground = true;
+				uploadPrepareThread.Start();
+			}
+		}
+
+		private void OnExitClick(object sender, RoutedEventArgs e)
+		{
+			Application.Current.Shutdown();
+		}
+
+		private void OnInfoClick(object sender, RoutedEventArgs e)
+		{
+			lIi1iIlIIIII infoDialog = new lIi1iIlIIIII(IsElevated);
+			infoDialog.Owner = this;
+			infoDialog.ShowDialog();
+		}
+
+		/// <summary>
+		/// While the overlay is shown, it is kept centred when the window is resized. The same
+		/// arithmetic as at load time is used.
+		/// </summary>
+		private void OnWindowSizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			if (isLoading)
+			{
+				loadingMargin.Left = OverlayGrid.ActualWidth / 2.0 - 125.0;
+				loadingMargin.Top = OverlayGrid.ActualHeight / 2.0 - 50.0;
+				LoadingPanel.Margin = loadingMargin;
+			}
+		}
+
+		/// <summary>
+		/// Only the root loading can be cancelled from here. A busy worker is stopped with otu and
+		/// disposed before the overlay is hidden.
+		/// </summary>
+		private void OnCancelLoadingClick(object sender, RoutedEventArgs e)
+		{
+			if (isLoading)
+			{
+				rootWorker.CancelAsync();
+				isLoading = false;
+				if (rootWorker.IsBusy)
+				{
+					rootWorker.otu();
+					rootWorker.Dispose();
+				}
+				HideLoading();
+				StatusLabel.Content = cmf.urw(diq.xum(1774010159));
+			}
+		}
+
+		/// <summary>
+		/// Clearing isQueueing is what tells the queueing threads to stop. Items already queued
+		/// stay queued.
+		/// </summary>
+		private void OnFooterCancelClick(object sender, RoutedEventArgs e)
+		{
+			DownloadIcon.Opacity = 1.0;
+			UploadIcon.Opacity = 1.0;
+			isQueueing = false;
+			DownloadButton.IsEnabled = true;
+			UploadButton.IsEnabled = true;
+			FooterPanel.Visibility = Visibility.Hidden;
+			FooterProgress.IsIndeterminate = false;
+		}
+
+		private void OnActionCancelClick(object sender, RoutedEventArgs e)
+		{
+			if (isListing)
+			{
+				folderWorker.otu();
+			}
+			isListing = false;
+			ActionPanel.Visibility = Visibility.Hidden;
+			ActionProgress.IsIndeterminate = false;
+		}
+
+		/// <summary>
+		/// The count can only be set between 1 and 10. The value is also kept in rightLimit so that
+		/// the limiter can be rebuilt after a stop.
+		/// </summary>
+		private void OnLeftLimitUpClick(object sender, RoutedEventArgs e)
+		{
+			if (RightLimiter.qwk() < 10)
+			{
+				RightLimiter.qwk(RightLimiter.qwk() + 1);
+				LeftLimitText.Text = RightLimiter.qwk().ToString();
+				rightLimit = RightLimiter.qwk();
+			}
+		}
+
+		private void OnLeftLimitDownClick(object sender, RoutedEventArgs e)
+		{
+			if (RightLimiter.qwk() > 1)
+			{
+				RightLimiter.qwk(RightLimiter.qwk() - 1);
+				LeftLimitText.Text = RightLimiter.qwk().ToString();
+				rightLimit = RightLimiter.qwk();
+			}
+		}
+
+		/// <summary>
+		/// The count can only be set between 1 and 10, and it is kept in leftLimit for rebuilding
+		/// the limiter after a stop.
+		/// </summary>
+		private void OnRightLimitUpClick(object sender, RoutedEventArgs e)
+		{
+			if (LeftLimiter.qwk() < 10)
+			{
+				LeftLimiter.qwk(LeftLimiter.qwk() + 1);
+				RightLimitText.Text = LeftLimiter.qwk().ToString();
+				leftLimit = LeftLimiter.qwk();
+			}
+		}
+
+		private void OnRightLimitDownClick(object sender, RoutedEventArgs e)
+		{
+			if (LeftLimiter.qwk() > 1)
+			{
+				LeftLimiter.qwk(LeftLimiter.qwk() - 1);
+				RightLimitText.Text = LeftLimiter.qwk().ToString();
+				leftLimit = LeftLimiter.qwk();
+			}
+		}
+
+		private void OnDeleteRootMenuClick(object sender, RoutedEventArgs e)
+		{
+			DeleteEntry(EntryList.SelectedValue.ToString());
+		}
+
+		private void OnDownloadMenuClick(object sender, RoutedEventArgs e)
+		{
+			if (isQueueing)
+			{
+				MessageBox.Show(cmf.urw(diq.xum(1774010175)), cmf.urw(diq.xum(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+			}
+			else
+			{
+				DownloadSelected();
+			}
+		}
+
+		private void OnDeleteMenuClick(object sender, RoutedEventArgs e)
+		{
+			DeleteSelectedItems();
+		}
+
+		private void OnClearTrashClick(object sender, RoutedEventArgs e)
+		{
+			TrashList.Items.Clear();
+		}
+
+		private void OnRemoveTrashClick(object sender, RoutedEventArgs e)
+		{
+			// The selection is copied first, since removing items from the list changes
+			// SelectedItems.
+			ArrayList arrayList = new ArrayList(TrashList.SelectedItems);
+			foreach (cvc item in arrayList)
+			{
+				TrashList.Items.Remove(item);
+			}
+		}
+
+		private void OnRemoveHistoryClick(object sender, RoutedEventArgs e)
+		{
+			ArrayList arrayList = new ArrayList(HistoryList.SelectedItems);
+			foreach (cvc item in arrayList)
+			{
+				HistoryList.Items.Remove(item);
+			}
+		}
+
+		private void OnClearHistoryClick(object sender, RoutedEventArgs e)
+		{
+			HistoryList.Items.Clear();
+		}
+
+		/// <summary>
+		/// isQueueing is raised for the duration because QueueDownload returns early without it.
+		/// The finally block clears it even when queueing throws.
+		/// </summary>
+		private void OnRetryHistoryClick(object sender, RoutedEventArgs e)
+		{
+			if (isQueueing)
+			{
+				MessageBox.Show(cmf.urw(diq.xum(1774010175)), cmf.urw(diq.xum(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+				return;
+			}
+			isQueueing = true;
+			try
+			{
+				foreach (cvc selectedItem in HistoryList.SelectedItems)
+				{
+					if (selectedItem.aeia() == cvc.cvh.Download)
+					{
+						QueueDownload(selectedItem.aehu(), selectedItem.ii1i1i1IIlll);
+					}
+					else
+					{
+						QueueUpload(selectedItem.ii1i1i1IIlll, selectedItem.l1lilliIililI);
+					}
+				}
+				// The selection is copied before removal, because removing items changes
+				// SelectedItems while it is being enumerated.
+				ArrayList arrayList = new ArrayList(HistoryList.SelectedItems);
+				foreach (cvc item in arrayList)
+				{
+					HistoryList.Items.Remove(item);
+				}
+			}
+			finally
+			{
+				isQueueing = false;
+			}
+		}
+
+		private void OnWindowLocationChanged(object sender, EventArgs e)
+		{
+			WindowLeft = Convert.ToInt32(Application.Current.MainWindow.Left);
+			WindowTop = Convert.ToInt32(Application.Current.MainWindow.Top);
+		}
+
+		/// <summary>
+		/// The button switches between paused and running. After a stop, the limiters are rebuilt
+		/// from the saved counts and isPaused is forced to true, so the resume branch below runs.
+		/// The flip at the end then leaves the state as running.
+		/// </summary>
+		private void OnToggleClick(object sender, RoutedEventArgs e)
+		{
+			if (isStopped)
+			{
+				isStopped = false;
+				isPaused = true;
+				LeftLimiter = new bqt(leftLimit);
+				RightLimiter = new bqt(rightLimit);
+			}
+			if (isPaused)
+			{
+				// Does nothing when there is neither active nor waiting work. In that case
+				// isPaused is also not flipped.
+				if (activeItems.Count == 0 && pausedItems.Count == 0 && downloadQueue.Count == 0 && uploadQueue.Count == 0)
+				{
+					return;
+				}
+				if (activeItems.Count != 0)
+				{
+					lock (activeItems)
+					{
+						foreach (cvc item in activeItems)
+						{
+							item.wgu(false);
+							try
+							{
+								item.aeic().Release();
+							}
+							catch
+							{
+							}
+						}
+					}
+				}
+				// Wakes a transfer loop that is blocked in resumeEvent.WaitOne.
+				resumeEvent.Set();
+				bool hasDownloads = false;
+				bool hasUploads = false;
+				lock (pausedItems)
+				{
+					foreach (cvc item2 in pausedItems)
+					{
+						if (item2.aeia() == cvc.cvh.Download)
+						{
+							hasDownloads = true;
+						}
+						if (item2.aeia() == cvc.cvh.Upload)
+						{
+							hasUploads = true;
+						}
+					}
+				}
+				// A new loop thread is started only if nothing is already alive for that
+				// direction. This keeps a second consumer off the same queue.
+				if (downloadQueue.Count > 0 && hasDownloads && (downloadThread == null || !downloadThread.IsAlive))
+				{
+					downloadThread = new Thread(ResumeDownloads);
+					downloadThread.SetApartmentState(ApartmentState.STA);
+					downloadThread.IsBackground = true;
+					downloadThread.Start();
+				}
+				if (uploadQueue.Count > 0 && hasUploads && (uploadThread == null || !uploadThread.IsAlive))
+				{
+					uploadThread = new Thread(ResumeUploads);
+					uploadThread.SetApartmentState(ApartmentState.STA);
+					uploadThread.IsBackground = true;
+					uploadThread.Start();
+				}
+				SetRunningIcon();
+			}
+			else
+			{
+				if (activeItems.Count != 0)
+				{
+					lock (activeItems)
+					{
+						foreach (cvc item3 in activeItems)
+						{
+							item3.wgu(true);
+						}
+					}
+				}
+				SetPausedIcon();
+			}
+			// The flip happens after both branches, so isPaused describes the state the button has
+			// just switched to.
+			isPaused = !isPaused;
+		}
+
+		/// <summary>
+		/// Stop marks every active item and releases its aeic(). The transfer loops then see
+		/// isStopped, park their current item and exit.
+		/// </summary>
+		private void OnStopClick(object sender, RoutedEventArgs e)
+		{
+			if (activeItems.Count == 0 && pausedItems.Count == 0 && downloadQueue.Count == 0 && uploadQueue.Count == 0)
+			{
+				return;
+			}
+			if (activeItems.Count != 0)
+			{
+				lock (activeItems)
+				{
+					foreach (cvc item in activeItems)
+					{
+						item.wgv(true);
+						item.wgu(false);
+						try
+						{
+							item.aeic().Release();
+						}
+						catch
+						{
+						}
+					}
+				}
+			}
+			// A stop clears the pause, so a loop that was waiting on the event cannot be left as
+			// the only thing holding the state.
+			isStopped = true;
+			isPaused = false;
+			SetPausedIcon();
+		}
+
+		private void SetRunningIcon()
+		{
+			BitmapImage bitmapImage = new BitmapImage();
+			bitmapImage.BeginInit();
+			bitmapImage.UriSource = new Uri(diq.xum(1774010141));
+			bitmapImage.EndInit();
+			ToggleIcon.Source = bitmapImage;
+			ToggleButton.ToolTip = cmf.urw(diq.xum(1774010330));
+		}
+
+		private void SetPausedIcon()
+		{
+			BitmapImage bitmapImage = new BitmapImage();
+			bitmapImage.BeginInit();
+			bitmapImage.UriSource = new Uri(diq.xum(1774010286));
+			bitmapImage.EndInit();
+			ToggleIcon.Source = bitmapImage;
+			ToggleButton.ToolTip = diq.xum(1774009962);
+		}
+
+		private void ClearQueueList()
+		{
+			QueueList.Items.Clear();
+		}
+
+		private void DownloadThreadStart()
+		{
+			ProcessDownloads();
+		}
+
+		private void ShowRunningIconOnDownload()
+		{
+			SetRunningIcon();
+		}
+
+		private void UploadThreadStart()
+		{
+			ProcessUploads();
+		}
+
+		private void ShowRunningIconOnUpload()
+		{
+			SetRunningIcon();
+		}
+
+		private void DownloadMonitorStart()
+		{
+			MonitorTransfers(this);
+		}
+
+		private void RefreshOnDownloadStart()
+		{
+			QueueListView.Items.Refresh();
+		}
+
+		private void RefreshOnDownloadError()
+		{
+			QueueListView.Items.Refresh();
+		}
+
+		private void UploadMonitorStart()
+		{
+			MonitorTransfers(this);
+		}
+
+		private void RefreshOnUploadStart()
+		{
+			QueueListView.Items.Refresh();
+		}
+
+		private void RefreshOnUploadError()
+		{
+			QueueListView.Items.Refresh();
+		}
+
+		private void RefreshActiveList()
+		{
+			QueueListView.Items.Refresh();
+		}
+
+		/// <summary>
+		/// Reloading can fail when no root is selected. Such a failure is ignored, because this
+		/// runs after transfers have finished.
+		/// </summary>
+		private void ReloadCurrentFolder()
+		{
+			try
+			{
+				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
+			}
+			catch
+			{
+			}
+		}
+
+		private void ResumeDownloads()
+		{
+			ProcessDownloads();
+		}
+
+		private void ResumeUploads()
+		{
+			ProcessUploads();
+		}
+
+		private sealed partial class DownloadContext
+		{
+			public string destinationPath;
+
+			public List<cuz> selectedItems;
+
+			public MainWindow owner;
+
+			internal sealed class DownloadErrorState
+			{
+				public DownloadContext owner;
+
+				public Exception error;
+			}
+		}
+
+		private sealed partial class CacheContext
+		{
+			public cvc item;
+
+			public MainWindow owner;
+		}
+
+		private sealed partial class UploadContext
+		{
+			public cvc item;
+
+			public MainWindow owner;
+		}
+
+		private sealed class IconContext
+		{
+			public ImageSource icon;
+
+			public MainWindow owner;
+		}
+
+		private sealed partial class QueueItemContext
+		{
+			public cvc item;
+
+			public MainWindow owner;
+		}
+
+		private sealed partial class ActiveItemContext
+		{
+			public cvc item;
+
+			public MainWindow owner;
+		}
+
+		private sealed partial class DropUploadContext
+		{
+			public string[] fileNames;
+
+			public string targetPath;
+
+			public MainWindow owner;
+
+			internal sealed class DropUploadErrorState
+			{
+				public DropUploadContext owner;
+
+				public Exception error;
+			}
+		}
+
+		private sealed partial class DropWorkerContext
+		{
+			public string targetPath;
+
+			public string[] localPaths;
+
+			public MainWindow owner;
+
+			/// <summary>
+			/// Runs on its own thread. It queues the dropped paths one at a time and stops early
+			/// once isQueueing has been cleared. Per-path errors are shown and do not stop the
+			/// rest.
+			/// </summary>
+			public void CopyFilesWork()
+			{
+				foreach (string path in localPaths)
+				{
+					if (!owner.isQueueing)
+					{
+						break;
+					}
+					try
+					{
+						owner.QueueUpload(path, targetPath);
+					}
+					catch (Exception ex)
+					{
+						DropWorkerErrorState state = new DropWorkerErrorState();
+						state.owner = this;
+						state.error = ex;
+						owner.StatusLabel.Dispatcher.Invoke(new Action(state.aabv));
+					}
+				}
+				// Controls are always reset through the dispatcher, because this code runs off the
+				// UI thread.
+				owner.DownloadButton.Dispatcher.Invoke(new Action(ResetUploadControls));
+			}
+
+			private void ResetUploadControls()
+			{
+				owner.DownloadIcon.Opacity = 1.0;
+				owner.UploadIcon.Opacity = 1.0;
+				owner.isQueueing = false;
+				owner.DownloadButton.IsEnabled = true;
+				owner.UploadButton.IsEnabled = true;
+				owner.FooterPanel.Visibility = Visibility.Hidden;
+				owner.FooterProgress.IsIndeterminate = false;
+			}
+
+			internal sealed partial class DropWorkerErrorState
+			{
+				public DropWorkerContext owner;
+
+				public Exception error;
+			}
+		}
+
+		private sealed class ItemIconContext
+		{
+			public IconContext iconContext;
+
+			public cuz entry;
+
+			public void ApplyIcon()
+			{
+				entry.flag = iconContext.icon;
+			}
+
+			public void ApplyIconFallback()
+			{
+				entry.flag = iconContext.icon;
+			}
+
+			public void AddEntryToList()
+			{
+				iconContext.owner.QueueList.Items.Add(entry);
+			}
+		}
+
+		private sealed class ErrorContext
+		{
+			public IconContext iconContext;
+
+			public Exception error;
+
+			public void ShowError()
+			{
+				iconContext.owner.StatusLabel.Content = error.Message;
+			}
+		}
+	}
+}

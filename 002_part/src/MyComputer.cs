@@ -1,0 +1,16 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using Microsoft.VisualBasic.Devices;
+
+[EditorBrowsable(EditorBrowsableState.Never)]
+[GeneratedCode("MyTemplate", "8.0.0.0")]
+internal sealed class MyComputer : Computer
+{
+	[EditorBrowsable(EditorBrowsableState.Never)]
+	[DebuggerHidden]
+	public MyComputer()
+	{
+	}
+}

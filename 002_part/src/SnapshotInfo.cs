@@ -1,0 +1,74 @@
+using System;
+using Microsoft.VisualBasic.CompilerServices;
+using Vim25Api;
+
+public sealed class SnapshotInfo
+{
+	private string name;
+
+	private string description;
+
+	private ManagedObjectReference snapshot;
+
+	public SnapshotInfo(VirtualMachineSnapshotTree tree)
+	{
+		name = string.Empty;
+		description = string.Empty;
+		snapshot = null;
+		name = tree.name;
+		description = tree.description;
+		snapshot = tree.snapshot;
+	}
+
+	public SnapshotInfo(ManagedObjectReference vm, string snapshotName, string snapshotDescription, bool memory, bool quiesce)
+	{
+		name = string.Empty;
+		description = string.Empty;
+		snapshot = null;
+		ManagedObjectReference key = Deployer.Context.Connection.anb().CreateSnapshot_Task(vm, snapshotName, snapshotDescription, memory, quiesce);
+		try
+		{
+			Deployer.Context.PropertyService.xh(key);
+		}
+		catch (Exception ex)
+		{
+			Exception ex2 = ex;
+			ProjectData.SetProjectError(ex2);
+			checked
+			{
+				throw new ApiFaultException(16, ex2.Message);
+			}
+		}
+		name = snapshotName;
+		description = snapshotDescription;
+		snapshot = (ManagedObjectReference)Deployer.Context.PropertyService.akz(key, LookupStrings.yb(-865953663));
+	}
+
+	public string GetName()
+	{
+		return name;
+	}
+
+	public ManagedObjectReference GetSnapshot()
+	{
+		return snapshot;
+	}
+
+	public void Remove()
+	{
+		checked
+		{
+			ManagedObjectReference key = Deployer.Context.Connection.anb().RemoveSnapshot_Task(snapshot, false, false, false);
+			try
+			{
+				Deployer.Context.PropertyService.xh(key);
+			}
+			catch (Exception ex)
+			{
+				Exception ex2 = ex;
+				ProjectData.SetProjectError(ex2);
+				throw new ApiFaultException(16, ex2.Message);
+			}
+		}
+	}
+}
