@@ -57,18 +57,18 @@ public sealed class Deployer
 		Deployer.Operation = string.Empty;
 		Deployer.Target = string.Empty;
 		Deployer.Location = string.Empty;
-		Deployer.FlagA = LookupStrings.yb(-865958560);
-		Deployer.CpuCount = LookupStrings.yb(-865958536);
-		Deployer.FlagB = LookupStrings.yb(-865958560);
-		Deployer.FlagC = LookupStrings.yb(-865958536);
-		Deployer.FlagD = LookupStrings.yb(-865958560);
-		Deployer.FlagE = LookupStrings.yb(-865958560);
+		Deployer.FlagA = LookupStrings.Get(-865958560);
+		Deployer.CpuCount = LookupStrings.Get(-865958536);
+		Deployer.FlagB = LookupStrings.Get(-865958560);
+		Deployer.FlagC = LookupStrings.Get(-865958536);
+		Deployer.FlagD = LookupStrings.Get(-865958560);
+		Deployer.FlagE = LookupStrings.Get(-865958560);
 		Deployer.NameValuePairs = string.Empty;
 		Deployer.HostAndPool = string.Empty;
 		Deployer.VmNames = string.Empty;
 		Deployer.DatastoreAndFolder = string.Empty;
 		Deployer.Result = string.Empty;
-		Deployer.ErrorCode = LookupStrings.yb(-865958560);
+		Deployer.ErrorCode = LookupStrings.Get(-865958560);
 		Deployer.ErrorMessage = string.Empty;
 	}
 	private static void ParseArguments(string[] args)
@@ -81,69 +81,69 @@ public sealed class Deployer
 			for (; index <= last; index = checked(index + 2))
 			{
 				bool match = true;
-				if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958544), false) == 0))
+				if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958544), false) == 0))
 				{
 					Deployer.Server = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958524), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958524), false) == 0))
 				{
 					Deployer.UserName = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958505), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958505), false) == 0))
 				{
 					Deployer.Password = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958490), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958490), false) == 0))
 				{
 					Deployer.Operation = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958480), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958480), false) == 0))
 				{
 					Deployer.CpuCount = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958457), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958457), false) == 0))
 				{
 					Deployer.FlagB = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958441), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958441), false) == 0))
 				{
 					Deployer.FlagC = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958422), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958422), false) == 0))
 				{
 					Deployer.FlagD = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958407), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958407), false) == 0))
 				{
 					Deployer.FlagE = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958385), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958385), false) == 0))
 				{
 					Deployer.NameValuePairs = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958370), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958370), false) == 0))
 				{
 					Deployer.HostAndPool = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958357), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958357), false) == 0))
 				{
 					Deployer.VmNames = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958347), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958347), false) == 0))
 				{
 					Deployer.DatastoreAndFolder = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958330), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958330), false) == 0))
 				{
 					Deployer.Target = args[checked(index + 1)];
 				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.yb(-865958313), false) == 0))
+				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958313), false) == 0))
 				{
 					Deployer.Location = args[checked(index + 1)];
 				}
 				else
 				{
-					if (match != (Operators.CompareString(args[index], LookupStrings.yb(-865958303), false) == 0))
+					if (match != (Operators.CompareString(args[index], LookupStrings.Get(-865958303), false) == 0))
 					{
 						continue;
 					}
@@ -167,32 +167,32 @@ public sealed class Deployer
 		{
 			return;
 		}
-		File.Delete(AppDomain.CurrentDomain.BaseDirectory + LookupStrings.yb(-865958614));
-		File.Delete(AppDomain.CurrentDomain.BaseDirectory + LookupStrings.yb(-865959140));
-		File.Delete(AppDomain.CurrentDomain.BaseDirectory + LookupStrings.yb(-865955984));
-		Deployer.ParseArguments(Deployer.Arguments);
+		File.Delete(AppDomain.CurrentDomain.BaseDirectory + LookupStrings.Get(-865958614));
+		File.Delete(AppDomain.CurrentDomain.BaseDirectory + LookupStrings.Get(-865959140));
+		File.Delete(AppDomain.CurrentDomain.BaseDirectory + LookupStrings.Get(-865955984));
+		Deployer.ParseArguments(args);
 		Deployer.Context = new ServiceContext();
-		Deployer.Context.Connection.afi = LookupStrings.yb(-865958239) + Deployer.Server + LookupStrings.yb(-865958218);
-		Deployer.Context.Connection.afj = Deployer.UserName;
-		Deployer.Context.Connection.afk = Deployer.Password;
+		Deployer.Context.Connection.Url = LookupStrings.Get(-865958239) + Deployer.Server + LookupStrings.Get(-865958218);
+		Deployer.Context.Connection.UserName = Deployer.UserName;
+		Deployer.Context.Connection.Password = Deployer.Password;
 		try
 		{
-			AppLogger.agn(LookupStrings.yb(-865958197) + Deployer.Server);
+			AppLogger.Log(LookupStrings.Get(-865958197) + Deployer.Server);
 			Deployer.Context.Connection.anc();
-			AppLogger.agn(LookupStrings.yb(-865958180) + Deployer.Server + LookupStrings.yb(-865955944) + Deployer.Context.Connection.ana().about.fullName);
+			AppLogger.Log(LookupStrings.Get(-865958180) + Deployer.Server + LookupStrings.Get(-865955944) + Deployer.Context.Connection.GetServiceContent().about.fullName);
 		}
 		catch (Exception obj)
 		{
 			ProjectData.SetProjectError(obj);
 			object message = obj.Message;
 			ProjectData.ClearProjectError();
-			Deployer.ReportAndWait(LookupStrings.yb(-865958228) + Conversions.ToString(5) + LookupStrings.yb(-865955944) + Conversions.ToString(message));
+			Deployer.ReportAndWait(LookupStrings.Get(-865958228) + Conversions.ToString(5) + LookupStrings.Get(-865955944) + Conversions.ToString(message));
 			return;
 		}
 		string text = Deployer.Operation;
-		if (Operators.CompareString(text, LookupStrings.yb(-865958191), false) == 0)
+		if (Operators.CompareString(text, LookupStrings.Get(-865958191), false) == 0)
 		{
-			AppLogger.agn(LookupStrings.yb(-865958172));
+			AppLogger.Log(LookupStrings.Get(-865958172));
 			string[] array = Deployer.Target.Split(new char[] { ';' });
 			foreach (string value in array)
 			{
@@ -205,19 +205,19 @@ public sealed class Deployer
 					}
 				}
 				CloneSpec cloneSpec = new CloneSpec(value, Deployer.Location, checksums, Conversions.ToInteger(Deployer.CpuCount));
-				cloneSpec.aet = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagB, LookupStrings.yb(-865958536), false) == 0, true, false));
-				cloneSpec.aes = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagC, LookupStrings.yb(-865958536), false) == 0, true, false));
-				cloneSpec.aeu = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagE, LookupStrings.yb(-865958536), false) == 0, true, false));
-				cloneSpec.aev = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagD, LookupStrings.yb(-865958536), false) == 0, true, false));
-				cloneSpec.aew = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagA, LookupStrings.yb(-865958536), false) == 0, true, false));
+				cloneSpec.aet = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagB, LookupStrings.Get(-865958536), false) == 0, true, false));
+				cloneSpec.aes = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagC, LookupStrings.Get(-865958536), false) == 0, true, false));
+				cloneSpec.aeu = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagE, LookupStrings.Get(-865958536), false) == 0, true, false));
+				cloneSpec.aev = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagD, LookupStrings.Get(-865958536), false) == 0, true, false));
+				cloneSpec.aew = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagA, LookupStrings.Get(-865958536), false) == 0, true, false));
 				try
 				{
 					cloneSpec.amy();
 					if (Operators.CompareString(Deployer.Result, string.Empty, false) != 0)
 					{
-						Deployer.Result += LookupStrings.yb(-865959610);
+						Deployer.Result += LookupStrings.Get(-865959610);
 					}
-					Deployer.Result = Deployer.Result + value + LookupStrings.yb(-865958146) + cloneSpec.afd();
+					Deployer.Result = Deployer.Result + value + LookupStrings.Get(-865958146) + cloneSpec.afd();
 				}
 				catch (ValidationException obj)
 				{
@@ -243,16 +243,16 @@ public sealed class Deployer
 				}
 			}
 		}
-		else if (Operators.CompareString(text, LookupStrings.yb(-865958154), false) == 0)
+		else if (Operators.CompareString(text, LookupStrings.Get(-865958154), false) == 0)
 		{
-			AppLogger.agn(LookupStrings.yb(-865958140));
+			AppLogger.Log(LookupStrings.Get(-865958140));
 			DeploySpec deploySpec = new DeploySpec();
 			deploySpec.VmName = Deployer.VmNames.Split(new char[] { ';' })[0];
 			deploySpec.Datastore = Deployer.DatastoreAndFolder.Split(new char[] { ';' })[0];
-			deploySpec.Folder.type = LookupStrings.yb(-865959210);
+			deploySpec.Folder.type = LookupStrings.Get(-865959210);
 			deploySpec.Folder.Value = Deployer.DatastoreAndFolder.Split(new char[] { ';' })[1];
 			deploySpec.HostName = Deployer.HostAndPool.Split(new char[] { ';' })[0];
-			deploySpec.ResourcePool.type = LookupStrings.yb(-865958794);
+			deploySpec.ResourcePool.type = LookupStrings.Get(-865958794);
 			deploySpec.ResourcePool.Value = Deployer.HostAndPool.Split(new char[] { ';' })[1];
 			deploySpec.DestinationPath = Deployer.Target;
 			VmImporter importer = new VmImporter(Deployer.Target.Substring(checked(Deployer.Target.LastIndexOf('/') + 1)), Deployer.Location);
@@ -283,7 +283,7 @@ public sealed class Deployer
 				ProjectData.ClearProjectError();
 			}
 		}
-		else if (Operators.CompareString(text, LookupStrings.yb(-865958114), false) == 0)
+		else if (Operators.CompareString(text, LookupStrings.Get(-865958114), false) == 0)
 		{
 			VmTasks vmTasks = new VmTasks();
 			try
@@ -299,7 +299,7 @@ public sealed class Deployer
 				ProjectData.ClearProjectError();
 			}
 		}
-		else if (Operators.CompareString(text, LookupStrings.yb(-865958103), false) == 0)
+		else if (Operators.CompareString(text, LookupStrings.Get(-865958103), false) == 0)
 		{
 			VmTasks vmTasks2 = new VmTasks();
 			try
@@ -317,7 +317,7 @@ public sealed class Deployer
 		}
 		if (Deployer.Context.Connection.afm() == TaskStatus.da.Connected)
 		{
-			AppLogger.agn(LookupStrings.yb(-865958085) + Deployer.Server);
+			AppLogger.Log(LookupStrings.Get(-865958085) + Deployer.Server);
 			try
 			{
 				Deployer.Context.Connection.ane();
@@ -329,22 +329,22 @@ public sealed class Deployer
 			}
 		}
 		string text2 = Deployer.ErrorCode;
-		if (Operators.CompareString(text2, LookupStrings.yb(-865958560), false) == 0)
+		if (Operators.CompareString(text2, LookupStrings.Get(-865958560), false) == 0)
 		{
-			Deployer.ReportAndWait(LookupStrings.yb(-865958068) + Deployer.Result);
+			Deployer.ReportAndWait(LookupStrings.Get(-865958068) + Deployer.Result);
 			return;
 		}
-		if (Operators.CompareString(text2, LookupStrings.yb(-865958079), false) == 0)
+		if (Operators.CompareString(text2, LookupStrings.Get(-865958079), false) == 0)
 		{
-			Deployer.ReportAndWait(LookupStrings.yb(-865958056) + Deployer.Result);
+			Deployer.ReportAndWait(LookupStrings.Get(-865958056) + Deployer.Result);
 			return;
 		}
-		Deployer.ReportAndWait(string.Concat(new string[] { LookupStrings.yb(-865958228), Deployer.ErrorCode, LookupStrings.yb(-865955944), Deployer.ErrorMessage, LookupStrings.yb(-865955944), Deployer.Result }));
+		Deployer.ReportAndWait(string.Concat(new string[] { LookupStrings.Get(-865958228), Deployer.ErrorCode, LookupStrings.Get(-865955944), Deployer.ErrorMessage, LookupStrings.Get(-865955944), Deployer.Result }));
 	}
 
 	private static void ReportAndWait(string message)
 	{
-		AppLogger.agn(message);
+		AppLogger.Log(message);
 		Thread.Sleep(2000);
 	}
 }

@@ -9,6 +9,6 @@ public sealed class DeploymentException : ApplicationException
 	{
 		ErrorCode = 0;
 		ErrorCode = code;
-		AppLogger.agn(LookupStrings.yb(-865955961) + code.ToString() + LookupStrings.yb(-865955944) + message);
+		AppLogger.Log(LookupStrings.Get(-865955961) + code.ToString() + LookupStrings.Get(-865955944) + message);
 	}
 }

@@ -20,7 +20,7 @@ internal sealed class ResourceText
 	{
 		if (object.ReferenceEquals(ResourceText.resourceManager, null))
 		{
-			ResourceManager manager = new ResourceManager(LookupStrings.yb(-865958035), typeof(ResourceText).Assembly);
+			ResourceManager manager = new ResourceManager(LookupStrings.Get(-865958035), typeof(ResourceText).Assembly);
 			ResourceText.resourceManager = manager;
 		}
 		return ResourceText.resourceManager;

@@ -8,8 +8,8 @@ using Microsoft.VisualBasic.CompilerServices;
 [DebuggerNonUserCode]
 internal sealed class SettingsAccessor
 {
-	internal static UraniumVMware.My.MySettings GetSettings()
+	internal static Deployment.My.MySettings GetSettings()
 	{
-		return UraniumVMware.My.MySettings.Default;
+		return Deployment.My.MySettings.Default;
 	}
 }

@@ -25,10 +25,10 @@ public sealed class SnapshotInfo
 		name = string.Empty;
 		description = string.Empty;
 		snapshot = null;
-		ManagedObjectReference key = Deployer.Context.Connection.anb().CreateSnapshot_Task(vm, snapshotName, snapshotDescription, memory, quiesce);
+		ManagedObjectReference key = Deployer.Context.Connection.GetService().CreateSnapshot_Task(vm, snapshotName, snapshotDescription, memory, quiesce);
 		try
 		{
-			Deployer.Context.PropertyService.xh(key);
+			Deployer.Context.PropertyService.WaitForTaskCompletion(key);
 		}
 		catch (Exception ex)
 		{
@@ -41,7 +41,7 @@ public sealed class SnapshotInfo
 		}
 		name = snapshotName;
 		description = snapshotDescription;
-		snapshot = (ManagedObjectReference)Deployer.Context.PropertyService.akz(key, LookupStrings.yb(-865953663));
+		snapshot = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(key, LookupStrings.Get(-865953663));
 	}
 
 	public string GetName()
@@ -58,10 +58,10 @@ public sealed class SnapshotInfo
 	{
 		checked
 		{
-			ManagedObjectReference key = Deployer.Context.Connection.anb().RemoveSnapshot_Task(snapshot, false, false, false);
+			ManagedObjectReference key = Deployer.Context.Connection.GetService().RemoveSnapshot_Task(snapshot, false, false, false);
 			try
 			{
-				Deployer.Context.PropertyService.xh(key);
+				Deployer.Context.PropertyService.WaitForTaskCompletion(key);
 			}
 			catch (Exception ex)
 			{

@@ -34,24 +34,24 @@ public sealed class VmImporter
 	{
 		char[] array = new char[3] { '3', '4', '5' };
 		char[] array2 = new char[3] { '4', '7', '8' };
-		if (Array.IndexOf(array2, version[5]) > Array.IndexOf(array, Deployer.Context.Connection.ana().about.version[0]))
+		if (Array.IndexOf(array2, version[5]) > Array.IndexOf(array, Deployer.Context.Connection.GetServiceContent().about.version[0]))
 		{
-			throw new DeploymentException(14, version + LookupStrings.yb(-865959610) + Deployer.Context.Connection.ana().about.version);
+			throw new DeploymentException(14, version + LookupStrings.Get(-865959610) + Deployer.Context.Connection.GetServiceContent().about.version);
 		}
 	}
 
 	public void Deploy(DeploySpec spec)
 	{
 		startTime = DateTime.Now;
-		status = LookupStrings.yb(-865959877);
+		status = LookupStrings.Get(-865959877);
 		Thread thread = new Thread(Heartbeat.aen);
 		thread.IsBackground = true;
 		thread.Start();
-		string text = HostResolver.agk(spec.Folder);
+		string text = HostResolver.Resolve(spec.Folder);
 		string[] array;
 		try
 		{
-			array = Directory.GetFiles(sourceDirectory, LookupStrings.yb(-865958042));
+			array = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865958042));
 			if (array.Length != 1)
 			{
 				throw new Exception();
@@ -66,10 +66,10 @@ public sealed class VmImporter
 		package = new OvfPackage();
 		package.agg(array[0]);
 		CheckVersion(package.agi());
-		AppLogger.agn(LookupStrings.yb(-865958008));
+		AppLogger.Log(LookupStrings.Get(-865958008));
 		try
 		{
-			Deployer.Context.Connection.anb().MakeDirectory(Deployer.Context.Connection.ana().fileManager, LookupStrings.yb(-865959156) + spec.VmName + LookupStrings.yb(-865958014) + spec.DestinationPath, spec.Folder, false, false);
+			Deployer.Context.Connection.GetService().MakeDirectory(Deployer.Context.Connection.GetServiceContent().fileManager, LookupStrings.Get(-865959156) + spec.VmName + LookupStrings.Get(-865958014) + spec.DestinationPath, spec.Folder, false, false);
 		}
 		catch (Exception ex)
 		{
@@ -77,14 +77,14 @@ public sealed class VmImporter
 			Exception ex2 = ex;
 			throw new DeploymentException(10, ex2.Message);
 		}
-		AppLogger.agn(LookupStrings.yb(-865957995));
+		AppLogger.Log(LookupStrings.Get(-865957995));
 		if (package.agg())
 		{
-			string[] array2 = Directory.GetFiles(sourceDirectory, LookupStrings.yb(-865957969));
+			string[] array2 = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865957969));
 			for (int i = 0; i < array2.Length; i++)
 			{
 				string text2 = array2[i];
-				if (text2.EndsWith(LookupStrings.yb(-865957981)) | text2.EndsWith(LookupStrings.yb(-865957968)) | text2.EndsWith(LookupStrings.yb(-865957952)) & !(text2.Contains(LookupStrings.yb(-865957936)) | text2.Contains(LookupStrings.yb(-865957913))))
+				if (text2.EndsWith(LookupStrings.Get(-865957981)) | text2.EndsWith(LookupStrings.Get(-865957968)) | text2.EndsWith(LookupStrings.Get(-865957952)) & !(text2.Contains(LookupStrings.Get(-865957936)) | text2.Contains(LookupStrings.Get(-865957913))))
 				{
 					FileOps.yc(text2);
 				}
@@ -95,32 +95,32 @@ public sealed class VmImporter
 		{
 			string text3 = files[j];
 			string extension = Path.GetExtension(text3);
-			if (Operators.CompareString(extension, LookupStrings.yb(-865957893), false) == 0 || Operators.CompareString(extension, LookupStrings.yb(-865953780), false) == 0)
+			if (Operators.CompareString(extension, LookupStrings.Get(-865957893), false) == 0 || Operators.CompareString(extension, LookupStrings.Get(-865953780), false) == 0)
 			{
 				FileProcessor processor = new FileProcessor(text3);
-				processor.afv(LookupStrings.yb(-865958711));
+				processor.afv(LookupStrings.Get(-865958711));
 			}
-			else if (Operators.CompareString(extension, LookupStrings.yb(-865953792), false) == 0 && !(text3.Contains(LookupStrings.yb(-865957936)) | text3.Contains(LookupStrings.yb(-865957913))))
+			else if (Operators.CompareString(extension, LookupStrings.Get(-865953792), false) == 0 && !(text3.Contains(LookupStrings.Get(-865957936)) | text3.Contains(LookupStrings.Get(-865957913))))
 			{
 				FileProcessor processor2 = new FileProcessor(text3);
-				processor2.afv(LookupStrings.yb(-865953772));
+				processor2.afv(LookupStrings.Get(-865953772));
 			}
 		}
 		if (package.agg())
 		{
 			checked
 			{
-				string[] array3 = Directory.GetFiles(sourceDirectory, LookupStrings.yb(-865953729));
+				string[] array3 = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865953729));
 				for (int j = 0; j < array3.Length; j++)
 				{
 					string text4 = array3[j];
-					FileOps.yc(text4.Replace(LookupStrings.yb(-865959666), LookupStrings.yb(-865959574)), text4.Replace(LookupStrings.yb(-865959666), string.Empty));
+					FileOps.yc(text4.Replace(LookupStrings.Get(-865959666), LookupStrings.Get(-865959574)), text4.Replace(LookupStrings.Get(-865959666), string.Empty));
 				}
 				string[] array4 = Directory.GetFiles(sourceDirectory);
 				for (int j = 0; j < array4.Length; j++)
 				{
 					string text5 = array4[j];
-					if (text5.EndsWith(LookupStrings.yb(-865957893)) | text5.EndsWith(LookupStrings.yb(-865953780)) | text5.EndsWith(LookupStrings.yb(-865953792)))
+					if (text5.EndsWith(LookupStrings.Get(-865957893)) | text5.EndsWith(LookupStrings.Get(-865953780)) | text5.EndsWith(LookupStrings.Get(-865953792)))
 					{
 						File.Delete(text5);
 					}
@@ -129,7 +129,7 @@ public sealed class VmImporter
 		}
 		try
 		{
-			CommandRunner.afz(Deployer.Context.Connection.afi.Replace(LookupStrings.yb(-865959491), LookupStrings.yb(-865959497)) + LookupStrings.yb(-865959707) + ArgEncoder.ait(spec.DestinationPath) + LookupStrings.yb(-865959478) + ArgEncoder.ait(text) + LookupStrings.yb(-865959461) + ArgEncoder.ait(spec.VmName));
+			CommandRunner.afz(Deployer.Context.Connection.Url.Replace(LookupStrings.Get(-865959491), LookupStrings.Get(-865959497)) + LookupStrings.Get(-865959707) + ArgEncoder.Encode(spec.DestinationPath) + LookupStrings.Get(-865959478) + ArgEncoder.Encode(text) + LookupStrings.Get(-865959461) + ArgEncoder.Encode(spec.VmName));
 		}
 		catch (Exception ex)
 		{
@@ -138,19 +138,19 @@ public sealed class VmImporter
 			throw new DeploymentException(11, ex2.Message);
 		}
 		Deployer.Context.Connection.ane();
-		AppLogger.agn(LookupStrings.yb(-865953742) + package.anh() + LookupStrings.yb(-865955944) + vmName);
+		AppLogger.Log(LookupStrings.Get(-865953742) + package.anh() + LookupStrings.Get(-865955944) + vmName);
 		ResultReporter.afx(package.ang(sourceDirectory), spec.VmName, spec.DestinationPath, text, package.agg());
-		AppLogger.agn(LookupStrings.yb(-865953721));
+		AppLogger.Log(LookupStrings.Get(-865953721));
 		Deployer.Context.Connection.anc();
-		ManagedObjectReference value = (ManagedObjectReference)Deployer.Context.PropertyService.akz(spec.ResourcePool, LookupStrings.yb(-865959103));
-		ManagedObjectReference value2 = (ManagedObjectReference)Deployer.Context.PropertyService.akz(value, LookupStrings.yb(-865953703));
-		ManagedObjectReference obj = (ManagedObjectReference)Deployer.Context.PropertyService.akz(spec.Folder, LookupStrings.yb(-865953686));
-		AppLogger.agn(LookupStrings.yb(-865953669) + vmName);
+		ManagedObjectReference value = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.ResourcePool, LookupStrings.Get(-865959103));
+		ManagedObjectReference value2 = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(value, LookupStrings.Get(-865953703));
+		ManagedObjectReference obj = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.Folder, LookupStrings.Get(-865953686));
+		AppLogger.Log(LookupStrings.Get(-865953669) + vmName);
 		ManagedObjectReference key = null;
-		key = Deployer.Context.Connection.anb().RegisterVM_Task(obj, LookupStrings.yb(-865959156) + spec.VmName + LookupStrings.yb(-865958014) + spec.DestinationPath + LookupStrings.yb(-865959707) + package.agj(), vmName, false, value2, spec.ResourcePool);
+		key = Deployer.Context.Connection.GetService().RegisterVM_Task(obj, LookupStrings.Get(-865959156) + spec.VmName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.agj(), vmName, false, value2, spec.ResourcePool);
 		try
 		{
-			Deployer.Context.PropertyService.xh(key);
+			Deployer.Context.PropertyService.WaitForTaskCompletion(key);
 		}
 		catch (Exception ex)
 		{
@@ -158,8 +158,8 @@ public sealed class VmImporter
 			Exception ex2 = ex;
 			throw new DeploymentException(15, ex2.Message);
 		}
-		AppLogger.agn(LookupStrings.yb(-865953652) + vmName);
+		AppLogger.Log(LookupStrings.Get(-865953652) + vmName);
 		endTime = DateTime.Now;
-		status = LookupStrings.yb(-865959789);
+		status = LookupStrings.Get(-865959789);
 	}
 }

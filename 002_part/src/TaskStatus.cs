@@ -1,0 +1,63 @@
+using Vim25Api;
+
+/// <summary>
+/// The connection to the host: Url, UserName and Password are set before anc() logs in.
+/// </summary>
+public sealed class TaskStatus
+{
+	public enum da
+	{
+		Disconnected,
+		Connected
+	}
+
+	public string Url = string.Empty;
+
+	public string UserName = string.Empty;
+
+	public string Password = string.Empty;
+
+	private VimService service;
+
+	private ServiceContent content;
+
+	private da state = da.Disconnected;
+
+	public void anc()
+	{
+		service = new VimService();
+		service.Url = Url;
+		ManagedObjectReference serviceInstance = new ManagedObjectReference();
+		serviceInstance.type = "ServiceInstance";
+		serviceInstance.Value = "ServiceInstance";
+		content = service.RetrieveServiceContent(serviceInstance);
+		service.Login(content.sessionManager, UserName, Password, null);
+		state = da.Connected;
+	}
+
+	public void ane()
+	{
+		state = da.Disconnected;
+		service.Logout(content.sessionManager);
+	}
+
+	public da afm()
+	{
+		return state;
+	}
+
+	public VimService GetService()
+	{
+		return service;
+	}
+
+	public ServiceContent GetServiceContent()
+	{
+		return content;
+	}
+
+	public ManagedObjectReference GetRootFolder()
+	{
+		return content.rootFolder;
+	}
+}
