@@ -16,7 +16,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Uranium.Net.Components;
 
 namespace FileBrowser
 {
@@ -1061,7 +1060,7 @@ namespace FileBrowser
 			{
 				try
 				{
-					entry = storage.oto(EntryList.SelectedValue.ToString() + '/' + entry.fileName + '/');
+					entry = storage.GetEntry(EntryList.SelectedValue.ToString() + '/' + entry.fileName + '/');
 				}
 				catch (Exception)
 				{
@@ -1111,7 +1110,7 @@ namespace FileBrowser
 				}
 				context.item = new cvc();
 				context.item.wgu(entry);
-				context.item.wgu(storage.oto());
+				context.item.wgu(storage.Name);
 				context.item.wgu(storage);
 				context.item.fileName = entry.fileName;
 				context.item.l1lilliIililI = text;
@@ -1229,7 +1228,7 @@ namespace FileBrowser
 					return;
 				}
 				context.item.wgu(entry);
-				context.item.wgu(storage.oto());
+				context.item.wgu(storage.Name);
 				context.item.wgu(storage);
 				context.item.fileName = entry.fileName;
 				context.item.l1lilliIililI = text;
@@ -1559,11 +1558,11 @@ namespace FileBrowser
 					}
 					try
 					{
-						if (storage.oto(context.item.l1lilliIililI))
+						if (storage.Exists(context.item.l1lilliIililI))
 						{
 							if (!rememberChoice)
 							{
-								entry = storage.oto(context.item.l1lilliIililI);
+								entry = storage.GetEntry(context.item.l1lilliIililI);
 								l1I1il1I1lI1i overwriteDialog = new l1I1il1I1lI1i(context.item.aehu(), entry, IsElevated);
 								overwriteDialog.WindowStartupLocation = WindowStartupLocation.Manual;
 								overwriteDialog.Top = WindowTop + 100;
@@ -2156,14 +2155,14 @@ namespace FileBrowser
 				}
 				// A new loop thread is started only if nothing is already alive for that
 				// direction. This keeps a second consumer off the same queue.
-				if (downloadQueue.Count > 0 && hasDownloads && (downloadThread == null || !downloadThread.IsAlive))
+				if ((downloadQueue.Count > 0 || hasDownloads) && (downloadThread == null || !downloadThread.IsAlive))
 				{
 					downloadThread = new Thread(ResumeDownloads);
 					downloadThread.SetApartmentState(ApartmentState.STA);
 					downloadThread.IsBackground = true;
 					downloadThread.Start();
 				}
-				if (uploadQueue.Count > 0 && hasUploads && (uploadThread == null || !uploadThread.IsAlive))
+				if ((uploadQueue.Count > 0 || hasUploads) && (uploadThread == null || !uploadThread.IsAlive))
 				{
 					uploadThread = new Thread(ResumeUploads);
 					uploadThread.SetApartmentState(ApartmentState.STA);
@@ -2339,7 +2338,7 @@ namespace FileBrowser
 
 			public MainWindow owner;
 
-			internal sealed class DownloadErrorState
+			internal sealed partial class DownloadErrorState
 			{
 				public DownloadContext owner;
 
@@ -2390,7 +2389,7 @@ namespace FileBrowser
 
 			public MainWindow owner;
 
-			internal sealed class DropUploadErrorState
+			internal sealed partial class DropUploadErrorState
 			{
 				public DropUploadContext owner;
 

@@ -1,0 +1,236 @@
+using System;
+using System.IO;
+using System.Windows;
+
+namespace FileBrowser
+{
+	public sealed partial class MainWindow
+	{
+		/// <summary>
+		/// The body of a transfer's worker thread: records the thread and the item while it runs,
+		/// copies through the item, then gives the limiter slot back and moves the item to the
+		/// history list.
+		/// </summary>
+		private void RunTransfer(cvc item, bqt limiter, cvc.cvg state, Func<Stream> openInput, Func<Stream> openOutput)
+		{
+			lock (processIds)
+			{
+				processIds.Add(AppDomain.GetCurrentThreadId());
+			}
+			lock (activeItems)
+			{
+				activeItems.Add(item);
+			}
+			item.wgu(state);
+			try
+			{
+				bool finished;
+				using (Stream input = openInput())
+				using (Stream output = openOutput())
+				{
+					finished = item.Copy(input, output);
+				}
+				item.wgu(finished ? cvc.cvg.Completed : cvc.cvg.Failed);
+				item.I1iIil1Il1II = cmf.urw(finished ? "Completed" : "Stopped");
+			}
+			catch (Exception ex)
+			{
+				item.wgu(cvc.cvg.Failed);
+				item.I1iIil1Il1II = cmf.urw(diq.xum(1774004988)) + diq.xum(1774004667) + ex.Message;
+			}
+			finally
+			{
+				lock (activeItems)
+				{
+					activeItems.Remove(item);
+				}
+				lock (completedItems)
+				{
+					completedItems.Add(item);
+				}
+				limiter.qwl();
+				QueueListView.Dispatcher.BeginInvoke(new Action(() =>
+				{
+					QueueListView.Items.Remove(item);
+					HistoryList.Items.Add(item);
+				}));
+			}
+		}
+
+		/// <summary>
+		/// Moves a transfer that is not made to the skipped list.
+		/// </summary>
+		private void SkipItem(cvc item)
+		{
+			item.wgu(cvc.cvg.Skipped);
+			item.I1iIil1Il1II = cmf.urw("Skipped");
+			QueueListView.Items.Remove(item);
+			TrashList.Items.Add(item);
+		}
+
+		private void ShowStatus(Exception error)
+		{
+			StatusLabel.Content = error.Message;
+		}
+
+		private sealed partial class DownloadContext
+		{
+			/// <summary>
+			/// Queues the selected entries until the queueing pass is cancelled; an entry's error is
+			/// shown and the rest go on.
+			/// </summary>
+			public void zzv()
+			{
+				foreach (cuz entry in selectedItems)
+				{
+					if (!owner.isQueueing)
+					{
+						break;
+					}
+					try
+					{
+						owner.QueueDownload(entry, destinationPath);
+					}
+					catch (Exception ex)
+					{
+						DownloadErrorState state = new DownloadErrorState();
+						state.owner = this;
+						state.error = ex;
+						owner.StatusLabel.Dispatcher.Invoke(new Action(state.ShowError));
+					}
+				}
+				owner.DownloadButton.Dispatcher.Invoke(new Action(() => owner.OnFooterCancelClick(null, null)));
+			}
+
+			internal sealed partial class DownloadErrorState
+			{
+				public void ShowError()
+				{
+					owner.owner.ShowStatus(error);
+				}
+			}
+		}
+
+		private sealed partial class DropUploadContext
+		{
+			/// <summary>
+			/// Queues the files picked in the open dialog, as CopyFilesWork queues dropped ones.
+			/// </summary>
+			public void aabe()
+			{
+				foreach (string path in fileNames)
+				{
+					if (!owner.isQueueing)
+					{
+						break;
+					}
+					try
+					{
+						owner.QueueUpload(path, targetPath);
+					}
+					catch (Exception ex)
+					{
+						DropUploadErrorState state = new DropUploadErrorState();
+						state.owner = this;
+						state.error = ex;
+						owner.StatusLabel.Dispatcher.Invoke(new Action(state.ShowError));
+					}
+				}
+				owner.DownloadButton.Dispatcher.Invoke(new Action(() => owner.OnFooterCancelClick(null, null)));
+			}
+
+			internal sealed partial class DropUploadErrorState
+			{
+				public void ShowError()
+				{
+					owner.owner.ShowStatus(error);
+				}
+			}
+		}
+
+		private sealed partial class DropWorkerContext
+		{
+			internal sealed partial class DropWorkerErrorState
+			{
+				public void aabv()
+				{
+					owner.owner.ShowStatus(error);
+				}
+			}
+		}
+
+		private sealed partial class CacheContext
+		{
+			public void zzz()
+			{
+				owner.QueueListView.Items.Add(item);
+			}
+		}
+
+		private sealed partial class UploadContext
+		{
+			public void aaac()
+			{
+				owner.QueueListView.Items.Add(item);
+			}
+		}
+
+		private sealed partial class QueueItemContext
+		{
+			/// <summary>The local file that is in the way can't be read.</summary>
+			public void aaah()
+			{
+				owner.SkipItem(item);
+			}
+
+			/// <summary>The user chose not to overwrite.</summary>
+			public void aaai()
+			{
+				owner.SkipItem(item);
+			}
+
+			/// <summary>The remembered answer is not to overwrite.</summary>
+			public void aaaj()
+			{
+				owner.SkipItem(item);
+			}
+
+			/// <summary>The entry is no file.</summary>
+			public void aaak()
+			{
+				owner.SkipItem(item);
+			}
+
+			/// <summary>The download worker.</summary>
+			public void aaal()
+			{
+				owner.RunTransfer(item, owner.LeftLimiter, cvc.cvg.Downloading, () => item.Storage.OpenRead(item.l1lilliIililI), () =>
+				{
+					Directory.CreateDirectory(Path.GetDirectoryName(item.ii1i1i1IIlll));
+					return File.Create(item.ii1i1i1IIlll);
+				});
+			}
+		}
+
+		private sealed partial class ActiveItemContext
+		{
+			/// <summary>The user chose not to overwrite.</summary>
+			public void aaat()
+			{
+				owner.SkipItem(item);
+			}
+
+			/// <summary>The remembered answer is not to overwrite.</summary>
+			public void aaau()
+			{
+				owner.SkipItem(item);
+			}
+
+			/// <summary>The upload worker.</summary>
+			public void aaav()
+			{
+				owner.RunTransfer(item, owner.RightLimiter, cvc.cvg.Uploading, () => File.OpenRead(item.ii1i1i1IIlll), () => item.Storage.OpenWrite(item.l1lilliIililI));
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace FileBrowser
+{
+	/// <summary>
+	/// The list of the current folder's entries.
+	/// </summary>
+	public sealed class l11ii11Il1iI1 : ListView
+	{
+	}
+}
