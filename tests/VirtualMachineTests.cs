@@ -43,11 +43,14 @@ public class VirtualMachineTests
 	[Fact]
 	public void AFailedSnapshotTaskThrowsFault16WithTheHostsMessage()
 	{
-		Machine(false, string.Empty);
+		VirtualMachine vm = Machine(false, string.Empty);
 		VirtualMachineSnapshotTree gone = new VirtualMachineSnapshotTree { name = "x", snapshot = new ManagedObjectReference { type = "VirtualMachineSnapshot", Value = "snapshot-0" } };
 		ApiFaultException error = Assert.Throws<ApiFaultException>(() => new SnapshotInfo(gone).Remove());
 		Assert.Equal(16, error.aeo);
 		Assert.Contains("deleted", error.Message);
+		vm.AddSnapshot("after", string.Empty, false, false);
+		VirtualMachineSnapshotInfo info = (VirtualMachineSnapshotInfo)Deployer.Context.PropertyService.GetPropertyValue(vm.GetReference(), "-865953443");
+		Assert.Equal("after", info.rootSnapshotList[0].name);
 	}
 
 	[Fact]

@@ -148,7 +148,7 @@ public sealed class VimPropertyService
         filterSpec.propSet = new PropertySpec[] { propertySpec };
 
         // The filter must exist before WaitForUpdates so that the updates cover this task; it is
-        // destroyed only after success.
+        // destroyed when the task ends, in success or in error.
         ManagedObjectReference filter = this.connection.GetService().CreateFilter(propertyCollector, filterSpec, true);
         string version = string.Empty;
         TaskInfoState state = TaskInfoState.queued;
@@ -182,6 +182,7 @@ public sealed class VimPropertyService
             // the fault is kept until the state is checked.
             if (state == TaskInfoState.error)
             {
+                this.connection.GetService().DestroyPropertyFilter(filter);
                 throw new Exception(fault.localizedMessage);
             }
             System.Threading.Thread.Sleep(200);
