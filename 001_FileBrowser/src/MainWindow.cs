@@ -2069,11 +2069,11 @@ namespace FileBrowser
 				{
 					if (selectedItem.aeia() == cvc.cvh.Download)
 					{
-						QueueDownload(selectedItem.aehu(), selectedItem.ii1i1i1IIlll);
+						QueueDownload(selectedItem.aehu(), Path.GetDirectoryName(selectedItem.ii1i1i1IIlll));
 					}
 					else
 					{
-						QueueUpload(selectedItem.ii1i1i1IIlll, selectedItem.l1lilliIililI);
+						QueueUpload(selectedItem.ii1i1i1IIlll, selectedItem.l1lilliIililI.Substring(0, selectedItem.l1lilliIililI.LastIndexOf('/') + 1));
 					}
 				}
 				// The selection is copied before removal, because removing items changes
