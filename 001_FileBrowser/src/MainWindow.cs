@@ -2069,7 +2069,9 @@ namespace FileBrowser
 				{
 					if (selectedItem.aeia() == cvc.cvh.Download)
 					{
-						QueueDownload(selectedItem.aehu(), Path.GetDirectoryName(selectedItem.ii1i1i1IIlll));
+						// The local path is the destination with the file name added; a file of a
+						// folder's download keeps its subfolders in that name.
+						QueueDownload(selectedItem.aehu(), selectedItem.ii1i1i1IIlll.Substring(0, selectedItem.ii1i1i1IIlll.Length - selectedItem.fileName.Length));
 					}
 					else
 					{
