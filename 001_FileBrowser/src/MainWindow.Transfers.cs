@@ -114,37 +114,15 @@ namespace FileBrowser
 		private sealed partial class DropUploadContext
 		{
 			/// <summary>
-			/// Queues the files picked in the open dialog, as CopyFilesWork queues dropped ones.
+			/// Queues the files picked in the open dialog as CopyFilesWork queues dropped ones.
 			/// </summary>
 			public void aabe()
 			{
-				foreach (string path in fileNames)
-				{
-					if (!owner.isQueueing)
-					{
-						break;
-					}
-					try
-					{
-						owner.QueueUpload(path, targetPath);
-					}
-					catch (Exception ex)
-					{
-						DropUploadErrorState state = new DropUploadErrorState();
-						state.owner = this;
-						state.error = ex;
-						owner.StatusLabel.Dispatcher.Invoke(new Action(state.ShowError));
-					}
-				}
-				owner.DownloadButton.Dispatcher.Invoke(new Action(() => owner.OnFooterCancelClick(null, null)));
-			}
-
-			internal sealed partial class DropUploadErrorState
-			{
-				public void ShowError()
-				{
-					owner.owner.ShowStatus(error);
-				}
+				DropWorkerContext worker = new DropWorkerContext();
+				worker.owner = owner;
+				worker.targetPath = targetPath;
+				worker.localPaths = fileNames;
+				worker.CopyFilesWork();
 			}
 		}
 

@@ -2391,7 +2391,7 @@ namespace FileBrowser
 
 			public MainWindow owner;
 
-			internal sealed partial class DropUploadErrorState
+			internal sealed class DropUploadErrorState
 			{
 				public DropUploadContext owner;
 
