@@ -15,6 +15,9 @@ public class VirtualMachineTests
 	public void PowerStatesMapToTheirCodesAndPowerOnStartsOnlyAStoppedMachine()
 	{
 		VirtualMachine vm = Machine(true, string.Empty);
+		// Finding the machine leaves no container view open on the host.
+		ManagedObjectReference viewManager = Deployer.Context.Connection.GetServiceContent().viewManager;
+		Assert.Empty((ManagedObjectReference[])Deployer.Context.PropertyService.GetPropertyValue(viewManager, "viewList"));
 		Assert.Equal(2, vm.GetPowerState());
 		vm.PowerOn();
 		Assert.Equal(2, vm.GetPowerState());

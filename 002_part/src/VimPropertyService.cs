@@ -47,7 +47,10 @@ public sealed class VimPropertyService
         filterSpec.objectSet = new ObjectSpec[] { objectSpec };
         filterSpec.propSet = new PropertySpec[] { propertySpec };
 
-        return this.connection.GetService().RetrieveProperties(propertyCollector, new PropertyFilterSpec[] { filterSpec });
+        ObjectContent[] contents = this.connection.GetService().RetrieveProperties(propertyCollector, new PropertyFilterSpec[] { filterSpec });
+        // The view is only needed for this one retrieval, so it is destroyed on the host again.
+        service.DestroyView(view);
+        return contents;
     }
 
     private ObjectContent[] RetrieveProperties(ManagedObjectReference reference, string[] properties)
@@ -148,7 +151,7 @@ public sealed class VimPropertyService
         filterSpec.propSet = new PropertySpec[] { propertySpec };
 
         // The filter must exist before WaitForUpdates so that the updates cover this task; it is
-        // destroyed when the task ends, in success or in error.
+        // destroyed when the task ends, in success or in error, or when waiting for updates fails.
         ManagedObjectReference filter = this.connection.GetService().CreateFilter(propertyCollector, filterSpec, true);
         string version = string.Empty;
         TaskInfoState state = TaskInfoState.queued;
@@ -157,7 +160,16 @@ public sealed class VimPropertyService
         {
             // An empty version returns the full current state first; each later call passes the
             // last version and gets only changes since then.
-            UpdateSet updates = this.connection.GetService().WaitForUpdates(propertyCollector, version);
+            UpdateSet updates;
+            try
+            {
+                updates = this.connection.GetService().WaitForUpdates(propertyCollector, version);
+            }
+            catch
+            {
+                this.connection.GetService().DestroyPropertyFilter(filter);
+                throw;
+            }
             version = updates.version;
             // Only one filter on one object is registered, so the first filterSet and objectSet
             // hold every change.
@@ -179,8 +191,8 @@ public sealed class VimPropertyService
                 }
             }
             // State and fault arrive as separate changes, possibly in different update sets, so
-            // the fault is kept until the state is checked.
-            if (state == TaskInfoState.error)
+            // the fault is kept, and an error state is thrown once its fault has arrived.
+            if (state == TaskInfoState.error && fault != null)
             {
                 this.connection.GetService().DestroyPropertyFilter(filter);
                 throw new Exception(fault.localizedMessage);

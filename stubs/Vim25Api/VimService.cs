@@ -3,7 +3,8 @@
 // names: the user and password, the about texts, the property names whose values it sets itself, and
 // nested <object> elements (their nesting is the parent chain; a datastore's path attribute is the
 // local folder behind it). Tasks finish at once; power, snapshots, MakeDirectory and RegisterVM_Task
-// change the inventory in memory. The Url is not parsed.
+// change the inventory in memory; the view manager's viewList names the container views still open.
+// The Url is not parsed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,6 +52,7 @@ namespace Vim25Api
 				fileManager = Mor("FileManager", "FileManager"),
 				sessionManager = Mor("SessionManager", "SessionManager")
 			};
+			objects[content.viewManager.Value] = new Node { mor = content.viewManager };
 			foreach (XElement prop in root.Descendants("prop").Where(p => p.Attribute("ref") != null))
 			{
 				objects[(string)prop.Parent.Attribute("id")].props[(string)prop.Attribute("name")] = objects[(string)prop.Attribute("ref")].mor;
@@ -155,7 +157,19 @@ namespace Vim25Api
 			List<Node> members = objects.Values.Where(n => type.Contains(n.mor.type) && (n.parent == top || recursive && IsBelow(n, top))).ToList();
 			ManagedObjectReference view = Mor("ContainerView", "session[" + (++counter) + "]");
 			views[view.Value] = members;
+			ListViews();
 			return view;
+		}
+
+		public void DestroyView(ManagedObjectReference view)
+		{
+			views.Remove(view.Value);
+			ListViews();
+		}
+
+		private void ListViews()
+		{
+			objects[content.viewManager.Value].props["viewList"] = views.Keys.Select(v => Mor("ContainerView", v)).ToArray();
 		}
 
 		private static bool IsBelow(Node node, Node top)
