@@ -77,7 +77,7 @@ namespace FileBrowser
 
 		public List<cvc> completedItems = new List<cvc>();
 
-		private AutoResetEvent resumeEvent = new AutoResetEvent(initialState: false);
+		private ManualResetEvent resumeEvent = new ManualResetEvent(initialState: false);
 
 		private static MainWindow instance = null;
 
@@ -513,7 +513,11 @@ namespace FileBrowser
 			if (inBackground)
 			{
 				rootWorker.WorkerSupportsCancellation = true;
+				// The worker is static and kept between loads, so the handlers of an earlier load
+				// are taken off before they are added again.
+				rootWorker.DoWork -= LoadRootsWork;
 				rootWorker.DoWork += LoadRootsWork;
+				rootWorker.RunWorkerCompleted -= OnRootsLoaded;
 				rootWorker.RunWorkerCompleted += OnRootsLoaded;
 				rootWorker.RunWorkerAsync();
 				return;
@@ -945,7 +949,15 @@ namespace FileBrowser
 				{
 					text = item.fileName;
 				}
-				if (!storage.oto(text, isFolder))
+				// A delete that throws counts as failed, and the remaining items are still deleted.
+				try
+				{
+					if (!storage.oto(text, isFolder))
+					{
+						FailureCount++;
+					}
+				}
+				catch (Exception)
 				{
 					FailureCount++;
 				}
@@ -1355,8 +1367,8 @@ namespace FileBrowser
 					LeftLimiter.adnf();
 					if (isPaused)
 					{
-						// An AutoResetEvent releases one waiting thread per Set. Each transfer
-						// loop therefore needs its own Set to continue after a pause.
+						// The event stays set from a resume until the next pause, so one Set
+						// releases both transfer loops.
 						resumeEvent.WaitOne();
 					}
 					if (isStopped)
@@ -2137,7 +2149,7 @@ namespace FileBrowser
 						}
 					}
 				}
-				// Wakes a transfer loop that is blocked in resumeEvent.WaitOne.
+				// Wakes every transfer loop that is blocked in resumeEvent.WaitOne.
 				resumeEvent.Set();
 				bool hasDownloads = false;
 				bool hasUploads = false;
@@ -2185,6 +2197,7 @@ namespace FileBrowser
 						}
 					}
 				}
+				resumeEvent.Reset();
 				SetPausedIcon();
 			}
 			// The flip happens after both branches, so isPaused describes the state the button has
