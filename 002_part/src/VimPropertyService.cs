@@ -151,56 +151,52 @@ public sealed class VimPropertyService
         filterSpec.propSet = new PropertySpec[] { propertySpec };
 
         // The filter must exist before WaitForUpdates so that the updates cover this task; it is
-        // destroyed when the task ends, in success or in error, or when waiting for updates fails.
+        // destroyed however the wait ends: success, an error state or a failed call.
         ManagedObjectReference filter = this.connection.GetService().CreateFilter(propertyCollector, filterSpec, true);
         string version = string.Empty;
         TaskInfoState state = TaskInfoState.queued;
         LocalizedMethodFault fault = null;
-        do
+        try
         {
-            // An empty version returns the full current state first; each later call passes the
-            // last version and gets only changes since then.
-            UpdateSet updates;
-            try
+            do
             {
-                updates = this.connection.GetService().WaitForUpdates(propertyCollector, version);
-            }
-            catch
-            {
-                this.connection.GetService().DestroyPropertyFilter(filter);
-                throw;
-            }
-            version = updates.version;
-            // Only one filter on one object is registered, so the first filterSet and objectSet
-            // hold every change.
-            foreach (PropertyChange change in updates.filterSet[0].objectSet[0].changeSet)
-            {
-                string changeName = change.name;
-                if (Operators.CompareString(changeName, LookupStrings.Get(-865953542), false) == 0)
+                // An empty version returns the full current state first; each later call passes the
+                // last version and gets only changes since then.
+                UpdateSet updates = this.connection.GetService().WaitForUpdates(propertyCollector, version);
+                version = updates.version;
+                // Only one filter on one object is registered, so the first filterSet and objectSet
+                // hold every change.
+                foreach (PropertyChange change in updates.filterSet[0].objectSet[0].changeSet)
                 {
-                    state = (TaskInfoState)Conversions.ToInteger(change.val);
+                    string changeName = change.name;
+                    if (Operators.CompareString(changeName, LookupStrings.Get(-865953542), false) == 0)
+                    {
+                        state = (TaskInfoState)Conversions.ToInteger(change.val);
+                    }
+                    else if (Operators.CompareString(changeName, LookupStrings.Get(-865953531), false) == 0)
+                    {
+                        int progress = Conversions.ToInteger(change.val);
+                        Console.WriteLine(LookupStrings.Get(-865953504) + progress.ToString());
+                    }
+                    else if (Operators.CompareString(changeName, LookupStrings.Get(-865953519), false) == 0)
+                    {
+                        fault = (LocalizedMethodFault)change.val;
+                    }
                 }
-                else if (Operators.CompareString(changeName, LookupStrings.Get(-865953531), false) == 0)
+                // State and fault arrive as separate changes, possibly in different update sets, so
+                // the fault is kept, and an error state is thrown once its fault has arrived.
+                if (state == TaskInfoState.error && fault != null)
                 {
-                    int progress = Conversions.ToInteger(change.val);
-                    Console.WriteLine(LookupStrings.Get(-865953504) + progress.ToString());
+                    throw new Exception(fault.localizedMessage);
                 }
-                else if (Operators.CompareString(changeName, LookupStrings.Get(-865953519), false) == 0)
-                {
-                    fault = (LocalizedMethodFault)change.val;
-                }
+                System.Threading.Thread.Sleep(200);
             }
-            // State and fault arrive as separate changes, possibly in different update sets, so
-            // the fault is kept, and an error state is thrown once its fault has arrived.
-            if (state == TaskInfoState.error && fault != null)
-            {
-                this.connection.GetService().DestroyPropertyFilter(filter);
-                throw new Exception(fault.localizedMessage);
-            }
-            System.Threading.Thread.Sleep(200);
+            while (state != TaskInfoState.success);
+            Console.WriteLine(LookupStrings.Get(-865953488));
         }
-        while (state != TaskInfoState.success);
-        Console.WriteLine(LookupStrings.Get(-865953488));
-        this.connection.GetService().DestroyPropertyFilter(filter);
+        finally
+        {
+            this.connection.GetService().DestroyPropertyFilter(filter);
+        }
     }
 }
