@@ -58,7 +58,7 @@ internal static class Host
 		Deployer.Context = new ServiceContext();
 		Deployer.Context.Connection.UserName = "root";
 		Deployer.Context.Connection.Password = "secret";
-		Deployer.Context.Connection.anc();
+		Deployer.Context.Connection.Connect();
 	}
 
 	/// <summary>Runs the deployer with the connection arguments and returns what it printed.</summary>

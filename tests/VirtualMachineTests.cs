@@ -49,7 +49,7 @@ public class VirtualMachineTests
 		VirtualMachine vm = Machine(false, string.Empty);
 		VirtualMachineSnapshotTree gone = new VirtualMachineSnapshotTree { name = "x", snapshot = new ManagedObjectReference { type = "VirtualMachineSnapshot", Value = "snapshot-0" } };
 		ApiFaultException error = Assert.Throws<ApiFaultException>(() => new SnapshotInfo(gone).Remove());
-		Assert.Equal(16, error.aeo);
+		Assert.Equal(16, error.ErrorCode);
 		Assert.Contains("deleted", error.Message);
 		vm.AddSnapshot("after", string.Empty, false, false);
 		VirtualMachineSnapshotInfo info = (VirtualMachineSnapshotInfo)Deployer.Context.PropertyService.GetPropertyValue(vm.GetReference(), "-865953443");

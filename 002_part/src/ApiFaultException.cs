@@ -1,15 +1,15 @@
 using System;
 
 /// <summary>
-/// A failed call to the host; aeo is the error code that the report shows.
+/// A failed call to the host; ErrorCode is the error code that the report shows.
 /// </summary>
 public sealed class ApiFaultException : ApplicationException
 {
-	public int aeo;
+	public int ErrorCode;
 
 	public ApiFaultException(int code, string message)
 		: base(message)
 	{
-		aeo = code;
+		ErrorCode = code;
 	}
 }

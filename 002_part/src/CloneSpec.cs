@@ -13,19 +13,19 @@ public sealed class CloneSpec
 	private const string SnapshotName = "Backup";
 
 	/// <summary>Power the VM off before the copy.</summary>
-	public bool aet;
+	public bool PowerOffFirst;
 
 	/// <summary>Copy from a snapshot taken for the backup and removed after it.</summary>
-	public bool aes;
+	public bool UseSnapshot;
 
 	/// <summary>Power the VM on after the copy.</summary>
-	public bool aeu;
+	public bool PowerOnAfter;
 
 	/// <summary>The snapshot includes the memory.</summary>
-	public bool aev;
+	public bool SnapshotMemory;
 
 	/// <summary>The snapshot quiesces the guest.</summary>
-	public bool aew;
+	public bool Quiesce;
 
 	private string name;
 
@@ -45,7 +45,7 @@ public sealed class CloneSpec
 		this.count = count;
 	}
 
-	public void amy()
+	public void Backup()
 	{
 		ManagedObjectReference reference = Deployer.Context.PropertyService.FindObjectByProperty(null, "VirtualMachine", name);
 		if (reference == null)
@@ -57,15 +57,15 @@ public sealed class CloneSpec
 		// The configuration files come from the extended layout from API 4 on, as the disks do.
 		List<string> files = new List<string>(Conversion.Val(Deployer.Context.Connection.GetServiceContent().about.apiVersion[0]) >= 4 ? vm.GetVmFileNames() : vm.GetSnapshotFileNames());
 		files.AddRange(vm.GetDiskFiles(disks));
-		if (aet)
+		if (PowerOffFirst)
 		{
 			vm.PowerOffGracefully();
 		}
-		if (aes)
+		if (UseSnapshot)
 		{
 			// A snapshot left by a failed backup is removed before the new one is taken.
 			vm.SelectSnapshot(SnapshotName);
-			vm.AddSnapshot(SnapshotName, string.Empty, aev, aew);
+			vm.AddSnapshot(SnapshotName, string.Empty, SnapshotMemory, Quiesce);
 		}
 		folder = Path.Combine(location, name, DateTime.Now.ToString("yyyyMMdd-HHmmss"));
 		Directory.CreateDirectory(folder);
@@ -80,11 +80,11 @@ public sealed class CloneSpec
 				client.DownloadFile(FileOps.DatastoreUrl(path, datacenter, datastore), Path.Combine(folder, file.Substring(file.LastIndexOf(LookupStrings.Get(-865959707)) + 1)));
 			}
 		}
-		if (aes)
+		if (UseSnapshot)
 		{
 			vm.RemoveLastSnapshot();
 		}
-		if (aeu)
+		if (PowerOnAfter)
 		{
 			vm.PowerOn();
 		}
@@ -99,7 +99,7 @@ public sealed class CloneSpec
 	/// <summary>
 	/// The folder that holds the backup.
 	/// </summary>
-	public string afd()
+	public string GetFolder()
 	{
 		return folder;
 	}

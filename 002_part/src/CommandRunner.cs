@@ -6,7 +6,7 @@ public sealed class CommandRunner
 	/// Asks the host for a datastore URL with the connection's credentials; a refused login or a
 	/// missing folder throws.
 	/// </summary>
-	public static void afz(string url)
+	public static void Request(string url)
 	{
 		WebRequest request = WebRequest.Create(url);
 		request.Credentials = new NetworkCredential(Deployer.Context.Connection.UserName, Deployer.Context.Connection.Password);

@@ -6,7 +6,7 @@ public sealed class DeploySpec
 
 	public string Datastore;
 
-	public string VmName;
+	public string DatastoreName;
 
 	public ManagedObjectReference ResourcePool;
 
@@ -18,7 +18,7 @@ public sealed class DeploySpec
 	{
 		Folder = new ManagedObjectReference();
 		Datastore = string.Empty;
-		VmName = string.Empty;
+		DatastoreName = string.Empty;
 		ResourcePool = new ManagedObjectReference();
 		HostName = string.Empty;
 		DestinationPath = string.Empty;

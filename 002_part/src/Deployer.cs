@@ -23,23 +23,23 @@ public sealed class Deployer
 
 	private static string Location;
 
-	private static string FlagA;
+	private static string Quiesce;
 
-	private static string CpuCount;
+	private static string BackupCount;
 
-	private static string FlagB;
+	private static string PowerOff;
 
-	private static string FlagC;
+	private static string Snapshot;
 
-	private static string FlagD;
+	private static string SnapshotMemory;
 
-	private static string FlagE;
+	private static string PowerOn;
 
 	private static string NameValuePairs;
 
 	private static string HostAndPool;
 
-	private static string VmNames;
+	private static string DatastoreNames;
 
 	private static string DatastoreAndFolder;
 
@@ -57,15 +57,15 @@ public sealed class Deployer
 		Deployer.Operation = string.Empty;
 		Deployer.Target = string.Empty;
 		Deployer.Location = string.Empty;
-		Deployer.FlagA = LookupStrings.Get(-865958560);
-		Deployer.CpuCount = LookupStrings.Get(-865958536);
-		Deployer.FlagB = LookupStrings.Get(-865958560);
-		Deployer.FlagC = LookupStrings.Get(-865958536);
-		Deployer.FlagD = LookupStrings.Get(-865958560);
-		Deployer.FlagE = LookupStrings.Get(-865958560);
+		Deployer.Quiesce = LookupStrings.Get(-865958560);
+		Deployer.BackupCount = LookupStrings.Get(-865958536);
+		Deployer.PowerOff = LookupStrings.Get(-865958560);
+		Deployer.Snapshot = LookupStrings.Get(-865958536);
+		Deployer.SnapshotMemory = LookupStrings.Get(-865958560);
+		Deployer.PowerOn = LookupStrings.Get(-865958560);
 		Deployer.NameValuePairs = string.Empty;
 		Deployer.HostAndPool = string.Empty;
-		Deployer.VmNames = string.Empty;
+		Deployer.DatastoreNames = string.Empty;
 		Deployer.DatastoreAndFolder = string.Empty;
 		Deployer.Result = string.Empty;
 		Deployer.ErrorCode = LookupStrings.Get(-865958560);
@@ -99,23 +99,23 @@ public sealed class Deployer
 				}
 				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958480), false) == 0))
 				{
-					Deployer.CpuCount = args[checked(index + 1)];
+					Deployer.BackupCount = args[checked(index + 1)];
 				}
 				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958457), false) == 0))
 				{
-					Deployer.FlagB = args[checked(index + 1)];
+					Deployer.PowerOff = args[checked(index + 1)];
 				}
 				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958441), false) == 0))
 				{
-					Deployer.FlagC = args[checked(index + 1)];
+					Deployer.Snapshot = args[checked(index + 1)];
 				}
 				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958422), false) == 0))
 				{
-					Deployer.FlagD = args[checked(index + 1)];
+					Deployer.SnapshotMemory = args[checked(index + 1)];
 				}
 				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958407), false) == 0))
 				{
-					Deployer.FlagE = args[checked(index + 1)];
+					Deployer.PowerOn = args[checked(index + 1)];
 				}
 				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958385), false) == 0))
 				{
@@ -127,7 +127,7 @@ public sealed class Deployer
 				}
 				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958357), false) == 0))
 				{
-					Deployer.VmNames = args[checked(index + 1)];
+					Deployer.DatastoreNames = args[checked(index + 1)];
 				}
 				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958347), false) == 0))
 				{
@@ -147,7 +147,7 @@ public sealed class Deployer
 					{
 						continue;
 					}
-					Deployer.FlagA = args[checked(index + 1)];
+					Deployer.Quiesce = args[checked(index + 1)];
 				}
 			}
 			return;
@@ -178,7 +178,7 @@ public sealed class Deployer
 		try
 		{
 			AppLogger.Log(LookupStrings.Get(-865958197) + Deployer.Server);
-			Deployer.Context.Connection.anc();
+			Deployer.Context.Connection.Connect();
 			AppLogger.Log(LookupStrings.Get(-865958180) + Deployer.Server + LookupStrings.Get(-865955944) + Deployer.Context.Connection.GetServiceContent().about.fullName);
 		}
 		catch (Exception obj)
@@ -204,20 +204,20 @@ public sealed class Deployer
 						checksums.Add(Deployer.NameValuePairs.Split(new char[] { ';' })[num2 + 1]);
 					}
 				}
-				CloneSpec cloneSpec = new CloneSpec(value, Deployer.Location, checksums, Conversions.ToInteger(Deployer.CpuCount));
-				cloneSpec.aet = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagB, LookupStrings.Get(-865958536), false) == 0, true, false));
-				cloneSpec.aes = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagC, LookupStrings.Get(-865958536), false) == 0, true, false));
-				cloneSpec.aeu = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagE, LookupStrings.Get(-865958536), false) == 0, true, false));
-				cloneSpec.aev = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagD, LookupStrings.Get(-865958536), false) == 0, true, false));
-				cloneSpec.aew = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.FlagA, LookupStrings.Get(-865958536), false) == 0, true, false));
+				CloneSpec cloneSpec = new CloneSpec(value, Deployer.Location, checksums, Conversions.ToInteger(Deployer.BackupCount));
+				cloneSpec.PowerOffFirst = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.PowerOff, LookupStrings.Get(-865958536), false) == 0, true, false));
+				cloneSpec.UseSnapshot = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.Snapshot, LookupStrings.Get(-865958536), false) == 0, true, false));
+				cloneSpec.PowerOnAfter = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.PowerOn, LookupStrings.Get(-865958536), false) == 0, true, false));
+				cloneSpec.SnapshotMemory = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.SnapshotMemory, LookupStrings.Get(-865958536), false) == 0, true, false));
+				cloneSpec.Quiesce = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.Quiesce, LookupStrings.Get(-865958536), false) == 0, true, false));
 				try
 				{
-					cloneSpec.amy();
+					cloneSpec.Backup();
 					if (Operators.CompareString(Deployer.Result, string.Empty, false) != 0)
 					{
 						Deployer.Result += LookupStrings.Get(-865959610);
 					}
-					Deployer.Result = Deployer.Result + value + LookupStrings.Get(-865958146) + cloneSpec.afd();
+					Deployer.Result = Deployer.Result + value + LookupStrings.Get(-865958146) + cloneSpec.GetFolder();
 				}
 				catch (ValidationException obj)
 				{
@@ -229,7 +229,7 @@ public sealed class Deployer
 				{
 					ProjectData.SetProjectError(obj);
 					ApiFaultException ex = obj;
-					Deployer.ErrorCode = Conversions.ToString(ex.aeo);
+					Deployer.ErrorCode = Conversions.ToString(ex.ErrorCode);
 					Deployer.ErrorMessage = ex.Message;
 					ProjectData.ClearProjectError();
 				}
@@ -247,7 +247,7 @@ public sealed class Deployer
 		{
 			AppLogger.Log(LookupStrings.Get(-865958140));
 			DeploySpec deploySpec = new DeploySpec();
-			deploySpec.VmName = Deployer.VmNames.Split(new char[] { ';' })[0];
+			deploySpec.DatastoreName = Deployer.DatastoreNames.Split(new char[] { ';' })[0];
 			deploySpec.Datastore = Deployer.DatastoreAndFolder.Split(new char[] { ';' })[0];
 			deploySpec.Folder.type = LookupStrings.Get(-865959210);
 			deploySpec.Folder.Value = Deployer.DatastoreAndFolder.Split(new char[] { ';' })[1];
@@ -288,7 +288,7 @@ public sealed class Deployer
 			VmTasks vmTasks = new VmTasks();
 			try
 			{
-				vmTasks.agl();
+				vmTasks.ListVirtualMachines();
 			}
 			catch (Exception obj)
 			{
@@ -304,7 +304,7 @@ public sealed class Deployer
 			VmTasks vmTasks2 = new VmTasks();
 			try
 			{
-				vmTasks2.agm();
+				vmTasks2.ListHostsAndDatastores();
 			}
 			catch (Exception obj)
 			{
@@ -315,12 +315,12 @@ public sealed class Deployer
 				ProjectData.ClearProjectError();
 			}
 		}
-		if (Deployer.Context.Connection.afm() == TaskStatus.da.Connected)
+		if (Deployer.Context.Connection.GetState() == TaskStatus.ConnectionState.Connected)
 		{
 			AppLogger.Log(LookupStrings.Get(-865958085) + Deployer.Server);
 			try
 			{
-				Deployer.Context.Connection.ane();
+				Deployer.Context.Connection.Disconnect();
 			}
 			catch (Exception obj)
 			{

@@ -6,7 +6,7 @@ public sealed class FileOps
 	/// <summary>
 	/// Unpacks a gzip-compressed file in place.
 	/// </summary>
-	public static void yc(string file)
+	public static void Decompress(string file)
 	{
 		string unpacked = file + ".tmp";
 		using (GZipStream input = new GZipStream(File.OpenRead(file), CompressionMode.Decompress))
@@ -14,13 +14,13 @@ public sealed class FileOps
 		{
 			input.CopyTo(output);
 		}
-		FileOps.yc(unpacked, file);
+		FileOps.ReplaceFile(unpacked, file);
 	}
 
 	/// <summary>
 	/// Moves a file, replacing the one at the target.
 	/// </summary>
-	public static void yc(string from, string to)
+	public static void ReplaceFile(string from, string to)
 	{
 		File.Delete(to);
 		File.Move(from, to);

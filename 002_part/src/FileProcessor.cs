@@ -17,7 +17,7 @@ public sealed class FileProcessor
 	/// Every line whose name ends with the key gets its value cut to the bare file name, so that the
 	/// file points at the files beside it wherever it is put.
 	/// </summary>
-	public void afv(string key)
+	public void StripFolders(string key)
 	{
 		string[] lines = File.ReadAllLines(path);
 		for (int i = 0; i < lines.Length; i++)

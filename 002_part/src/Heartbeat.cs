@@ -7,14 +7,14 @@ public sealed class Heartbeat
 	/// Keeps the host session from timing out during a long import: a cheap read every minute while
 	/// the connection is open.
 	/// </summary>
-	public static void aen()
+	public static void KeepAlive()
 	{
 		while (true)
 		{
 			Thread.Sleep(60000);
 			try
 			{
-				if (Deployer.Context.Connection.afm() == TaskStatus.da.Connected)
+				if (Deployer.Context.Connection.GetState() == TaskStatus.ConnectionState.Connected)
 				{
 					Deployer.Context.PropertyService.GetPropertyValue(Deployer.Context.Connection.GetRootFolder(), LookupStrings.Get(-865959084));
 				}

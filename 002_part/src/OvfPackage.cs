@@ -9,7 +9,7 @@ public sealed class OvfPackage
 {
 	private XDocument descriptor;
 
-	public void agg(string path)
+	public void Load(string path)
 	{
 		descriptor = XDocument.Load(path);
 	}
@@ -27,7 +27,7 @@ public sealed class OvfPackage
 	/// <summary>
 	/// The virtual hardware version, such as vmx-07.
 	/// </summary>
-	public string agi()
+	public string GetHardwareVersion()
 	{
 		return Elements("VirtualSystemType")[0].Value;
 	}
@@ -35,7 +35,7 @@ public sealed class OvfPackage
 	/// <summary>
 	/// Whether the referenced files are compressed.
 	/// </summary>
-	public bool agg()
+	public bool IsCompressed()
 	{
 		return Elements("File").Any(f => f.Attributes().Any(a => a.Name.LocalName == "compression"));
 	}
@@ -43,7 +43,7 @@ public sealed class OvfPackage
 	/// <summary>
 	/// The name of the virtual system.
 	/// </summary>
-	public string anh()
+	public string GetName()
 	{
 		return Attribute(Elements("VirtualSystem")[0], "id");
 	}
@@ -51,7 +51,7 @@ public sealed class OvfPackage
 	/// <summary>
 	/// The referenced files, as paths in the given directory.
 	/// </summary>
-	public string[] ang(string directory)
+	public string[] GetFiles(string directory)
 	{
 		return Elements("File").Select(f => Path.Combine(directory, Attribute(f, "href"))).ToArray();
 	}
@@ -59,8 +59,8 @@ public sealed class OvfPackage
 	/// <summary>
 	/// The configuration file that is registered on the host.
 	/// </summary>
-	public string agj()
+	public string GetConfigurationFile()
 	{
-		return anh() + ".vmx";
+		return GetName() + ".vmx";
 	}
 }

@@ -7,7 +7,7 @@ public sealed class ResultReporter
 	/// Uploads the files into the datastore folder. Unpacked working copies (a compressed package)
 	/// are removed once they are uploaded.
 	/// </summary>
-	public static void afx(string[] files, string datastore, string path, string datacenter, bool unpacked)
+	public static void UploadFiles(string[] files, string datastore, string path, string datacenter, bool unpacked)
 	{
 		using (WebClient client = new WebClient())
 		{

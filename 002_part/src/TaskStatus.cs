@@ -1,11 +1,11 @@
 using Vim25Api;
 
 /// <summary>
-/// The connection to the host: Url, UserName and Password are set before anc() logs in.
+/// The connection to the host: Url, UserName and Password are set before Connect() logs in.
 /// </summary>
 public sealed class TaskStatus
 {
-	public enum da
+	public enum ConnectionState
 	{
 		Disconnected,
 		Connected
@@ -21,9 +21,9 @@ public sealed class TaskStatus
 
 	private ServiceContent content;
 
-	private da state = da.Disconnected;
+	private ConnectionState state = ConnectionState.Disconnected;
 
-	public void anc()
+	public void Connect()
 	{
 		service = new VimService();
 		service.Url = Url;
@@ -32,16 +32,16 @@ public sealed class TaskStatus
 		serviceInstance.Value = "ServiceInstance";
 		content = service.RetrieveServiceContent(serviceInstance);
 		service.Login(content.sessionManager, UserName, Password, null);
-		state = da.Connected;
+		state = ConnectionState.Connected;
 	}
 
-	public void ane()
+	public void Disconnect()
 	{
-		state = da.Disconnected;
+		state = ConnectionState.Disconnected;
 		service.Logout(content.sessionManager);
 	}
 
-	public da afm()
+	public ConnectionState GetState()
 	{
 		return state;
 	}

@@ -44,7 +44,7 @@ public sealed class VmImporter
 	{
 		startTime = DateTime.Now;
 		status = LookupStrings.Get(-865959877);
-		Thread thread = new Thread(Heartbeat.aen);
+		Thread thread = new Thread(Heartbeat.KeepAlive);
 		thread.IsBackground = true;
 		thread.Start();
 		string text = HostResolver.Resolve(spec.Folder);
@@ -64,12 +64,12 @@ public sealed class VmImporter
 			throw new DeploymentException(8, ex2.Message);
 		}
 		package = new OvfPackage();
-		package.agg(array[0]);
-		CheckVersion(package.agi());
+		package.Load(array[0]);
+		CheckVersion(package.GetHardwareVersion());
 		AppLogger.Log(LookupStrings.Get(-865958008));
 		try
 		{
-			Deployer.Context.Connection.GetService().MakeDirectory(Deployer.Context.Connection.GetServiceContent().fileManager, LookupStrings.Get(-865959156) + spec.VmName + LookupStrings.Get(-865958014) + spec.DestinationPath, spec.Folder, false, false);
+			Deployer.Context.Connection.GetService().MakeDirectory(Deployer.Context.Connection.GetServiceContent().fileManager, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath, spec.Folder, false, false);
 		}
 		catch (Exception ex)
 		{
@@ -78,7 +78,7 @@ public sealed class VmImporter
 			throw new DeploymentException(10, ex2.Message);
 		}
 		AppLogger.Log(LookupStrings.Get(-865957995));
-		if (package.agg())
+		if (package.IsCompressed())
 		{
 			string[] array2 = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865957969));
 			for (int i = 0; i < array2.Length; i++)
@@ -86,7 +86,7 @@ public sealed class VmImporter
 				string text2 = array2[i];
 				if (text2.EndsWith(LookupStrings.Get(-865957981)) | text2.EndsWith(LookupStrings.Get(-865957968)) | text2.EndsWith(LookupStrings.Get(-865957952)) & !(text2.Contains(LookupStrings.Get(-865957936)) | text2.Contains(LookupStrings.Get(-865957913))))
 				{
-					FileOps.yc(text2);
+					FileOps.Decompress(text2);
 				}
 			}
 		}
@@ -98,15 +98,15 @@ public sealed class VmImporter
 			if (Operators.CompareString(extension, LookupStrings.Get(-865957893), false) == 0 || Operators.CompareString(extension, LookupStrings.Get(-865953780), false) == 0)
 			{
 				FileProcessor processor = new FileProcessor(text3);
-				processor.afv(LookupStrings.Get(-865958711));
+				processor.StripFolders(LookupStrings.Get(-865958711));
 			}
 			else if (Operators.CompareString(extension, LookupStrings.Get(-865953792), false) == 0 && !(text3.Contains(LookupStrings.Get(-865957936)) | text3.Contains(LookupStrings.Get(-865957913))))
 			{
 				FileProcessor processor2 = new FileProcessor(text3);
-				processor2.afv(LookupStrings.Get(-865953772));
+				processor2.StripFolders(LookupStrings.Get(-865953772));
 			}
 		}
-		if (package.agg())
+		if (package.IsCompressed())
 		{
 			checked
 			{
@@ -114,7 +114,7 @@ public sealed class VmImporter
 				for (int j = 0; j < array3.Length; j++)
 				{
 					string text4 = array3[j];
-					FileOps.yc(text4.Replace(LookupStrings.Get(-865959666), LookupStrings.Get(-865959574)), text4.Replace(LookupStrings.Get(-865959666), string.Empty));
+					FileOps.ReplaceFile(text4.Replace(LookupStrings.Get(-865959666), LookupStrings.Get(-865959574)), text4.Replace(LookupStrings.Get(-865959666), string.Empty));
 				}
 				string[] array4 = Directory.GetFiles(sourceDirectory);
 				for (int j = 0; j < array4.Length; j++)
@@ -129,7 +129,7 @@ public sealed class VmImporter
 		}
 		try
 		{
-			CommandRunner.afz(Deployer.Context.Connection.Url.Replace(LookupStrings.Get(-865959491), LookupStrings.Get(-865959497)) + LookupStrings.Get(-865959707) + ArgEncoder.Encode(spec.DestinationPath) + LookupStrings.Get(-865959478) + ArgEncoder.Encode(text) + LookupStrings.Get(-865959461) + ArgEncoder.Encode(spec.VmName));
+			CommandRunner.Request(Deployer.Context.Connection.Url.Replace(LookupStrings.Get(-865959491), LookupStrings.Get(-865959497)) + LookupStrings.Get(-865959707) + ArgEncoder.Encode(spec.DestinationPath) + LookupStrings.Get(-865959478) + ArgEncoder.Encode(text) + LookupStrings.Get(-865959461) + ArgEncoder.Encode(spec.DatastoreName));
 		}
 		catch (Exception ex)
 		{
@@ -137,17 +137,17 @@ public sealed class VmImporter
 			Exception ex2 = ex;
 			throw new DeploymentException(11, ex2.Message);
 		}
-		Deployer.Context.Connection.ane();
-		AppLogger.Log(LookupStrings.Get(-865953742) + package.anh() + LookupStrings.Get(-865955944) + vmName);
-		ResultReporter.afx(package.ang(sourceDirectory), spec.VmName, spec.DestinationPath, text, package.agg());
+		Deployer.Context.Connection.Disconnect();
+		AppLogger.Log(LookupStrings.Get(-865953742) + package.GetName() + LookupStrings.Get(-865955944) + vmName);
+		ResultReporter.UploadFiles(package.GetFiles(sourceDirectory), spec.DatastoreName, spec.DestinationPath, text, package.IsCompressed());
 		AppLogger.Log(LookupStrings.Get(-865953721));
-		Deployer.Context.Connection.anc();
+		Deployer.Context.Connection.Connect();
 		ManagedObjectReference value = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.ResourcePool, LookupStrings.Get(-865959103));
 		ManagedObjectReference value2 = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(value, LookupStrings.Get(-865953703));
 		ManagedObjectReference obj = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.Folder, LookupStrings.Get(-865953686));
 		AppLogger.Log(LookupStrings.Get(-865953669) + vmName);
 		ManagedObjectReference key = null;
-		key = Deployer.Context.Connection.GetService().RegisterVM_Task(obj, LookupStrings.Get(-865959156) + spec.VmName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.agj(), vmName, false, value2, spec.ResourcePool);
+		key = Deployer.Context.Connection.GetService().RegisterVM_Task(obj, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.GetConfigurationFile(), vmName, false, value2, spec.ResourcePool);
 		try
 		{
 			Deployer.Context.PropertyService.WaitForTaskCompletion(key);

@@ -15,7 +15,7 @@ public sealed class VmTasks
 	/// The VMs, a name a line, into the first result file; their disks, "vm;disk" a line with the
 	/// disk's first file as the backup's name/value pairs take it, into the second.
 	/// </summary>
-	public void agl()
+	public void ListVirtualMachines()
 	{
 		List<string> names = new List<string>();
 		List<string> disks = new List<string>();
@@ -37,7 +37,7 @@ public sealed class VmTasks
 	/// For each datacenter, its hosts ("host;host id") and its datastores ("datastore;datacenter id"),
 	/// as the import takes them, into the third result file.
 	/// </summary>
-	public void agm()
+	public void ListHostsAndDatastores()
 	{
 		List<string> lines = new List<string>();
 		foreach (ArrayList datacenter in Deployer.Context.PropertyService.ListObjectValues(null, LookupStrings.Get(-865959210)))
