@@ -5,10 +5,10 @@ using System.Windows.Controls;
 namespace FileBrowser
 {
 	/// <summary>
-	/// The source dialog: the account, its key and the storage. zrz() is null when it is closed
+	/// The source dialog: the account, its key and the storage. GetSource() is null when it is closed
 	/// without a choice.
 	/// </summary>
-	public sealed class II11IliI1lI1 : Window
+	public sealed class SourceDialog : Window
 	{
 		private readonly TextBox account = new TextBox();
 
@@ -16,69 +16,69 @@ namespace FileBrowser
 
 		private readonly ComboBox storage = new ComboBox();
 
-		private cva source;
+		private Source source;
 
-		public II11IliI1lI1(string basePath, bool elevated)
+		public SourceDialog(string basePath, bool elevated)
 		{
 			storage.Items.Add(diq.xum(1774002689));
 			storage.SelectedIndex = 0;
-			Content = DialogLayout.Build(this, () => source = new cva(account.Text, key.Password, (string)storage.SelectedItem), "OK", "Cancel",
+			Content = DialogLayout.Build(this, () => source = new Source(account.Text, key.Password, (string)storage.SelectedItem), "OK", "Cancel",
 				new Label { Content = "Account" }, account, new Label { Content = "Key" }, key, storage);
 		}
 
-		public cva zrz()
+		public Source GetSource()
 		{
 			return source;
 		}
 	}
 
 	/// <summary>
-	/// Asks for one line of text; aaip() is empty when the dialog is cancelled.
+	/// Asks for one line of text; GetText() is empty when the dialog is cancelled.
 	/// </summary>
-	public sealed class lIl11lilI1ll : Window
+	public sealed class InputDialog : Window
 	{
 		private readonly TextBox input = new TextBox();
 
 		private string text = string.Empty;
 
-		public lIl11lilI1ll(string title, string prompt, bool elevated)
+		public InputDialog(string title, string prompt, bool elevated)
 		{
 			Title = title;
 			Content = DialogLayout.Build(this, () => text = input.Text, "OK", "Cancel", new Label { Content = prompt }, input);
 		}
 
-		public string aaip()
+		public string GetText()
 		{
 			return text;
 		}
 	}
 
 	/// <summary>
-	/// Asks whether a file that exists already is overwritten: aafw is 1 to overwrite and 0 to
-	/// skip, aafx is 1 when the answer holds for the rest of the transfers.
+	/// Asks whether a file that exists already is overwritten: Overwrite is 1 to overwrite and 0 to
+	/// skip, Remember is 1 when the answer holds for the rest of the transfers.
 	/// </summary>
-	public sealed class l1I1il1I1lI1i : Window
+	public sealed class OverwriteDialog : Window
 	{
-		public int aafw;
+		public int Overwrite;
 
-		public int aafx;
+		public int Remember;
 
-		public l1I1il1I1lI1i(cuz item, cuz existing, bool elevated)
+		public OverwriteDialog(StorageEntry item, StorageEntry existing, bool elevated)
 		{
 			CheckBox remember = new CheckBox { Content = "Remember" };
-			Content = DialogLayout.Build(this, () => aafw = 1, "Overwrite", "Skip",
-				new Label { Content = item.fileName + " (" + item.ii1i1i1IIlll + ")" },
-				new Label { Content = existing.fileName + " (" + existing.ii1i1i1IIlll + ")" }, remember);
-			Closed += (sender, e) => aafx = remember.IsChecked == true ? 1 : 0;
+			Content = DialogLayout.Build(this, () => Overwrite = 1, "Overwrite", "Skip",
+				new Label { Content = item.fileName + " (" + item.SizeText + ")" },
+				new Label { Content = existing.fileName + " (" + existing.SizeText + ")" }, remember);
+			Closed += (sender, e) => Remember = remember.IsChecked == true ? 1 : 0;
 		}
 	}
 
 	/// <summary>
 	/// The program's name and version.
 	/// </summary>
-	public sealed class lIi1iIlIIIII : Window
+	public sealed class AboutDialog : Window
 	{
-		public lIi1iIlIIIII(bool elevated)
+		public AboutDialog(bool elevated)
 		{
 			AssemblyName name = Assembly.GetExecutingAssembly().GetName();
 			Content = DialogLayout.Build(this, () => { }, "OK", null, new Label { Content = name.Name + " " + name.Version });

@@ -11,7 +11,7 @@ namespace FileBrowser
 		/// copies through the item, then gives the limiter slot back and moves the item to the
 		/// history list.
 		/// </summary>
-		private void RunTransfer(cvc item, bqt limiter, cvc.cvg state, Func<Stream> openInput, Func<Stream> openOutput)
+		private void RunTransfer(Transfer item, TransferLimiter limiter, Transfer.State state, Func<Stream> openInput, Func<Stream> openOutput)
 		{
 			lock (processIds)
 			{
@@ -21,7 +21,7 @@ namespace FileBrowser
 			{
 				activeItems.Add(item);
 			}
-			item.wgu(state);
+			item.SetState(state);
 			try
 			{
 				bool finished;
@@ -30,13 +30,13 @@ namespace FileBrowser
 				{
 					finished = item.Copy(input, output);
 				}
-				item.wgu(finished ? cvc.cvg.Completed : cvc.cvg.Failed);
-				item.I1iIil1Il1II = cmf.urw(finished ? "Completed" : "Stopped");
+				item.SetState(finished ? Transfer.State.Completed : Transfer.State.Failed);
+				item.StateText = Localization.Text(finished ? "Completed" : "Stopped");
 			}
 			catch (Exception ex)
 			{
-				item.wgu(cvc.cvg.Failed);
-				item.I1iIil1Il1II = cmf.urw(diq.xum(1774004988)) + diq.xum(1774004667) + ex.Message;
+				item.SetState(Transfer.State.Failed);
+				item.StateText = Localization.Text(diq.xum(1774004988)) + diq.xum(1774004667) + ex.Message;
 			}
 			finally
 			{
@@ -48,7 +48,7 @@ namespace FileBrowser
 				{
 					completedItems.Add(item);
 				}
-				limiter.qwl();
+				limiter.Release();
 				QueueListView.Dispatcher.BeginInvoke(new Action(() =>
 				{
 					QueueListView.Items.Remove(item);
@@ -60,10 +60,10 @@ namespace FileBrowser
 		/// <summary>
 		/// Moves a transfer that is not made to the skipped list.
 		/// </summary>
-		private void SkipItem(cvc item)
+		private void SkipItem(Transfer item)
 		{
-			item.wgu(cvc.cvg.Skipped);
-			item.I1iIil1Il1II = cmf.urw("Skipped");
+			item.SetState(Transfer.State.Skipped);
+			item.StateText = Localization.Text("Skipped");
 			QueueListView.Items.Remove(item);
 			TrashList.Items.Add(item);
 		}
@@ -79,9 +79,9 @@ namespace FileBrowser
 			/// Queues the selected entries until the queueing pass is cancelled; an entry's error is
 			/// shown and the rest go on.
 			/// </summary>
-			public void zzv()
+			public void QueueSelected()
 			{
-				foreach (cuz entry in selectedItems)
+				foreach (StorageEntry entry in selectedItems)
 				{
 					if (!owner.isQueueing)
 					{
@@ -116,7 +116,7 @@ namespace FileBrowser
 			/// <summary>
 			/// Queues the files picked in the open dialog as CopyFilesWork queues dropped ones.
 			/// </summary>
-			public void aabe()
+			public void QueuePickedFiles()
 			{
 				DropWorkerContext worker = new DropWorkerContext();
 				worker.owner = owner;
@@ -130,7 +130,7 @@ namespace FileBrowser
 		{
 			internal sealed partial class DropWorkerErrorState
 			{
-				public void aabv()
+				public void ShowError()
 				{
 					owner.owner.ShowStatus(error);
 				}
@@ -139,7 +139,7 @@ namespace FileBrowser
 
 		private sealed partial class CacheContext
 		{
-			public void zzz()
+			public void AddToQueueList()
 			{
 				owner.QueueListView.Items.Add(item);
 			}
@@ -147,7 +147,7 @@ namespace FileBrowser
 
 		private sealed partial class UploadContext
 		{
-			public void aaac()
+			public void AddToQueueList()
 			{
 				owner.QueueListView.Items.Add(item);
 			}
@@ -156,36 +156,36 @@ namespace FileBrowser
 		private sealed partial class QueueItemContext
 		{
 			/// <summary>The local file that is in the way can't be read.</summary>
-			public void aaah()
+			public void SkipUnreadable()
 			{
 				owner.SkipItem(item);
 			}
 
 			/// <summary>The user chose not to overwrite.</summary>
-			public void aaai()
+			public void SkipDeclined()
 			{
 				owner.SkipItem(item);
 			}
 
 			/// <summary>The remembered answer is not to overwrite.</summary>
-			public void aaaj()
+			public void SkipRemembered()
 			{
 				owner.SkipItem(item);
 			}
 
 			/// <summary>The entry is no file.</summary>
-			public void aaak()
+			public void SkipNoFile()
 			{
 				owner.SkipItem(item);
 			}
 
 			/// <summary>The download worker.</summary>
-			public void aaal()
+			public void Download()
 			{
-				owner.RunTransfer(item, owner.LeftLimiter, cvc.cvg.Downloading, () => item.Storage.OpenRead(item.l1lilliIililI), () =>
+				owner.RunTransfer(item, owner.LeftLimiter, Transfer.State.Downloading, () => item.Storage.OpenRead(item.RemotePath), () =>
 				{
-					Directory.CreateDirectory(Path.GetDirectoryName(item.ii1i1i1IIlll));
-					return File.Create(item.ii1i1i1IIlll);
+					Directory.CreateDirectory(Path.GetDirectoryName(item.LocalPath));
+					return File.Create(item.LocalPath);
 				});
 			}
 		}
@@ -193,21 +193,21 @@ namespace FileBrowser
 		private sealed partial class ActiveItemContext
 		{
 			/// <summary>The user chose not to overwrite.</summary>
-			public void aaat()
+			public void SkipDeclined()
 			{
 				owner.SkipItem(item);
 			}
 
 			/// <summary>The remembered answer is not to overwrite.</summary>
-			public void aaau()
+			public void SkipRemembered()
 			{
 				owner.SkipItem(item);
 			}
 
 			/// <summary>The upload worker.</summary>
-			public void aaav()
+			public void Upload()
 			{
-				owner.RunTransfer(item, owner.RightLimiter, cvc.cvg.Uploading, () => File.OpenRead(item.ii1i1i1IIlll), () => item.Storage.OpenWrite(item.l1lilliIililI));
+				owner.RunTransfer(item, owner.RightLimiter, Transfer.State.Uploading, () => File.OpenRead(item.LocalPath), () => item.Storage.OpenWrite(item.RemotePath));
 			}
 		}
 	}

@@ -33,17 +33,17 @@ namespace FileBrowser
 
 		public string PendingPath;
 
-		private bea storage;
+		private Storage storage;
 
 		private bool suppressSelection;
 
-		private static ConcurrentQueue<cvc> downloadQueue = new ConcurrentQueue<cvc>();
+		private static ConcurrentQueue<Transfer> downloadQueue = new ConcurrentQueue<Transfer>();
 
-		private static ConcurrentQueue<cvc> uploadQueue = new ConcurrentQueue<cvc>();
+		private static ConcurrentQueue<Transfer> uploadQueue = new ConcurrentQueue<Transfer>();
 
-		public bqt LeftLimiter;
+		public TransferLimiter LeftLimiter;
 
-		public bqt RightLimiter;
+		public TransferLimiter RightLimiter;
 
 		private Thread downloadThread;
 
@@ -55,13 +55,13 @@ namespace FileBrowser
 
 		private Thread monitorThread;
 
-		private static beb rootWorker = new beb();
+		private static AbortableWorker rootWorker = new AbortableWorker();
 
-		private static beb folderWorker = new beb();
+		private static AbortableWorker folderWorker = new AbortableWorker();
 
 		public string CurrentFolder = string.Empty;
 
-		private List<bea> storages = new List<bea>();
+		private List<Storage> storages = new List<Storage>();
 
 		private string currentPath = string.Empty;
 
@@ -71,11 +71,11 @@ namespace FileBrowser
 
 		public List<int> processIds = new List<int>();
 
-		public List<cvc> activeItems = new List<cvc>();
+		public List<Transfer> activeItems = new List<Transfer>();
 
-		private List<cvc> pausedItems = new List<cvc>();
+		private List<Transfer> pausedItems = new List<Transfer>();
 
-		public List<cvc> completedItems = new List<cvc>();
+		public List<Transfer> completedItems = new List<Transfer>();
 
 		private ManualResetEvent resumeEvent = new ManualResetEvent(initialState: false);
 
@@ -155,63 +155,63 @@ namespace FileBrowser
 
 		private void ApplyTexts()
 		{
-			FileMenu.Header = cmf.urw(diq.xum(1774003967));
-			SourceMenu.Header = diq.xum(1774172526) + cmf.urw(diq.xum(1774003907));
-			ExitMenu.Header = diq.xum(1774172526) + cmf.urw(diq.xum(1774003933));
-			ChangeSourceMenu.Header = diq.xum(1774172526) + cmf.urw(diq.xum(1774003874));
-			PathText.Text = cmf.urw(diq.xum(1774003844));
-			NameColumn.Header = Capitalize(cmf.urw(diq.xum(1774003857)));
-			QueueSizeColumn.Header = cmf.urw(diq.xum(1774002531));
-			QueueStateColumn.Header = cmf.urw(diq.xum(1774002547));
-			QueueProgressColumn.Header = cmf.urw(diq.xum(1774002505));
-			CopyButton.ToolTip = cmf.urw(diq.xum(1774002471));
-			MoveButton.ToolTip = cmf.urw(diq.xum(1774002486));
-			DeleteButton.ToolTip = cmf.urw(diq.xum(1774002447));
-			RenameButton.ToolTip = cmf.urw(diq.xum(1774002660));
-			DownloadButton.ToolTip = cmf.urw(diq.xum(1774002666));
-			UploadButton.ToolTip = cmf.urw(diq.xum(1774002680));
-			ActiveNameColumn.Header = cmf.urw(diq.xum(1774002637));
-			ActiveSizeColumn.Header = cmf.urw(diq.xum(1774002651));
-			ActiveStateColumn.Header = cmf.urw(diq.xum(1774002609));
+			FileMenu.Header = Localization.Text(diq.xum(1774003967));
+			SourceMenu.Header = diq.xum(1774172526) + Localization.Text(diq.xum(1774003907));
+			ExitMenu.Header = diq.xum(1774172526) + Localization.Text(diq.xum(1774003933));
+			ChangeSourceMenu.Header = diq.xum(1774172526) + Localization.Text(diq.xum(1774003874));
+			PathText.Text = Localization.Text(diq.xum(1774003844));
+			NameColumn.Header = Capitalize(Localization.Text(diq.xum(1774003857)));
+			QueueSizeColumn.Header = Localization.Text(diq.xum(1774002531));
+			QueueStateColumn.Header = Localization.Text(diq.xum(1774002547));
+			QueueProgressColumn.Header = Localization.Text(diq.xum(1774002505));
+			CopyButton.ToolTip = Localization.Text(diq.xum(1774002471));
+			MoveButton.ToolTip = Localization.Text(diq.xum(1774002486));
+			DeleteButton.ToolTip = Localization.Text(diq.xum(1774002447));
+			RenameButton.ToolTip = Localization.Text(diq.xum(1774002660));
+			DownloadButton.ToolTip = Localization.Text(diq.xum(1774002666));
+			UploadButton.ToolTip = Localization.Text(diq.xum(1774002680));
+			ActiveNameColumn.Header = Localization.Text(diq.xum(1774002637));
+			ActiveSizeColumn.Header = Localization.Text(diq.xum(1774002651));
+			ActiveStateColumn.Header = Localization.Text(diq.xum(1774002609));
 			ActiveProgressColumn.Header = string.Empty;
-			ActiveSpeedColumn.Header = Capitalize(cmf.urw(diq.xum(1774002565)));
-			ActiveEtaColumn.Header = cmf.urw(diq.xum(1774002582));
-			TrashNameColumn.Header = cmf.urw(diq.xum(1774002637));
-			TrashSizeColumn.Header = cmf.urw(diq.xum(1774002651));
-			TrashDateColumn.Header = cmf.urw(diq.xum(1774002609));
-			TrashTypeColumn.Header = cmf.urw(diq.xum(1774002582));
-			HistoryNameColumn.Header = cmf.urw(diq.xum(1774002637));
-			HistorySizeColumn.Header = cmf.urw(diq.xum(1774002651));
-			HistoryDateColumn.Header = cmf.urw(diq.xum(1774002609));
-			HistoryStateColumn.Header = cmf.urw(diq.xum(1774002582));
-			CancelButton.Content = cmf.urw(diq.xum(1774002279));
-			LoadingLabel.Content = cmf.urw(diq.xum(1774002293)) + diq.xum(1774159690);
-			CopyLabel = cmf.urw(diq.xum(1774002660));
-			MoveLabel = cmf.urw(diq.xum(1774002666));
-			DeleteLabel = cmf.urw(diq.xum(1774002660));
-			SearchLabel = cmf.urw(diq.xum(1774002248));
-			RefreshLabel = cmf.urw(diq.xum(1774002214));
-			OpenLabel = cmf.urw(diq.xum(1774002228));
-			LeftLimitLabel.Content = cmf.urw(diq.xum(1774002191)) + diq.xum(1774004667);
-			RightLimitLabel.Content = cmf.urw(diq.xum(1774002402)) + diq.xum(1774004667);
+			ActiveSpeedColumn.Header = Capitalize(Localization.Text(diq.xum(1774002565)));
+			ActiveEtaColumn.Header = Localization.Text(diq.xum(1774002582));
+			TrashNameColumn.Header = Localization.Text(diq.xum(1774002637));
+			TrashSizeColumn.Header = Localization.Text(diq.xum(1774002651));
+			TrashDateColumn.Header = Localization.Text(diq.xum(1774002609));
+			TrashTypeColumn.Header = Localization.Text(diq.xum(1774002582));
+			HistoryNameColumn.Header = Localization.Text(diq.xum(1774002637));
+			HistorySizeColumn.Header = Localization.Text(diq.xum(1774002651));
+			HistoryDateColumn.Header = Localization.Text(diq.xum(1774002609));
+			HistoryStateColumn.Header = Localization.Text(diq.xum(1774002582));
+			CancelButton.Content = Localization.Text(diq.xum(1774002279));
+			LoadingLabel.Content = Localization.Text(diq.xum(1774002293)) + diq.xum(1774159690);
+			CopyLabel = Localization.Text(diq.xum(1774002660));
+			MoveLabel = Localization.Text(diq.xum(1774002666));
+			DeleteLabel = Localization.Text(diq.xum(1774002660));
+			SearchLabel = Localization.Text(diq.xum(1774002248));
+			RefreshLabel = Localization.Text(diq.xum(1774002214));
+			OpenLabel = Localization.Text(diq.xum(1774002228));
+			LeftLimitLabel.Content = Localization.Text(diq.xum(1774002191)) + diq.xum(1774004667);
+			RightLimitLabel.Content = Localization.Text(diq.xum(1774002402)) + diq.xum(1774004667);
 			Binding binding = new Binding();
 			binding.ElementName = diq.xum(1774002375);
 			binding.Path = new PropertyPath(diq.xum(1774002399));
-			binding.StringFormat = Capitalize(cmf.urw(diq.xum(1774002565))) + diq.xum(1774002345);
+			binding.StringFormat = Capitalize(Localization.Text(diq.xum(1774002565))) + diq.xum(1774002345);
 			TotalSizeText.SetBinding(TextBlock.TextProperty, binding);
 			Binding binding2 = new Binding();
 			binding2.ElementName = diq.xum(1774002366);
 			binding2.Path = new PropertyPath(diq.xum(1774002399));
-			binding2.StringFormat = cmf.urw(diq.xum(1774005146)) + diq.xum(1774002345);
+			binding2.StringFormat = Localization.Text(diq.xum(1774005146)) + diq.xum(1774002345);
 			SpeedText.SetBinding(TextBlock.TextProperty, binding2);
 			Binding binding3 = new Binding();
 			binding3.ElementName = diq.xum(1774002325);
 			binding3.Path = new PropertyPath(diq.xum(1774002399));
-			binding3.StringFormat = Capitalize(cmf.urw(diq.xum(1774003041))) + diq.xum(1774002345);
+			binding3.StringFormat = Capitalize(Localization.Text(diq.xum(1774003041))) + diq.xum(1774002345);
 			TrashCountText.SetBinding(TextBlock.TextProperty, binding3);
-			ActionLabel.Content = cmf.urw(diq.xum(1774003062)) + diq.xum(1774159690);
-			FooterLabel.Content = cmf.urw(diq.xum(1774003062)) + diq.xum(1774159690);
-			AdminMenu.Header = diq.xum(1774172526) + cmf.urw(diq.xum(1774003021));
+			ActionLabel.Content = Localization.Text(diq.xum(1774003062)) + diq.xum(1774159690);
+			FooterLabel.Content = Localization.Text(diq.xum(1774003062)) + diq.xum(1774159690);
+			AdminMenu.Header = diq.xum(1774172526) + Localization.Text(diq.xum(1774003021));
 			ResumeButton.ToolTip = diq.xum(1774003026);
 		}
 
@@ -234,23 +234,23 @@ namespace FileBrowser
 		{
 			RootWindow.Focus();
 			LoadingProgress.IsIndeterminate = false;
-			LeftLimiter = new bqt(leftLimit);
-			RightLimiter = new bqt(rightLimit);
+			LeftLimiter = new TransferLimiter(leftLimit);
+			RightLimiter = new TransferLimiter(rightLimit);
 			if (CurrentArchive == null)
 			{
-				II11IliI1lI1 dialog = new II11IliI1lI1(BasePath, IsElevated);
+				SourceDialog dialog = new SourceDialog(BasePath, IsElevated);
 				dialog.Owner = this;
 				dialog.ShowDialog();
-				cva source = dialog.zrz();
+				Source source = dialog.GetSource();
 				// Closing the source dialog without a choice leaves the window empty and its
 				// controls disabled.
 				if (source == null)
 				{
 					return;
 				}
-				CurrentArchive = source.wfm();
-				CurrentArchiveKey = source.wfn();
-				cda.tcb(diq.xum(1774002981));
+				CurrentArchive = source.GetAccount();
+				CurrentArchiveKey = source.GetKey();
+				ActionLog.Record(diq.xum(1774002981));
 				DisableControls();
 				// Centres the 250×100 loading panel over the overlay grid. In an 800×600 grid its
 				// margin is Left 275 and Top 250.
@@ -260,7 +260,7 @@ namespace FileBrowser
 				ShowLoading();
 				isLoading = true;
 				listingSucceeded = true;
-				PendingPath = source.aehs();
+				PendingPath = source.GetStorage();
 				OpenSource(PendingPath, false);
 			}
 			else
@@ -294,106 +294,106 @@ namespace FileBrowser
 		}
 
 		/// <summary>
-		/// Each view option passes a different key to cmf.urw along with CurrentFolder. Every label
+		/// Each view option passes a different key to Localization.Load along with CurrentFolder. Every label
 		/// is then reapplied so that the change shows straight away.
 		/// </summary>
 		private void OnViewOption1Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774003138), CurrentFolder);
+			Localization.Load(diq.xum(1774003138), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption2Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774003152), CurrentFolder);
+			Localization.Load(diq.xum(1774003152), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption3Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774003110), CurrentFolder);
+			Localization.Load(diq.xum(1774003110), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption4Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774003115), CurrentFolder);
+			Localization.Load(diq.xum(1774003115), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption5Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774003129), CurrentFolder);
+			Localization.Load(diq.xum(1774003129), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption6Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774003086), CurrentFolder);
+			Localization.Load(diq.xum(1774003086), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption7Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774003097), CurrentFolder);
+			Localization.Load(diq.xum(1774003097), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption8Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774002799), CurrentFolder);
+			Localization.Load(diq.xum(1774002799), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption9Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774002812), CurrentFolder);
+			Localization.Load(diq.xum(1774002812), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption10Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774002752), CurrentFolder);
+			Localization.Load(diq.xum(1774002752), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption11Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774002771), CurrentFolder);
+			Localization.Load(diq.xum(1774002771), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption12Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774002733), CurrentFolder);
+			Localization.Load(diq.xum(1774002733), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption13Click(object sender, RoutedEventArgs e)
 		{
-			cmf.urw(diq.xum(1774002748), CurrentFolder);
+			Localization.Load(diq.xum(1774002748), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnChangeSourceClick(object sender, RoutedEventArgs e)
 		{
-			II11IliI1lI1 dialog = new II11IliI1lI1(BasePath, IsElevated);
+			SourceDialog dialog = new SourceDialog(BasePath, IsElevated);
 			dialog.Owner = this;
 			dialog.ShowDialog();
-			cva source = dialog.zrz();
+			Source source = dialog.GetSource();
 			if (source == null)
 			{
 				return;
 			}
-			CurrentArchive = source.wfm();
-			CurrentArchiveKey = source.wfn();
+			CurrentArchive = source.GetAccount();
+			CurrentArchiveKey = source.GetKey();
 			loadingMargin.Left = OverlayGrid.ActualWidth / 2.0 - 125.0;
 			loadingMargin.Top = OverlayGrid.ActualHeight / 2.0 - 50.0;
 			LoadingPanel.Margin = loadingMargin;
 			ShowLoading();
 			isLoading = true;
 			listingSucceeded = true;
-			OpenSource(source.aehs(), false);
+			OpenSource(source.GetStorage(), false);
 		}
 
 		private void EnableControls()
@@ -425,15 +425,15 @@ namespace FileBrowser
 		}
 
 		/// <summary>
-		/// Reuses a storage whose oto test matches the name and the current keys. Otherwise it
+		/// Reuses a storage whose Matches test matches the name and the current keys. Otherwise it
 		/// creates a new one only for a known name. An unknown name just hides the loading overlay.
 		/// </summary>
 		private void OpenSource(string name, bool selectTarget)
 		{
 			bool found = false;
-			foreach (bea item in storages)
+			foreach (Storage item in storages)
 			{
-				if (item.oto(name.ToLower(), CurrentArchive, CurrentArchiveKey))
+				if (item.Matches(name.ToLower(), CurrentArchive, CurrentArchiveKey))
 				{
 					found = true;
 					storage = item;
@@ -445,7 +445,7 @@ namespace FileBrowser
 				string text = name.ToLower();
 				if (text == diq.xum(1774002689))
 				{
-					storage = new bqs(this);
+					storage = new BlobStorage(this);
 					storages.Add(storage);
 				}
 				else if (text != diq.xum(1774002709))
@@ -460,17 +460,17 @@ namespace FileBrowser
 				{
 					// Only a newly created storage is given the archive and key. A reused one is
 					// already configured.
-					storage.oto(CurrentArchive, CurrentArchiveKey);
+					storage.Connect(CurrentArchive, CurrentArchiveKey);
 				}
-				storage.oto();
+				storage.GetRoots();
 				currentPath = string.Empty;
-				CountLabel.Content = storage.oto(currentPath);
+				CountLabel.Content = storage.GetLocation(currentPath);
 				LoadRoots(true);
 				QueueList.Items.Clear();
 			}
 			catch (Exception ex)
 			{
-				StatusLabel.Content = cmf.urw(diq.xum(1774005099)) + diq.xum(1774004667) + ex.Message;
+				StatusLabel.Content = Localization.Text(diq.xum(1774005099)) + diq.xum(1774004667) + ex.Message;
 				isLoading = false;
 				EntryList.Items.Clear();
 				QueueList.Items.Clear();
@@ -479,12 +479,12 @@ namespace FileBrowser
 				return;
 			}
 			// Opens the target given at start-up, but only if the storage reports that it exists.
-			if (selectTarget && storage.ots(SelectedTarget))
+			if (selectTarget && storage.RootExists(SelectedTarget))
 			{
 				EntryList.SelectedValue = SelectedTarget;
 				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
 			}
-			StatusLabel.Content = cmf.urw(diq.xum(1774002718));
+			StatusLabel.Content = Localization.Text(diq.xum(1774002718));
 		}
 
 		private void HideLoading()
@@ -523,7 +523,7 @@ namespace FileBrowser
 				return;
 			}
 			EntryList.Items.Clear();
-			foreach (string item in storage.oto())
+			foreach (string item in storage.GetRoots())
 			{
 				EntryList.Items.Add(item);
 			}
@@ -547,7 +547,7 @@ namespace FileBrowser
 			// is already false and the message is not shown.
 			if (!listingSucceeded && isLoading)
 			{
-				StatusLabel.Content = cmf.urw(diq.xum(1774005099));
+				StatusLabel.Content = Localization.Text(diq.xum(1774005099));
 			}
 			isLoading = false;
 		}
@@ -557,7 +557,7 @@ namespace FileBrowser
 			loadedRoots.Clear();
 			try
 			{
-				foreach (string item in storage.oto())
+				foreach (string item in storage.GetRoots())
 				{
 					loadedRoots.Add(item);
 				}
@@ -575,14 +575,14 @@ namespace FileBrowser
 			{
 				currentPath = string.Empty;
 				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
-				CountLabel.Content = storage.oto(currentPath);
+				CountLabel.Content = storage.GetLocation(currentPath);
 			}
 		}
 
 		protected void OnEntryDoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			cuz entry = ((ListViewItem)sender).Content as cuz;
-			if (entry.ii1i1i1IIlll == null)
+			StorageEntry entry = ((ListViewItem)sender).Content as StorageEntry;
+			if (entry.SizeText == null)
 			{
 				OpenFolder(EntryList.SelectedValue.ToString(), entry.fileName);
 			}
@@ -594,7 +594,7 @@ namespace FileBrowser
 
 		/// <summary>
 		/// Joins the folder onto currentPath and trims one trailing separator. Any listing still in
-		/// progress is cancelled through otu, and a new worker is started for the root followed by
+		/// progress is cancelled through Abort, and a new worker is started for the root followed by
 		/// the path.
 		/// </summary>
 		private void OpenFolder(string root, string folder)
@@ -613,14 +613,14 @@ namespace FileBrowser
 			{
 				currentPath = currentPath.Substring(0, currentPath.Length - 1);
 			}
-			CountLabel.Content = storage.oto(currentPath);
+			CountLabel.Content = storage.GetLocation(currentPath);
 			if (isListing)
 			{
-				folderWorker.otu();
+				folderWorker.Abort();
 			}
 			// A new worker is used for each listing, so the completion of an older listing only
 			// updates the panel state.
-			folderWorker = new beb();
+			folderWorker = new AbortableWorker();
 			folderWorker.WorkerSupportsCancellation = true;
 			folderWorker.DoWork += LoadFolderWork;
 			folderWorker.RunWorkerCompleted += OnFolderLoaded;
@@ -666,12 +666,12 @@ namespace FileBrowser
 			string text = (string)e.Argument;
 			try
 			{
-				foreach (cuz item in storage.oto(text, false, true))
+				foreach (StorageEntry item in storage.List(text, false, true))
 				{
 					ItemIconContext itemContext = new ItemIconContext();
 					itemContext.iconContext = iconContext;
 					itemContext.entry = item;
-					if (itemContext.entry.ii1i1i1IIlll != null && itemContext.entry.ii1i1i1IIlll.Length > 0)
+					if (itemContext.entry.SizeText != null && itemContext.entry.SizeText.Length > 0)
 					{
 						string extension = string.Empty;
 						try
@@ -686,9 +686,9 @@ namespace FileBrowser
 						}
 						try
 						{
-							if (itemContext.entry.aehn())
+							if (itemContext.entry.ShowsIcon())
 							{
-								iconContext.icon = cdd.tch(iconHelper.aauw(extension, iconHelper.duc.Small)).Clone();
+								iconContext.icon = IconConverter.ToImageSource(iconHelper.GetFileIcon(extension, iconHelper.IconSize.Small)).Clone();
 								// A frozen ImageSource can be shared across threads. Without
 								// Freeze the UI thread could not read an icon created here.
 								iconContext.icon.Freeze();
@@ -705,9 +705,9 @@ namespace FileBrowser
 					{
 						try
 						{
-							if (itemContext.entry.aehn())
+							if (itemContext.entry.ShowsIcon())
 							{
-								iconContext.icon = cdd.tch(iconHelper.aauv(iconHelper.duc.Small));
+								iconContext.icon = IconConverter.ToImageSource(iconHelper.GetFolderIcon(iconHelper.IconSize.Small));
 								iconContext.icon.Freeze();
 								Dispatcher dispatcher2 = Dispatcher;
 								Action method2 = itemContext.ApplyIconFallback;
@@ -766,20 +766,20 @@ namespace FileBrowser
 
 		private void OnNewFolderClick(object sender, RoutedEventArgs e)
 		{
-			lIl11lilI1ll inputDialog = new lIl11lilI1ll(cmf.urw(diq.xum(1774002885)), cmf.urw(diq.xum(1774002844)), IsElevated);
+			InputDialog inputDialog = new InputDialog(Localization.Text(diq.xum(1774002885)), Localization.Text(diq.xum(1774002844)), IsElevated);
 			inputDialog.Owner = this;
 			inputDialog.ShowDialog();
-			if (inputDialog.aaip().Length > 0)
+			if (inputDialog.GetText().Length > 0)
 			{
 				try
 				{
-					if (storage.otp(inputDialog.aaip()))
+					if (storage.CreateRoot(inputDialog.GetText()))
 					{
 						LoadRoots(false);
 					}
 					else
 					{
-						MessageBox.Show(cmf.urw(diq.xum(1774009706)));
+						MessageBox.Show(Localization.Text(diq.xum(1774009706)));
 					}
 				}
 				catch (Exception ex)
@@ -800,16 +800,16 @@ namespace FileBrowser
 			{
 				return;
 			}
-			if (MessageBox.Show(cmf.urw(diq.xum(1774009694)), cmf.urw(diq.xum(1774009617)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.No)
+			if (MessageBox.Show(Localization.Text(diq.xum(1774009694)), Localization.Text(diq.xum(1774009617)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.No)
 			{
-				if (storage.otq(name))
+				if (storage.DeleteRoot(name))
 				{
 					LoadRoots(false);
 					QueueList.Items.Clear();
 				}
 				else
 				{
-					MessageBox.Show(cmf.urw(diq.xum(1774009824)));
+					MessageBox.Show(Localization.Text(diq.xum(1774009824)));
 				}
 			}
 		}
@@ -833,10 +833,10 @@ namespace FileBrowser
 			{
 				return;
 			}
-			lIl11lilI1ll inputDialog = new lIl11lilI1ll(cmf.urw(diq.xum(1774009802)), cmf.urw(diq.xum(1774002447)), IsElevated);
+			InputDialog inputDialog = new InputDialog(Localization.Text(diq.xum(1774009802)), Localization.Text(diq.xum(1774002447)), IsElevated);
 			inputDialog.Owner = this;
 			inputDialog.ShowDialog();
-			if (inputDialog.aaip().Length == 0)
+			if (inputDialog.GetText().Length == 0)
 			{
 				return;
 			}
@@ -847,13 +847,13 @@ namespace FileBrowser
 			}
 			try
 			{
-				if (storage.otr(text + inputDialog.aaip()))
+				if (storage.CreateFolder(text + inputDialog.GetText()))
 				{
 					OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
 				}
 				else
 				{
-					MessageBox.Show(cmf.urw(diq.xum(1774009784)));
+					MessageBox.Show(Localization.Text(diq.xum(1774009784)));
 				}
 			}
 			catch (Exception ex)
@@ -878,14 +878,14 @@ namespace FileBrowser
 			{
 				return;
 			}
-			string text = cmf.urw(diq.xum(1774009452)) + diq.xum(1774117714) + cmf.urw(diq.xum(1774009431)) + diq.xum(1774004667) + selectedItems.Count;
-			if (MessageBox.Show(text, cmf.urw(diq.xum(1774009386)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+			string text = Localization.Text(diq.xum(1774009452)) + diq.xum(1774117714) + Localization.Text(diq.xum(1774009431)) + diq.xum(1774004667) + selectedItems.Count;
+			if (MessageBox.Show(text, Localization.Text(diq.xum(1774009386)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
 			{
 				return;
 			}
 			if (isListing)
 			{
-				folderWorker.otu();
+				folderWorker.Abort();
 			}
 			isListing = false;
 			ActionPanel.Visibility = Visibility.Hidden;
@@ -896,7 +896,7 @@ namespace FileBrowser
 			// Cancel is disabled during a delete, since that button only cancels root loading.
 			// OnDeleteCompleted enables it again.
 			CancelButton.IsEnabled = false;
-			LoadingLabel.Content = cmf.urw(diq.xum(1774009359)) + diq.xum(1774159690);
+			LoadingLabel.Content = Localization.Text(diq.xum(1774009359)) + diq.xum(1774159690);
 			ShowLoading();
 			BackgroundWorker backgroundWorker = new BackgroundWorker();
 			backgroundWorker.DoWork += DeleteItemsWork;
@@ -913,25 +913,25 @@ namespace FileBrowser
 			// is shown and the list is left as it was.
 			if (FailureCount > 0)
 			{
-				MessageBox.Show(cmf.urw(diq.xum(1774009568)) + diq.xum(1774004667) + FailureCount, cmf.urw(diq.xum(1774004988)), MessageBoxButton.OK, MessageBoxImage.Hand);
+				MessageBox.Show(Localization.Text(diq.xum(1774009568)) + diq.xum(1774004667) + FailureCount, Localization.Text(diq.xum(1774004988)), MessageBoxButton.OK, MessageBoxImage.Hand);
 			}
 			else
 			{
 				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
 			}
 			HideLoading();
-			LoadingLabel.Content = cmf.urw(diq.xum(1774002293)) + diq.xum(1774159690);
+			LoadingLabel.Content = Localization.Text(diq.xum(1774002293)) + diq.xum(1774159690);
 			CancelButton.IsEnabled = true;
 		}
 
 		private void DeleteItemsWork(object sender, DoWorkEventArgs e)
 		{
 			IList iList = (IList)e.Argument;
-			foreach (cuz item in iList)
+			foreach (StorageEntry item in iList)
 			{
 				int result;
-				// An entry with no ii1i1i1IIlll value is treated as a folder when it is deleted.
-				if (item.ii1i1i1IIlll != null)
+				// An entry with no SizeText value is treated as a folder when it is deleted.
+				if (item.SizeText != null)
 				{
 					result = 0;
 				}
@@ -952,7 +952,7 @@ namespace FileBrowser
 				// A delete that throws counts as failed, and the remaining items are still deleted.
 				try
 				{
-					if (!storage.oto(text, isFolder))
+					if (!storage.Delete(text, isFolder))
 					{
 						FailureCount++;
 					}
@@ -1000,11 +1000,11 @@ namespace FileBrowser
 				return;
 			}
 			context.destinationPath = string.Empty;
-			cda.tcb(diq.xum(1774009565));
-			context.selectedItems = new List<cuz>();
+			ActionLog.Record(diq.xum(1774009565));
+			context.selectedItems = new List<StorageEntry>();
 			try
 			{
-				foreach (cuz item in selectedItems)
+				foreach (StorageEntry item in selectedItems)
 				{
 					context.selectedItems.Add(item);
 				}
@@ -1045,7 +1045,7 @@ namespace FileBrowser
 			UploadIcon.Opacity = 0.5;
 			// The selected entries are copied into the context before the thread starts, so later
 			// selection changes in QueueList do not affect it.
-			downloadPrepareThread = new Thread(context.zzv);
+			downloadPrepareThread = new Thread(context.QueueSelected);
 			downloadPrepareThread.SetApartmentState(ApartmentState.STA);
 			downloadPrepareThread.IsBackground = true;
 			downloadPrepareThread.Start();
@@ -1055,7 +1055,7 @@ namespace FileBrowser
 		/// Builds a queue item for a file and starts the download loop if none is running. A folder
 		/// is expanded by recursion, with the folder name added to the local destination.
 		/// </summary>
-		private void QueueDownload(cuz entry, string destination)
+		private void QueueDownload(StorageEntry entry, string destination)
 		{
 			CacheContext context = new CacheContext();
 			context.owner = this;
@@ -1068,7 +1068,7 @@ namespace FileBrowser
 			string text;
 			// An entry without a path is looked up again by name. If that lookup fails, its
 			// children are listed and queued instead.
-			if (entry.aehp() == string.Empty)
+			if (entry.GetPath() == string.Empty)
 			{
 				try
 				{
@@ -1080,7 +1080,7 @@ namespace FileBrowser
 					{
 						string text2 = string.Empty;
 						text2 = ((!(currentPath == string.Empty)) ? (EntryList.SelectedValue.ToString() + '/' + currentPath + '/' + entry.fileName + '/') : (EntryList.SelectedValue.ToString() + '/' + entry.fileName + '/'));
-						foreach (cuz child in storage.oto(text2, true, false))
+						foreach (StorageEntry child in storage.List(text2, true, false))
 						{
 							QueueDownload(child, destination + diq.xum(1774158564) + entry.fileName);
 						}
@@ -1088,7 +1088,7 @@ namespace FileBrowser
 					}
 					catch (Exception ex2)
 					{
-						MessageBox.Show(ex2.Message, cmf.urw(diq.xum(1774004988)), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+						MessageBox.Show(ex2.Message, Localization.Text(diq.xum(1774004988)), MessageBoxButton.OK, MessageBoxImage.Asterisk);
 						if (EntryList.SelectedValue == null)
 						{
 							return;
@@ -1097,17 +1097,17 @@ namespace FileBrowser
 					}
 				}
 			}
-			if (entry.ii1i1i1IIlll != null && !entry.fileName.EndsWith(diq.xum(1774168040)))
+			if (entry.SizeText != null && !entry.fileName.EndsWith(diq.xum(1774168040)))
 			{
-				text = entry.aehp();
+				text = entry.GetPath();
 				bool alreadyQueued = false;
 				try
 				{
 					// A path that is already downloading or queued is not added again. Finished or
 					// failed copies of it may be queued again.
-					foreach (cvc item in QueueListView.Items)
+					foreach (Transfer item in QueueListView.Items)
 					{
-						if (item.l1lilliIililI == text && (item.aehz() == cvc.cvg.Downloading || item.aehz() == cvc.cvg.Queued))
+						if (item.RemotePath == text && (item.GetState() == Transfer.State.Downloading || item.GetState() == Transfer.State.Queued))
 						{
 							alreadyQueued = true;
 						}
@@ -1120,21 +1120,21 @@ namespace FileBrowser
 				{
 					return;
 				}
-				context.item = new cvc();
-				context.item.wgu(entry);
-				context.item.wgu(storage.Name);
-				context.item.wgu(storage);
+				context.item = new Transfer();
+				context.item.SetEntry(entry);
+				context.item.SetStorageName(storage.Name);
+				context.item.SetStorage(storage);
 				context.item.fileName = entry.fileName;
-				context.item.l1lilliIililI = text;
-				context.item.ii1i1i1IIlll = storage.otp(text, destination, entry.fileName);
-				context.item.wgu(cvc.cvg.Queued);
-				context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774005146));
-				context.item.iilIIiiiliIl = entry.ii1i1i1IIlll;
-				context.item.wgu(DateTime.Now);
-				context.item.wgv(entry.aehm());
-				context.item.wgu(cvc.cvh.Download);
-				context.item.wha('/' + storage.otp() + '/' + context.item.l1lilliIililI.Replace('\\', '/'));
-				QueueListView.Dispatcher.Invoke(new Action(context.zzz));
+				context.item.RemotePath = text;
+				context.item.LocalPath = storage.GetLocalPath(text, destination, entry.fileName);
+				context.item.SetState(Transfer.State.Queued);
+				context.item.StateText = Localization.Text(diq.xum(1774005146));
+				context.item.SizeText = entry.SizeText;
+				context.item.SetDate(DateTime.Now);
+				context.item.SetSize(entry.GetSize());
+				context.item.SetDirection(Transfer.Direction.Download);
+				context.item.SetResourcePath('/' + storage.GetAccount() + '/' + context.item.RemotePath.Replace('\\', '/'));
+				QueueListView.Dispatcher.Invoke(new Action(context.AddToQueueList));
 				// The dequeue side takes the same lock, on top of the concurrent queue's own
 				// safety.
 				lock (downloadQueue)
@@ -1157,7 +1157,7 @@ namespace FileBrowser
 			}
 			else
 			{
-				foreach (cuz child in storage.oto(entry.aehp(), true, false))
+				foreach (StorageEntry child in storage.List(entry.GetPath(), true, false))
 				{
 					QueueDownload(child, destination + diq.xum(1774158564) + entry.fileName);
 				}
@@ -1205,11 +1205,11 @@ namespace FileBrowser
 			}
 			else
 			{
-				context.item = new cvc();
-				cuz entry = new cuz();
-				entry.wfa(false);
-				// Files that aehq rejects are dropped without a message.
-				if (!entry.aehq(localPath))
+				context.item = new Transfer();
+				StorageEntry entry = new StorageEntry();
+				entry.SetShowsIcon(false);
+				// Files that ReadLocalFile rejects are dropped without a message.
+				if (!entry.ReadLocalFile(localPath))
 				{
 					return;
 				}
@@ -1224,9 +1224,9 @@ namespace FileBrowser
 				}
 				try
 				{
-					foreach (cvc item2 in QueueListView.Items)
+					foreach (Transfer item2 in QueueListView.Items)
 					{
-						if (item2.l1lilliIililI == text && (item2.aehz() == cvc.cvg.Uploading || item2.aehz() == cvc.cvg.Queued))
+						if (item2.RemotePath == text && (item2.GetState() == Transfer.State.Uploading || item2.GetState() == Transfer.State.Queued))
 						{
 							alreadyQueued = true;
 						}
@@ -1239,22 +1239,22 @@ namespace FileBrowser
 				{
 					return;
 				}
-				context.item.wgu(entry);
-				context.item.wgu(storage.Name);
-				context.item.wgu(storage);
+				context.item.SetEntry(entry);
+				context.item.SetStorageName(storage.Name);
+				context.item.SetStorage(storage);
 				context.item.fileName = entry.fileName;
-				context.item.l1lilliIililI = text;
-				context.item.ii1i1i1IIlll = localPath;
-				context.item.wgu(cvc.cvg.Queued);
-				context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774005146));
-				context.item.iilIIiiiliIl = entry.ii1i1i1IIlll;
-				context.item.wgu(DateTime.Now);
-				context.item.wgv(entry.aehm());
-				context.item.wgu(cvc.cvh.Upload);
-				context.item.wha('/' + storage.otp() + '/' + context.item.l1lilliIililI.Replace('\\', '/'));
+				context.item.RemotePath = text;
+				context.item.LocalPath = localPath;
+				context.item.SetState(Transfer.State.Queued);
+				context.item.StateText = Localization.Text(diq.xum(1774005146));
+				context.item.SizeText = entry.SizeText;
+				context.item.SetDate(DateTime.Now);
+				context.item.SetSize(entry.GetSize());
+				context.item.SetDirection(Transfer.Direction.Upload);
+				context.item.SetResourcePath('/' + storage.GetAccount() + '/' + context.item.RemotePath.Replace('\\', '/'));
 				// Stores the part of the remote path before its first '/', which is the root name.
-				context.item.whb(remotePath.Substring(0, remotePath.IndexOf('/')));
-				QueueListView.Dispatcher.Invoke(new Action(context.aaac));
+				context.item.SetRoot(remotePath.Substring(0, remotePath.IndexOf('/')));
+				QueueListView.Dispatcher.Invoke(new Action(context.AddToQueueList));
 				uploadQueue.Enqueue(context.item);
 				if (!isStopped && (uploadThread == null || !uploadThread.IsAlive))
 				{
@@ -1274,20 +1274,20 @@ namespace FileBrowser
 		/// Items parked by a stop are handed out before anything new in the queues. Each call takes
 		/// at most one item of the requested direction.
 		/// </summary>
-		private cvc NextItem(bool download)
+		private Transfer NextItem(bool download)
 		{
-			cvc item = new cvc();
+			Transfer item = new Transfer();
 			if (pausedItems.Count == 0)
 			{
 				return DequeueItem(download);
 			}
 			lock (pausedItems)
 			{
-				foreach (cvc paused in pausedItems)
+				foreach (Transfer paused in pausedItems)
 				{
 					if (download)
 					{
-						if (paused.aeia() == cvc.cvh.Download)
+						if (paused.GetDirection() == Transfer.Direction.Download)
 						{
 							item = paused;
 							// Removing inside the foreach is allowed here only because the method
@@ -1296,7 +1296,7 @@ namespace FileBrowser
 							return item;
 						}
 					}
-					else if (paused.aeia() == cvc.cvh.Upload)
+					else if (paused.GetDirection() == Transfer.Direction.Upload)
 					{
 						item = paused;
 						pausedItems.Remove(paused);
@@ -1311,9 +1311,9 @@ namespace FileBrowser
 		/// Returns null when the queue for that direction is empty. The transfer loops treat null
 		/// as the end of their work.
 		/// </summary>
-		private cvc DequeueItem(bool download)
+		private Transfer DequeueItem(bool download)
 		{
-			cvc result = new cvc();
+			Transfer result = new Transfer();
 			if (download)
 			{
 				lock (downloadQueue)
@@ -1340,17 +1340,17 @@ namespace FileBrowser
 		/// <summary>
 		/// Runs on the download thread. It takes items one at a time and starts one worker thread
 		/// per item, within the limit held by LeftLimiter. Every path that does not start a worker
-		/// calls qwl to give back the slot taken by adnf. Any path that skipped qwl would slowly
+		/// calls Release to give back the slot taken by Take. Any path that skipped Release would slowly
 		/// shrink the number of parallel transfers.
 		/// </summary>
 		private void ProcessDownloads()
 		{
 			try
 			{
-				cuz entry = new cuz();
+				StorageEntry entry = new StorageEntry();
 				bool rememberChoice = false;
 				bool overwrite = false;
-				cvc next = new cvc();
+				Transfer next = new Transfer();
 				bool hasNext = true;
 				next = NextItem(true);
 				if (next == null)
@@ -1364,7 +1364,7 @@ namespace FileBrowser
 					context.item = next;
 					// Takes a slot before checking pause and stop, so both of those branches must
 					// release it again.
-					LeftLimiter.adnf();
+					LeftLimiter.Take();
 					if (isPaused)
 					{
 						// The event stays set from a resume until the next pause, so one Set
@@ -1379,24 +1379,24 @@ namespace FileBrowser
 						{
 							pausedItems.Add(context.item);
 						}
-						LeftLimiter.qwl();
+						LeftLimiter.Release();
 						break;
 					}
 					try
 					{
-						if (File.Exists(context.item.ii1i1i1IIlll))
+						if (File.Exists(context.item.LocalPath))
 						{
 							// Once the user has ticked "remember" in the overwrite dialog, the
 							// dialog is not shown again for the rest of this run. The stored
 							// overwrite choice then decides every later conflict.
 							if (!rememberChoice)
 							{
-								if (!entry.aehq(context.item.ii1i1i1IIlll))
+								if (!entry.ReadLocalFile(context.item.LocalPath))
 								{
 									Dispatcher dispatcher = QueueListView.Dispatcher;
-									Action method = context.aaah;
+									Action method = context.SkipUnreadable;
 									dispatcher.BeginInvoke(method);
-									LeftLimiter.qwl();
+									LeftLimiter.Release();
 									next = NextItem(true);
 									if (next == null)
 									{
@@ -1404,33 +1404,33 @@ namespace FileBrowser
 									}
 									continue;
 								}
-								l1I1il1I1lI1i overwriteDialog = new l1I1il1I1lI1i(context.item.aehu(), entry, IsElevated);
+								OverwriteDialog overwriteDialog = new OverwriteDialog(context.item.GetEntry(), entry, IsElevated);
 								overwriteDialog.WindowStartupLocation = WindowStartupLocation.Manual;
 								overwriteDialog.Top = WindowTop + 100;
 								overwriteDialog.Left = WindowLeft + 100;
 								overwriteDialog.ShowDialog();
-								// A value of 1 in aafx stores the answer for later conflicts. A
-								// value of 0 in aafw means skip this file and move on to the next
+								// A value of 1 in Remember stores the answer for later conflicts. A
+								// value of 0 in Overwrite means skip this file and move on to the next
 								// one.
-								if (overwriteDialog.aafx == 1)
+								if (overwriteDialog.Remember == 1)
 								{
 									rememberChoice = true;
 								}
-								if (overwriteDialog.aafx == 0)
+								if (overwriteDialog.Remember == 0)
 								{
 									rememberChoice = false;
 								}
-								if (overwriteDialog.aafw == 1)
+								if (overwriteDialog.Overwrite == 1)
 								{
 									overwrite = true;
 								}
-								if (overwriteDialog.aafw == 0)
+								if (overwriteDialog.Overwrite == 0)
 								{
 									overwrite = false;
 									Dispatcher dispatcher2 = QueueListView.Dispatcher;
-									Action method2 = context.aaai;
+									Action method2 = context.SkipDeclined;
 									dispatcher2.BeginInvoke(method2);
-									LeftLimiter.qwl();
+									LeftLimiter.Release();
 									next = NextItem(true);
 									if (next == null)
 									{
@@ -1442,9 +1442,9 @@ namespace FileBrowser
 							else if (!overwrite)
 							{
 								Dispatcher dispatcher3 = QueueListView.Dispatcher;
-								Action method3 = context.aaaj;
+								Action method3 = context.SkipRemembered;
 								dispatcher3.BeginInvoke(method3);
-								LeftLimiter.qwl();
+								LeftLimiter.Release();
 								next = NextItem(true);
 								if (next == null)
 								{
@@ -1456,7 +1456,7 @@ namespace FileBrowser
 					}
 					catch (Exception)
 					{
-						LeftLimiter.qwl();
+						LeftLimiter.Release();
 						next = NextItem(true);
 						if (next == null)
 						{
@@ -1473,14 +1473,14 @@ namespace FileBrowser
 						monitorThread.IsBackground = true;
 						monitorThread.Start();
 					}
-					// An item with no entry path is marked through aaak and skipped without ever
+					// An item with no entry path is marked through SkipNoFile and skipped without ever
 					// starting a worker.
-					if (context.item.aehu().ii1i1i1IIlll == null)
+					if (context.item.GetEntry().SizeText == null)
 					{
 						Dispatcher dispatcher4 = QueueListView.Dispatcher;
-						Action method4 = context.aaak;
+						Action method4 = context.SkipNoFile;
 						dispatcher4.BeginInvoke(method4);
-						LeftLimiter.qwl();
+						LeftLimiter.Release();
 						next = NextItem(true);
 						if (next == null)
 						{
@@ -1488,9 +1488,9 @@ namespace FileBrowser
 						}
 						continue;
 					}
-					context.item.wgu(cvc.cvg.Running);
-					context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774002293));
-					context.item.wgv(0);
+					context.item.SetState(Transfer.State.Running);
+					context.item.StateText = Localization.Text(diq.xum(1774002293));
+					context.item.SetProgress(0);
 					if (autoRefresh)
 					{
 						Dispatcher dispatcher5 = QueueListView.Dispatcher;
@@ -1499,7 +1499,7 @@ namespace FileBrowser
 					}
 					try
 					{
-						ThreadStart start = context.aaal;
+						ThreadStart start = context.Download;
 						Thread thread = new Thread(start);
 						thread.SetApartmentState(ApartmentState.STA);
 						// The worker is a foreground thread, so the process keeps running until a
@@ -1509,9 +1509,9 @@ namespace FileBrowser
 					}
 					catch (Exception)
 					{
-						LeftLimiter.qwl();
-						context.item.wgu(cvc.cvg.Failed);
-						context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774004988));
+						LeftLimiter.Release();
+						context.item.SetState(Transfer.State.Failed);
+						context.item.StateText = Localization.Text(diq.xum(1774004988));
 						if (autoRefresh)
 						{
 							Dispatcher dispatcher6 = QueueListView.Dispatcher;
@@ -1539,10 +1539,10 @@ namespace FileBrowser
 		{
 			try
 			{
-				cuz entry = new cuz();
+				StorageEntry entry = new StorageEntry();
 				bool rememberChoice = false;
 				bool overwrite = false;
-				cvc next = new cvc();
+				Transfer next = new Transfer();
 				bool hasNext = true;
 				next = NextItem(false);
 				if (next == null)
@@ -1554,7 +1554,7 @@ namespace FileBrowser
 					ActiveItemContext context = new ActiveItemContext();
 					context.owner = this;
 					context.item = next;
-					RightLimiter.adnf();
+					RightLimiter.Take();
 					if (isPaused)
 					{
 						resumeEvent.WaitOne();
@@ -1565,40 +1565,40 @@ namespace FileBrowser
 						{
 							pausedItems.Add(context.item);
 						}
-						RightLimiter.qwl();
+						RightLimiter.Release();
 						break;
 					}
 					try
 					{
-						if (storage.Exists(context.item.l1lilliIililI))
+						if (storage.Exists(context.item.RemotePath))
 						{
 							if (!rememberChoice)
 							{
-								entry = storage.GetEntry(context.item.l1lilliIililI);
-								l1I1il1I1lI1i overwriteDialog = new l1I1il1I1lI1i(context.item.aehu(), entry, IsElevated);
+								entry = storage.GetEntry(context.item.RemotePath);
+								OverwriteDialog overwriteDialog = new OverwriteDialog(context.item.GetEntry(), entry, IsElevated);
 								overwriteDialog.WindowStartupLocation = WindowStartupLocation.Manual;
 								overwriteDialog.Top = WindowTop + 100;
 								overwriteDialog.Left = WindowLeft + 100;
 								overwriteDialog.ShowDialog();
-								if (overwriteDialog.aafx == 1)
+								if (overwriteDialog.Remember == 1)
 								{
 									rememberChoice = true;
 								}
-								if (overwriteDialog.aafx == 0)
+								if (overwriteDialog.Remember == 0)
 								{
 									rememberChoice = false;
 								}
-								if (overwriteDialog.aafw == 1)
+								if (overwriteDialog.Overwrite == 1)
 								{
 									overwrite = true;
 								}
-								if (overwriteDialog.aafw == 0)
+								if (overwriteDialog.Overwrite == 0)
 								{
 									overwrite = false;
 									Dispatcher dispatcher = QueueListView.Dispatcher;
-									Action method = context.aaat;
+									Action method = context.SkipDeclined;
 									dispatcher.BeginInvoke(method);
-									RightLimiter.qwl();
+									RightLimiter.Release();
 									next = NextItem(false);
 									if (next == null)
 									{
@@ -1610,9 +1610,9 @@ namespace FileBrowser
 							else if (!overwrite)
 							{
 								Dispatcher dispatcher2 = QueueListView.Dispatcher;
-								Action method2 = context.aaau;
+								Action method2 = context.SkipRemembered;
 								dispatcher2.BeginInvoke(method2);
-								RightLimiter.qwl();
+								RightLimiter.Release();
 								next = NextItem(false);
 								if (next == null)
 								{
@@ -1624,7 +1624,7 @@ namespace FileBrowser
 					}
 					catch (Exception)
 					{
-						RightLimiter.qwl();
+						RightLimiter.Release();
 						next = NextItem(false);
 						if (next == null)
 						{
@@ -1639,9 +1639,9 @@ namespace FileBrowser
 						monitorThread.IsBackground = true;
 						monitorThread.Start();
 					}
-					context.item.wgu(cvc.cvg.Running);
-					context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774002293));
-					context.item.wgv(0);
+					context.item.SetState(Transfer.State.Running);
+					context.item.StateText = Localization.Text(diq.xum(1774002293));
+					context.item.SetProgress(0);
 					if (autoRefresh)
 					{
 						Dispatcher dispatcher3 = QueueListView.Dispatcher;
@@ -1650,7 +1650,7 @@ namespace FileBrowser
 					}
 					try
 					{
-						ThreadStart start = context.aaav;
+						ThreadStart start = context.Upload;
 						Thread thread = new Thread(start);
 						thread.SetApartmentState(ApartmentState.STA);
 						thread.IsBackground = false;
@@ -1658,9 +1658,9 @@ namespace FileBrowser
 					}
 					catch (Exception)
 					{
-						RightLimiter.qwl();
-						context.item.wgu(cvc.cvg.Failed);
-						context.item.I1iIil1Il1II = cmf.urw(diq.xum(1774004988));
+						RightLimiter.Release();
+						context.item.SetState(Transfer.State.Failed);
+						context.item.StateText = Localization.Text(diq.xum(1774004988));
 						if (autoRefresh)
 						{
 							Dispatcher dispatcher4 = QueueListView.Dispatcher;
@@ -1761,7 +1761,7 @@ namespace FileBrowser
 			{
 				DropUploadContext context = new DropUploadContext();
 				context.owner = this;
-				cda.tcb(diq.xum(1774009503));
+				ActionLog.Record(diq.xum(1774009503));
 				context.fileNames = openFileDialog.FileNames;
 				FooterPanel.Visibility = Visibility.Visible;
 				FooterProgress.IsIndeterminate = true;
@@ -1771,7 +1771,7 @@ namespace FileBrowser
 				DownloadIcon.Opacity = 0.5;
 				UploadIcon.Opacity = 0.5;
 				context.targetPath = EntryList.SelectedValue.ToString() + '/' + currentPath;
-				uploadPrepareThread = new Thread(context.aabe);
+				uploadPrepareThread = new Thread(context.QueuePickedFiles);
 				uploadPrepareThread.SetApartmentState(ApartmentState.STA);
 				uploadPrepareThread.IsBackground = true;
 				uploadPrepareThread.Start();
@@ -1814,7 +1814,7 @@ namespace FileBrowser
 		}
 
 		/// <summary>
-		/// Before shutting down, each active transfer is flagged and its aeic() is released. Worker
+		/// Before shutting down, each active transfer is flagged and its GetGate() is released. Worker
 		/// threads are foreground threads, and a blocked worker would otherwise keep the process
 		/// alive.
 		/// </summary>
@@ -1824,15 +1824,15 @@ namespace FileBrowser
 			{
 				lock (activeItems)
 				{
-					foreach (cvc item in activeItems)
+					foreach (Transfer item in activeItems)
 					{
-						item.wgv(true);
-						item.wgu(false);
+						item.SetStopped(true);
+						item.SetPaused(false);
 						try
 						{
 							// Release can throw when the item holds nothing, so failures are
 							// ignored and the rest of the list is still handled.
-							item.aeic().Release();
+							item.GetGate().Release();
 						}
 						catch
 						{
@@ -1882,7 +1882,7 @@ namespace FileBrowser
 				context.localPaths = (string[])e.Data.GetData(DataFormats.FileDrop, autoConvert: false);
 				if (context.localPaths.Length > 0)
 				{
-					cda.tcb(diq.xum(1774009503));
+					ActionLog.Record(diq.xum(1774009503));
 				}
 				uploadPrepareThread = new Thread(context.CopyFilesWork);
 				uploadPrepareThread.SetApartmentState(ApartmentState.STA);
@@ -1898,7 +1898,7 @@ namespace FileBrowser
 
 		private void OnInfoClick(object sender, RoutedEventArgs e)
 		{
-			lIi1iIlIIIII infoDialog = new lIi1iIlIIIII(IsElevated);
+			AboutDialog infoDialog = new AboutDialog(IsElevated);
 			infoDialog.Owner = this;
 			infoDialog.ShowDialog();
 		}
@@ -1918,7 +1918,7 @@ namespace FileBrowser
 		}
 
 		/// <summary>
-		/// Only the root loading can be cancelled from here. A busy worker is stopped with otu and
+		/// Only the root loading can be cancelled from here. A busy worker is stopped with Abort and
 		/// disposed before the overlay is hidden.
 		/// </summary>
 		private void OnCancelLoadingClick(object sender, RoutedEventArgs e)
@@ -1929,11 +1929,11 @@ namespace FileBrowser
 				isLoading = false;
 				if (rootWorker.IsBusy)
 				{
-					rootWorker.otu();
+					rootWorker.Abort();
 					rootWorker.Dispose();
 				}
 				HideLoading();
-				StatusLabel.Content = cmf.urw(diq.xum(1774010159));
+				StatusLabel.Content = Localization.Text(diq.xum(1774010159));
 			}
 		}
 
@@ -1956,7 +1956,7 @@ namespace FileBrowser
 		{
 			if (isListing)
 			{
-				folderWorker.otu();
+				folderWorker.Abort();
 			}
 			isListing = false;
 			ActionPanel.Visibility = Visibility.Hidden;
@@ -1969,21 +1969,21 @@ namespace FileBrowser
 		/// </summary>
 		private void OnLeftLimitUpClick(object sender, RoutedEventArgs e)
 		{
-			if (RightLimiter.qwk() < 10)
+			if (RightLimiter.GetLimit() < 10)
 			{
-				RightLimiter.qwk(RightLimiter.qwk() + 1);
-				LeftLimitText.Text = RightLimiter.qwk().ToString();
-				rightLimit = RightLimiter.qwk();
+				RightLimiter.SetLimit(RightLimiter.GetLimit() + 1);
+				LeftLimitText.Text = RightLimiter.GetLimit().ToString();
+				rightLimit = RightLimiter.GetLimit();
 			}
 		}
 
 		private void OnLeftLimitDownClick(object sender, RoutedEventArgs e)
 		{
-			if (RightLimiter.qwk() > 1)
+			if (RightLimiter.GetLimit() > 1)
 			{
-				RightLimiter.qwk(RightLimiter.qwk() - 1);
-				LeftLimitText.Text = RightLimiter.qwk().ToString();
-				rightLimit = RightLimiter.qwk();
+				RightLimiter.SetLimit(RightLimiter.GetLimit() - 1);
+				LeftLimitText.Text = RightLimiter.GetLimit().ToString();
+				rightLimit = RightLimiter.GetLimit();
 			}
 		}
 
@@ -1993,21 +1993,21 @@ namespace FileBrowser
 		/// </summary>
 		private void OnRightLimitUpClick(object sender, RoutedEventArgs e)
 		{
-			if (LeftLimiter.qwk() < 10)
+			if (LeftLimiter.GetLimit() < 10)
 			{
-				LeftLimiter.qwk(LeftLimiter.qwk() + 1);
-				RightLimitText.Text = LeftLimiter.qwk().ToString();
-				leftLimit = LeftLimiter.qwk();
+				LeftLimiter.SetLimit(LeftLimiter.GetLimit() + 1);
+				RightLimitText.Text = LeftLimiter.GetLimit().ToString();
+				leftLimit = LeftLimiter.GetLimit();
 			}
 		}
 
 		private void OnRightLimitDownClick(object sender, RoutedEventArgs e)
 		{
-			if (LeftLimiter.qwk() > 1)
+			if (LeftLimiter.GetLimit() > 1)
 			{
-				LeftLimiter.qwk(LeftLimiter.qwk() - 1);
-				RightLimitText.Text = LeftLimiter.qwk().ToString();
-				leftLimit = LeftLimiter.qwk();
+				LeftLimiter.SetLimit(LeftLimiter.GetLimit() - 1);
+				RightLimitText.Text = LeftLimiter.GetLimit().ToString();
+				leftLimit = LeftLimiter.GetLimit();
 			}
 		}
 
@@ -2020,7 +2020,7 @@ namespace FileBrowser
 		{
 			if (isQueueing)
 			{
-				MessageBox.Show(cmf.urw(diq.xum(1774010175)), cmf.urw(diq.xum(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+				MessageBox.Show(Localization.Text(diq.xum(1774010175)), Localization.Text(diq.xum(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
 			}
 			else
 			{
@@ -2043,7 +2043,7 @@ namespace FileBrowser
 			// The selection is copied first, since removing items from the list changes
 			// SelectedItems.
 			ArrayList arrayList = new ArrayList(TrashList.SelectedItems);
-			foreach (cvc item in arrayList)
+			foreach (Transfer item in arrayList)
 			{
 				TrashList.Items.Remove(item);
 			}
@@ -2052,7 +2052,7 @@ namespace FileBrowser
 		private void OnRemoveHistoryClick(object sender, RoutedEventArgs e)
 		{
 			ArrayList arrayList = new ArrayList(HistoryList.SelectedItems);
-			foreach (cvc item in arrayList)
+			foreach (Transfer item in arrayList)
 			{
 				HistoryList.Items.Remove(item);
 			}
@@ -2071,29 +2071,29 @@ namespace FileBrowser
 		{
 			if (isQueueing)
 			{
-				MessageBox.Show(cmf.urw(diq.xum(1774010175)), cmf.urw(diq.xum(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+				MessageBox.Show(Localization.Text(diq.xum(1774010175)), Localization.Text(diq.xum(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
 				return;
 			}
 			isQueueing = true;
 			try
 			{
-				foreach (cvc selectedItem in HistoryList.SelectedItems)
+				foreach (Transfer selectedItem in HistoryList.SelectedItems)
 				{
-					if (selectedItem.aeia() == cvc.cvh.Download)
+					if (selectedItem.GetDirection() == Transfer.Direction.Download)
 					{
 						// The local path is the destination with the file name added; a file of a
 						// folder's download keeps its subfolders in that name.
-						QueueDownload(selectedItem.aehu(), selectedItem.ii1i1i1IIlll.Substring(0, selectedItem.ii1i1i1IIlll.Length - selectedItem.fileName.Length));
+						QueueDownload(selectedItem.GetEntry(), selectedItem.LocalPath.Substring(0, selectedItem.LocalPath.Length - selectedItem.fileName.Length));
 					}
 					else
 					{
-						QueueUpload(selectedItem.ii1i1i1IIlll, selectedItem.l1lilliIililI.Substring(0, selectedItem.l1lilliIililI.LastIndexOf('/') + 1));
+						QueueUpload(selectedItem.LocalPath, selectedItem.RemotePath.Substring(0, selectedItem.RemotePath.LastIndexOf('/') + 1));
 					}
 				}
 				// The selection is copied before removal, because removing items changes
 				// SelectedItems while it is being enumerated.
 				ArrayList arrayList = new ArrayList(HistoryList.SelectedItems);
-				foreach (cvc item in arrayList)
+				foreach (Transfer item in arrayList)
 				{
 					HistoryList.Items.Remove(item);
 				}
@@ -2121,8 +2121,8 @@ namespace FileBrowser
 			{
 				isStopped = false;
 				isPaused = true;
-				LeftLimiter = new bqt(leftLimit);
-				RightLimiter = new bqt(rightLimit);
+				LeftLimiter = new TransferLimiter(leftLimit);
+				RightLimiter = new TransferLimiter(rightLimit);
 			}
 			if (isPaused)
 			{
@@ -2136,12 +2136,12 @@ namespace FileBrowser
 				{
 					lock (activeItems)
 					{
-						foreach (cvc item in activeItems)
+						foreach (Transfer item in activeItems)
 						{
-							item.wgu(false);
+							item.SetPaused(false);
 							try
 							{
-								item.aeic().Release();
+								item.GetGate().Release();
 							}
 							catch
 							{
@@ -2155,13 +2155,13 @@ namespace FileBrowser
 				bool hasUploads = false;
 				lock (pausedItems)
 				{
-					foreach (cvc item2 in pausedItems)
+					foreach (Transfer item2 in pausedItems)
 					{
-						if (item2.aeia() == cvc.cvh.Download)
+						if (item2.GetDirection() == Transfer.Direction.Download)
 						{
 							hasDownloads = true;
 						}
-						if (item2.aeia() == cvc.cvh.Upload)
+						if (item2.GetDirection() == Transfer.Direction.Upload)
 						{
 							hasUploads = true;
 						}
@@ -2191,9 +2191,9 @@ namespace FileBrowser
 				{
 					lock (activeItems)
 					{
-						foreach (cvc item3 in activeItems)
+						foreach (Transfer item3 in activeItems)
 						{
-							item3.wgu(true);
+							item3.SetPaused(true);
 						}
 					}
 				}
@@ -2206,7 +2206,7 @@ namespace FileBrowser
 		}
 
 		/// <summary>
-		/// Stop marks every active item and releases its aeic(). The transfer loops then see
+		/// Stop marks every active item and releases its GetGate(). The transfer loops then see
 		/// isStopped, park their current item and exit.
 		/// </summary>
 		private void OnStopClick(object sender, RoutedEventArgs e)
@@ -2219,13 +2219,13 @@ namespace FileBrowser
 			{
 				lock (activeItems)
 				{
-					foreach (cvc item in activeItems)
+					foreach (Transfer item in activeItems)
 					{
-						item.wgv(true);
-						item.wgu(false);
+						item.SetStopped(true);
+						item.SetPaused(false);
 						try
 						{
-							item.aeic().Release();
+							item.GetGate().Release();
 						}
 						catch
 						{
@@ -2247,7 +2247,7 @@ namespace FileBrowser
 			bitmapImage.UriSource = new Uri(diq.xum(1774010141));
 			bitmapImage.EndInit();
 			ToggleIcon.Source = bitmapImage;
-			ToggleButton.ToolTip = cmf.urw(diq.xum(1774010330));
+			ToggleButton.ToolTip = Localization.Text(diq.xum(1774010330));
 		}
 
 		private void SetPausedIcon()
@@ -2349,7 +2349,7 @@ namespace FileBrowser
 		{
 			public string destinationPath;
 
-			public List<cuz> selectedItems;
+			public List<StorageEntry> selectedItems;
 
 			public MainWindow owner;
 
@@ -2363,14 +2363,14 @@ namespace FileBrowser
 
 		private sealed partial class CacheContext
 		{
-			public cvc item;
+			public Transfer item;
 
 			public MainWindow owner;
 		}
 
 		private sealed partial class UploadContext
 		{
-			public cvc item;
+			public Transfer item;
 
 			public MainWindow owner;
 		}
@@ -2384,14 +2384,14 @@ namespace FileBrowser
 
 		private sealed partial class QueueItemContext
 		{
-			public cvc item;
+			public Transfer item;
 
 			public MainWindow owner;
 		}
 
 		private sealed partial class ActiveItemContext
 		{
-			public cvc item;
+			public Transfer item;
 
 			public MainWindow owner;
 		}
@@ -2442,7 +2442,7 @@ namespace FileBrowser
 						DropWorkerErrorState state = new DropWorkerErrorState();
 						state.owner = this;
 						state.error = ex;
-						owner.StatusLabel.Dispatcher.Invoke(new Action(state.aabv));
+						owner.StatusLabel.Dispatcher.Invoke(new Action(state.ShowError));
 					}
 				}
 				// Controls are always reset through the dispatcher, because this code runs off the
@@ -2473,16 +2473,16 @@ namespace FileBrowser
 		{
 			public IconContext iconContext;
 
-			public cuz entry;
+			public StorageEntry entry;
 
 			public void ApplyIcon()
 			{
-				entry.flag = iconContext.icon;
+				entry.Icon = iconContext.icon;
 			}
 
 			public void ApplyIconFallback()
 			{
-				entry.flag = iconContext.icon;
+				entry.Icon = iconContext.icon;
 			}
 
 			public void AddEntryToList()

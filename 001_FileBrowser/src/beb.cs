@@ -4,10 +4,10 @@ using System.Threading;
 namespace FileBrowser
 {
 	/// <summary>
-	/// A background worker that otu() stops at once, whatever its work is doing; it then ends as
+	/// A background worker that Abort() stops at once, whatever its work is doing; it then ends as
 	/// cancelled.
 	/// </summary>
-	public sealed class beb : BackgroundWorker
+	public sealed class AbortableWorker : BackgroundWorker
 	{
 		private Thread thread;
 
@@ -25,7 +25,7 @@ namespace FileBrowser
 			}
 		}
 
-		public void otu()
+		public void Abort()
 		{
 			thread?.Abort();
 		}

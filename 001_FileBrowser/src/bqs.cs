@@ -13,7 +13,7 @@ namespace FileBrowser
 	/// Blob storage: roots are containers, folders are name prefixes up to a '/', and a created
 	/// folder is an empty blob whose name ends with '/'.
 	/// </summary>
-	public sealed class bqs : bea
+	public sealed class BlobStorage : Storage
 	{
 		private readonly MainWindow owner;
 
@@ -25,31 +25,31 @@ namespace FileBrowser
 
 		private string root = string.Empty;
 
-		public bqs(MainWindow owner)
+		public BlobStorage(MainWindow owner)
 		{
 			this.owner = owner;
 		}
 
 		public override string Name => diq.xum(1774002689);
 
-		public override bool oto(string name, string account, string key)
+		public override bool Matches(string name, string account, string key)
 		{
 			return name == Name && account == this.account && key == this.key;
 		}
 
-		public override void oto(string account, string key)
+		public override void Connect(string account, string key)
 		{
 			this.account = account;
 			this.key = key;
 			client = new BlobServiceClient(new Uri("https://" + account + ".blob.core.windows.net"), new StorageSharedKeyCredential(account, key));
 		}
 
-		public override List<string> oto()
+		public override List<string> GetRoots()
 		{
 			return client.GetBlobContainers().Select(c => c.Name).ToList();
 		}
 
-		public override string oto(string path)
+		public override string GetLocation(string path)
 		{
 			return '/' + account + '/' + root + (path.Length > 0 ? "/" + path : string.Empty);
 		}
@@ -67,15 +67,15 @@ namespace FileBrowser
 			return client.GetBlobContainerClient(container).GetBlobClient(name);
 		}
 
-		private static cuz File(string container, BlobItem blob, string fileName, bool withIcons)
+		private static StorageEntry File(string container, BlobItem blob, string fileName, bool withIcons)
 		{
-			cuz entry = new cuz(fileName, container + '/' + blob.Name, blob.Properties.ContentLength ?? 0);
+			StorageEntry entry = new StorageEntry(fileName, container + '/' + blob.Name, blob.Properties.ContentLength ?? 0);
 			entry.Modified = blob.Properties.LastModified;
-			entry.wfa(withIcons);
+			entry.SetShowsIcon(withIcons);
 			return entry;
 		}
 
-		public override IEnumerable<cuz> oto(string path, bool allBelow, bool withIcons)
+		public override IEnumerable<StorageEntry> List(string path, bool allBelow, bool withIcons)
 		{
 			string prefix = Blob(path, out root);
 			if (prefix.Length > 0 && !prefix.EndsWith("/"))
@@ -90,10 +90,10 @@ namespace FileBrowser
 					.Select(b => File(container, b, b.Name.Substring(prefix.Length), withIcons));
 			}
 			return folder.GetBlobsByHierarchy(BlobTraits.None, BlobStates.None, "/", prefix).Where(i => i.IsPrefix || !i.Blob.Name.EndsWith("/"))
-				.Select(i => i.IsPrefix ? new cuz(i.Prefix.Substring(prefix.Length).TrimEnd('/')) : File(container, i.Blob, i.Blob.Name.Substring(prefix.Length), withIcons));
+				.Select(i => i.IsPrefix ? new StorageEntry(i.Prefix.Substring(prefix.Length).TrimEnd('/')) : File(container, i.Blob, i.Blob.Name.Substring(prefix.Length), withIcons));
 		}
 
-		public override bool oto(string path, bool isFolder)
+		public override bool Delete(string path, bool isFolder)
 		{
 			BlobContainerClient folder = client.GetBlobContainerClient(root);
 			if (!isFolder)
@@ -107,11 +107,11 @@ namespace FileBrowser
 			return true;
 		}
 
-		public override cuz GetEntry(string path)
+		public override StorageEntry GetEntry(string path)
 		{
 			BlobProperties properties = BlobAt(path).GetProperties().Value;
 			// A folder's marker keeps its trailing '/' in its name.
-			cuz entry = new cuz(path.Substring(path.TrimEnd('/').LastIndexOf('/') + 1), path, properties.ContentLength);
+			StorageEntry entry = new StorageEntry(path.Substring(path.TrimEnd('/').LastIndexOf('/') + 1), path, properties.ContentLength);
 			entry.Modified = properties.LastModified;
 			return entry;
 		}
@@ -121,33 +121,33 @@ namespace FileBrowser
 			return BlobAt(path).Exists().Value;
 		}
 
-		public override bool otp(string name)
+		public override bool CreateRoot(string name)
 		{
 			return client.GetBlobContainerClient(name).CreateIfNotExists() != null;
 		}
 
-		public override string otp(string path, string destination, string fileName)
+		public override string GetLocalPath(string path, string destination, string fileName)
 		{
 			return Path.Combine(destination, fileName.Replace('/', Path.DirectorySeparatorChar));
 		}
 
-		public override string otp()
+		public override string GetAccount()
 		{
 			return account;
 		}
 
-		public override bool otq(string name)
+		public override bool DeleteRoot(string name)
 		{
 			return client.GetBlobContainerClient(name).DeleteIfExists().Value;
 		}
 
-		public override bool otr(string path)
+		public override bool CreateFolder(string path)
 		{
 			client.GetBlobContainerClient(root).GetBlobClient(path + "/").Upload(new MemoryStream(), false);
 			return true;
 		}
 
-		public override bool ots(string name)
+		public override bool RootExists(string name)
 		{
 			return client.GetBlobContainerClient(name).Exists().Value;
 		}

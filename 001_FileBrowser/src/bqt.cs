@@ -3,10 +3,10 @@ using System.Threading;
 namespace FileBrowser
 {
 	/// <summary>
-	/// The limit of parallel transfers: adnf() waits for a free slot and takes it, qwl() gives one
-	/// back, qwk() reads and qwk(int) changes the limit.
+	/// The limit of parallel transfers: Take() waits for a free slot and takes it, Release() gives one
+	/// back, GetLimit() reads and SetLimit(int) changes the limit.
 	/// </summary>
-	public sealed class bqt
+	public sealed class TransferLimiter
 	{
 		private readonly object gate = new object();
 
@@ -14,12 +14,12 @@ namespace FileBrowser
 
 		private int taken;
 
-		public bqt(int limit)
+		public TransferLimiter(int limit)
 		{
 			this.limit = limit;
 		}
 
-		public void adnf()
+		public void Take()
 		{
 			lock (gate)
 			{
@@ -31,7 +31,7 @@ namespace FileBrowser
 			}
 		}
 
-		public void qwl()
+		public void Release()
 		{
 			lock (gate)
 			{
@@ -40,7 +40,7 @@ namespace FileBrowser
 			}
 		}
 
-		public int qwk()
+		public int GetLimit()
 		{
 			lock (gate)
 			{
@@ -48,7 +48,7 @@ namespace FileBrowser
 			}
 		}
 
-		public void qwk(int value)
+		public void SetLimit(int value)
 		{
 			lock (gate)
 			{

@@ -6,9 +6,9 @@ namespace FileBrowser
 	/// <summary>
 	/// Records the user's actions in the trace.
 	/// </summary>
-	public static class cda
+	public static class ActionLog
 	{
-		public static void tcb(string action)
+		public static void Record(string action)
 		{
 			Trace.TraceInformation(DateTime.Now.ToString("s") + " " + action);
 		}

@@ -6,10 +6,10 @@ using System.Windows.Media.Imaging;
 
 namespace FileBrowser
 {
-	public static class cdd
+	public static class IconConverter
 	{
 		/// <summary>The icon as an image that WPF can show.</summary>
-		public static ImageSource tch(Icon icon)
+		public static ImageSource ToImageSource(Icon icon)
 		{
 			return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 		}

@@ -6,11 +6,11 @@ namespace FileBrowser
 	/// <summary>
 	/// The texts of the chosen language. A key with no loaded text shows as itself.
 	/// </summary>
-	public static class cmf
+	public static class Localization
 	{
 		private static Dictionary<string, string> texts = new Dictionary<string, string>();
 
-		public static string urw(string key)
+		public static string Text(string key)
 		{
 			return texts.TryGetValue(key, out string text) ? text : key;
 		}
@@ -19,7 +19,7 @@ namespace FileBrowser
 		/// Switches to the language whose file, "key=text" lines, is named by the key in the folder;
 		/// with no such file every key shows as itself.
 		/// </summary>
-		public static void urw(string language, string folder)
+		public static void Load(string language, string folder)
 		{
 			Dictionary<string, string> loaded = new Dictionary<string, string>();
 			string file = Path.Combine(folder, language);

@@ -7,15 +7,15 @@ namespace FileBrowser
 	/// <summary>
 	/// An entry of a folder: a file, with its size, or a folder, whose size text is null.
 	/// </summary>
-	public sealed class cuz
+	public sealed class StorageEntry
 	{
 		public string fileName { get; set; }
 
 		/// <summary>The size as text; null for a folder.</summary>
-		public string ii1i1i1IIlll { get; set; }
+		public string SizeText { get; set; }
 
 		/// <summary>The icon.</summary>
-		public ImageSource flag { get; set; }
+		public ImageSource Icon { get; set; }
 
 		/// <summary>When the file was last changed.</summary>
 		public DateTimeOffset? Modified { get; set; }
@@ -26,47 +26,47 @@ namespace FileBrowser
 
 		private bool withIcon;
 
-		public cuz()
+		public StorageEntry()
 		{
 		}
 
-		public cuz(string folderName)
+		public StorageEntry(string folderName)
 		{
 			fileName = folderName;
 		}
 
-		public cuz(string fileName, string path, long size)
+		public StorageEntry(string fileName, string path, long size)
 		{
 			this.fileName = fileName;
 			this.path = path;
 			this.size = size;
-			ii1i1i1IIlll = MainWindow.FormatBytes(size);
+			SizeText = MainWindow.FormatBytes(size);
 		}
 
 		/// <summary>Whether the entry's icon is shown.</summary>
-		public bool aehn()
+		public bool ShowsIcon()
 		{
 			return withIcon;
 		}
 
-		public void wfa(bool withIcon)
+		public void SetShowsIcon(bool withIcon)
 		{
 			this.withIcon = withIcon;
 		}
 
 		/// <summary>The path in the storage; empty for a folder of a one-level listing.</summary>
-		public string aehp()
+		public string GetPath()
 		{
 			return path;
 		}
 
-		public long aehm()
+		public long GetSize()
 		{
 			return size;
 		}
 
 		/// <summary>Takes a local file's name and size; false when it can't be read.</summary>
-		public bool aehq(string localPath)
+		public bool ReadLocalFile(string localPath)
 		{
 			try
 			{
@@ -78,7 +78,7 @@ namespace FileBrowser
 				path = localPath;
 				size = file.Length;
 				Modified = file.LastWriteTime;
-				ii1i1i1IIlll = MainWindow.FormatBytes(size);
+				SizeText = MainWindow.FormatBytes(size);
 				return true;
 			}
 			catch (IOException)

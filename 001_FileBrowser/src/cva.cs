@@ -3,7 +3,7 @@ namespace FileBrowser
 	/// <summary>
 	/// A source that the source dialog gives: the account, its key and the storage's name.
 	/// </summary>
-	public sealed class cva
+	public sealed class Source
 	{
 		private string account;
 
@@ -11,24 +11,24 @@ namespace FileBrowser
 
 		private string storage;
 
-		public cva(string account, string key, string storage)
+		public Source(string account, string key, string storage)
 		{
 			this.account = account;
 			this.key = key;
 			this.storage = storage;
 		}
 
-		public string wfm()
+		public string GetAccount()
 		{
 			return account;
 		}
 
-		public string wfn()
+		public string GetKey()
 		{
 			return key;
 		}
 
-		public string aehs()
+		public string GetStorage()
 		{
 			return storage;
 		}

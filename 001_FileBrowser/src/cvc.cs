@@ -8,9 +8,9 @@ namespace FileBrowser
 	/// <summary>
 	/// A queued transfer: a download of a storage file to a local path, or an upload of a local file.
 	/// </summary>
-	public sealed class cvc
+	public sealed class Transfer
 	{
-		public enum cvg
+		public enum State
 		{
 			Queued,
 			Running,
@@ -21,7 +21,7 @@ namespace FileBrowser
 			Skipped
 		}
 
-		public enum cvh
+		public enum Direction
 		{
 			Download,
 			Upload
@@ -30,16 +30,16 @@ namespace FileBrowser
 		public string fileName { get; set; }
 
 		/// <summary>The path in the storage, from its root.</summary>
-		public string l1lilliIililI { get; set; }
+		public string RemotePath { get; set; }
 
 		/// <summary>The local path.</summary>
-		public string ii1i1i1IIlll { get; set; }
+		public string LocalPath { get; set; }
 
 		/// <summary>The state as text.</summary>
-		public string I1iIil1Il1II { get; set; }
+		public string StateText { get; set; }
 
 		/// <summary>The size as text.</summary>
-		public string iilIIiiiliIl { get; set; }
+		public string SizeText { get; set; }
 
 		public int Progress { get; private set; }
 
@@ -49,9 +49,9 @@ namespace FileBrowser
 
 		public DateTime Date { get; private set; }
 
-		public bea Storage { get; private set; }
+		public Storage Storage { get; private set; }
 
-		private cuz entry;
+		private StorageEntry entry;
 
 		private string storageName;
 
@@ -59,9 +59,9 @@ namespace FileBrowser
 
 		private string root;
 
-		private cvg state;
+		private State state;
 
-		private cvh direction;
+		private Direction direction;
 
 		private long size;
 
@@ -71,94 +71,94 @@ namespace FileBrowser
 
 		private readonly SemaphoreSlim gate = new SemaphoreSlim(0, 1);
 
-		public void wgu(cuz entry)
+		public void SetEntry(StorageEntry entry)
 		{
 			this.entry = entry;
 		}
 
-		public cuz aehu()
+		public StorageEntry GetEntry()
 		{
 			return entry;
 		}
 
-		public void wgu(string storageName)
+		public void SetStorageName(string storageName)
 		{
 			this.storageName = storageName;
 		}
 
-		public void wgu(bea storage)
+		public void SetStorage(Storage storage)
 		{
 			Storage = storage;
 		}
 
-		public void wgu(cvg state)
+		public void SetState(State state)
 		{
 			this.state = state;
 		}
 
-		public cvg aehz()
+		public State GetState()
 		{
 			return state;
 		}
 
-		public void wgu(DateTime date)
+		public void SetDate(DateTime date)
 		{
 			Date = date;
 		}
 
-		public void wgu(cvh direction)
+		public void SetDirection(Direction direction)
 		{
 			this.direction = direction;
 		}
 
-		public cvh aeia()
+		public Direction GetDirection()
 		{
 			return direction;
 		}
 
 		/// <summary>Pauses or resumes the transfer.</summary>
-		public void wgu(bool paused)
+		public void SetPaused(bool paused)
 		{
 			this.paused = paused;
 		}
 
-		public void wgv(long size)
+		public void SetSize(long size)
 		{
 			this.size = size;
 		}
 
 		/// <summary>The progress in percent.</summary>
-		public void wgv(int progress)
+		public void SetProgress(int progress)
 		{
 			Progress = progress;
 		}
 
 		/// <summary>Stops the transfer.</summary>
-		public void wgv(bool stopped)
+		public void SetStopped(bool stopped)
 		{
 			this.stopped = stopped;
 		}
 
 		/// <summary>The resource path, "/account/root/path".</summary>
-		public void wha(string resourcePath)
+		public void SetResourcePath(string resourcePath)
 		{
 			this.resourcePath = resourcePath;
 		}
 
 		/// <summary>The root that an upload goes into.</summary>
-		public void whb(string root)
+		public void SetRoot(string root)
 		{
 			this.root = root;
 		}
 
 		/// <summary>Released to wake a paused transfer.</summary>
-		public SemaphoreSlim aeic()
+		public SemaphoreSlim GetGate()
 		{
 			return gate;
 		}
 
 		/// <summary>
-		/// Copies in chunks, showing progress, speed and time left; waits on aeic() while paused.
+		/// Copies in chunks, showing progress, speed and time left; waits on GetGate() while paused.
 		/// False when stopped.
 		/// </summary>
 		public bool Copy(Stream input, Stream output)
@@ -180,11 +180,11 @@ namespace FileBrowser
 				output.Write(buffer, 0, read);
 				done += read;
 				double rate = done / Math.Max(watch.Elapsed.TotalSeconds, 0.001);
-				wgv(size > 0 ? (int)(done * 100 / size) : 100);
+				SetProgress(size > 0 ? (int)(done * 100 / size) : 100);
 				Speed = MainWindow.FormatBytes((long)rate) + "/s";
 				Eta = TimeSpan.FromSeconds(Math.Max(size - done, 0) / rate).ToString("hh\\:mm\\:ss");
 			}
-			wgv(100);
+			SetProgress(100);
 			return true;
 		}
 	}

@@ -9,7 +9,7 @@ namespace FileBrowser
 	/// </summary>
 	public static class iconHelper
 	{
-		public enum duc
+		public enum IconSize
 		{
 			Large,
 			Small
@@ -39,22 +39,22 @@ namespace FileBrowser
 		[DllImport("user32.dll")]
 		private static extern bool DestroyIcon(IntPtr icon);
 
-		private static Icon Get(string path, uint attributes, duc size)
+		private static Icon Get(string path, uint attributes, IconSize size)
 		{
 			SHFILEINFO info = new SHFILEINFO();
-			uint flags = SHGFI_ICON | SHGFI_USEFILEATTRIBUTES | (size == duc.Small ? SHGFI_SMALLICON : 0);
+			uint flags = SHGFI_ICON | SHGFI_USEFILEATTRIBUTES | (size == IconSize.Small ? SHGFI_SMALLICON : 0);
 			SHGetFileInfo(path, attributes, ref info, (uint)Marshal.SizeOf(info), flags);
 			Icon icon = (Icon)Icon.FromHandle(info.hIcon).Clone();
 			DestroyIcon(info.hIcon);
 			return icon;
 		}
 
-		public static Icon aauw(string extension, duc size)
+		public static Icon GetFileIcon(string extension, IconSize size)
 		{
 			return Get("file" + extension, FILE_ATTRIBUTE_NORMAL, size);
 		}
 
-		public static Icon aauv(duc size)
+		public static Icon GetFolderIcon(IconSize size)
 		{
 			return Get("folder", FILE_ATTRIBUTE_DIRECTORY, size);
 		}

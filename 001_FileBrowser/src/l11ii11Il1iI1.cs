@@ -5,7 +5,7 @@ namespace FileBrowser
 	/// <summary>
 	/// The list of the current folder's entries.
 	/// </summary>
-	public sealed class l11ii11Il1iI1 : ListView
+	public sealed class EntryListView : ListView
 	{
 	}
 }
