@@ -30,7 +30,7 @@ namespace FileBrowser
 			this.owner = owner;
 		}
 
-		public override string Name => diq.xum(1774002689);
+		public override string Name => LookupStrings.Get(1774002689);
 
 		public override bool Matches(string name, string account, string key)
 		{

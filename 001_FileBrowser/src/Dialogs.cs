@@ -20,7 +20,7 @@ namespace FileBrowser
 
 		public SourceDialog(string basePath, bool elevated)
 		{
-			storage.Items.Add(diq.xum(1774002689));
+			storage.Items.Add(LookupStrings.Get(1774002689));
 			storage.SelectedIndex = 0;
 			Content = DialogLayout.Build(this, () => source = new Source(account.Text, key.Password, (string)storage.SelectedItem), "OK", "Cancel",
 				new Label { Content = "Account" }, account, new Label { Content = "Key" }, key, storage);

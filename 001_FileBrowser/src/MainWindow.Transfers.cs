@@ -36,7 +36,7 @@ namespace FileBrowser
 			catch (Exception ex)
 			{
 				item.SetState(Transfer.State.Failed);
-				item.StateText = Localization.Text(diq.xum(1774004988)) + diq.xum(1774004667) + ex.Message;
+				item.StateText = Localization.Text(LookupStrings.Get(1774004988)) + LookupStrings.Get(1774004667) + ex.Message;
 			}
 			finally
 			{

@@ -128,7 +128,7 @@ namespace FileBrowser
 		public MainWindow(string basePath, string mode, bool elevated = false)
 		{
 			BasePath = basePath;
-			if (mode == diq.xum(1774003808))
+			if (mode == LookupStrings.Get(1774003808))
 			{
 				targetMode = true;
 			}
@@ -141,11 +141,11 @@ namespace FileBrowser
 				ElevatedMenu.Visibility = Visibility.Visible;
 				AdminMenu.Visibility = Visibility.Visible;
 				ElevatedOnlyMenu.Visibility = Visibility.Visible;
-				RootWindow.Icon = new BitmapImage(new Uri(diq.xum(1774003816)));
+				RootWindow.Icon = new BitmapImage(new Uri(LookupStrings.Get(1774003816)));
 			}
 			else
 			{
-				RootWindow.Icon = new BitmapImage(new Uri(diq.xum(1774003760)));
+				RootWindow.Icon = new BitmapImage(new Uri(LookupStrings.Get(1774003760)));
 			}
 			ApplyTexts();
 			DisableControls();
@@ -155,64 +155,64 @@ namespace FileBrowser
 
 		private void ApplyTexts()
 		{
-			FileMenu.Header = Localization.Text(diq.xum(1774003967));
-			SourceMenu.Header = diq.xum(1774172526) + Localization.Text(diq.xum(1774003907));
-			ExitMenu.Header = diq.xum(1774172526) + Localization.Text(diq.xum(1774003933));
-			ChangeSourceMenu.Header = diq.xum(1774172526) + Localization.Text(diq.xum(1774003874));
-			PathText.Text = Localization.Text(diq.xum(1774003844));
-			NameColumn.Header = Capitalize(Localization.Text(diq.xum(1774003857)));
-			QueueSizeColumn.Header = Localization.Text(diq.xum(1774002531));
-			QueueStateColumn.Header = Localization.Text(diq.xum(1774002547));
-			QueueProgressColumn.Header = Localization.Text(diq.xum(1774002505));
-			CopyButton.ToolTip = Localization.Text(diq.xum(1774002471));
-			MoveButton.ToolTip = Localization.Text(diq.xum(1774002486));
-			DeleteButton.ToolTip = Localization.Text(diq.xum(1774002447));
-			RenameButton.ToolTip = Localization.Text(diq.xum(1774002660));
-			DownloadButton.ToolTip = Localization.Text(diq.xum(1774002666));
-			UploadButton.ToolTip = Localization.Text(diq.xum(1774002680));
-			ActiveNameColumn.Header = Localization.Text(diq.xum(1774002637));
-			ActiveSizeColumn.Header = Localization.Text(diq.xum(1774002651));
-			ActiveStateColumn.Header = Localization.Text(diq.xum(1774002609));
+			FileMenu.Header = Localization.Text(LookupStrings.Get(1774003967));
+			SourceMenu.Header = LookupStrings.Get(1774172526) + Localization.Text(LookupStrings.Get(1774003907));
+			ExitMenu.Header = LookupStrings.Get(1774172526) + Localization.Text(LookupStrings.Get(1774003933));
+			ChangeSourceMenu.Header = LookupStrings.Get(1774172526) + Localization.Text(LookupStrings.Get(1774003874));
+			PathText.Text = Localization.Text(LookupStrings.Get(1774003844));
+			NameColumn.Header = Capitalize(Localization.Text(LookupStrings.Get(1774003857)));
+			QueueSizeColumn.Header = Localization.Text(LookupStrings.Get(1774002531));
+			QueueStateColumn.Header = Localization.Text(LookupStrings.Get(1774002547));
+			QueueProgressColumn.Header = Localization.Text(LookupStrings.Get(1774002505));
+			CopyButton.ToolTip = Localization.Text(LookupStrings.Get(1774002471));
+			MoveButton.ToolTip = Localization.Text(LookupStrings.Get(1774002486));
+			DeleteButton.ToolTip = Localization.Text(LookupStrings.Get(1774002447));
+			RenameButton.ToolTip = Localization.Text(LookupStrings.Get(1774002660));
+			DownloadButton.ToolTip = Localization.Text(LookupStrings.Get(1774002666));
+			UploadButton.ToolTip = Localization.Text(LookupStrings.Get(1774002680));
+			ActiveNameColumn.Header = Localization.Text(LookupStrings.Get(1774002637));
+			ActiveSizeColumn.Header = Localization.Text(LookupStrings.Get(1774002651));
+			ActiveStateColumn.Header = Localization.Text(LookupStrings.Get(1774002609));
 			ActiveProgressColumn.Header = string.Empty;
-			ActiveSpeedColumn.Header = Capitalize(Localization.Text(diq.xum(1774002565)));
-			ActiveEtaColumn.Header = Localization.Text(diq.xum(1774002582));
-			TrashNameColumn.Header = Localization.Text(diq.xum(1774002637));
-			TrashSizeColumn.Header = Localization.Text(diq.xum(1774002651));
-			TrashDateColumn.Header = Localization.Text(diq.xum(1774002609));
-			TrashTypeColumn.Header = Localization.Text(diq.xum(1774002582));
-			HistoryNameColumn.Header = Localization.Text(diq.xum(1774002637));
-			HistorySizeColumn.Header = Localization.Text(diq.xum(1774002651));
-			HistoryDateColumn.Header = Localization.Text(diq.xum(1774002609));
-			HistoryStateColumn.Header = Localization.Text(diq.xum(1774002582));
-			CancelButton.Content = Localization.Text(diq.xum(1774002279));
-			LoadingLabel.Content = Localization.Text(diq.xum(1774002293)) + diq.xum(1774159690);
-			CopyLabel = Localization.Text(diq.xum(1774002660));
-			MoveLabel = Localization.Text(diq.xum(1774002666));
-			DeleteLabel = Localization.Text(diq.xum(1774002660));
-			SearchLabel = Localization.Text(diq.xum(1774002248));
-			RefreshLabel = Localization.Text(diq.xum(1774002214));
-			OpenLabel = Localization.Text(diq.xum(1774002228));
-			LeftLimitLabel.Content = Localization.Text(diq.xum(1774002191)) + diq.xum(1774004667);
-			RightLimitLabel.Content = Localization.Text(diq.xum(1774002402)) + diq.xum(1774004667);
+			ActiveSpeedColumn.Header = Capitalize(Localization.Text(LookupStrings.Get(1774002565)));
+			ActiveEtaColumn.Header = Localization.Text(LookupStrings.Get(1774002582));
+			TrashNameColumn.Header = Localization.Text(LookupStrings.Get(1774002637));
+			TrashSizeColumn.Header = Localization.Text(LookupStrings.Get(1774002651));
+			TrashDateColumn.Header = Localization.Text(LookupStrings.Get(1774002609));
+			TrashTypeColumn.Header = Localization.Text(LookupStrings.Get(1774002582));
+			HistoryNameColumn.Header = Localization.Text(LookupStrings.Get(1774002637));
+			HistorySizeColumn.Header = Localization.Text(LookupStrings.Get(1774002651));
+			HistoryDateColumn.Header = Localization.Text(LookupStrings.Get(1774002609));
+			HistoryStateColumn.Header = Localization.Text(LookupStrings.Get(1774002582));
+			CancelButton.Content = Localization.Text(LookupStrings.Get(1774002279));
+			LoadingLabel.Content = Localization.Text(LookupStrings.Get(1774002293)) + LookupStrings.Get(1774159690);
+			CopyLabel = Localization.Text(LookupStrings.Get(1774002660));
+			MoveLabel = Localization.Text(LookupStrings.Get(1774002666));
+			DeleteLabel = Localization.Text(LookupStrings.Get(1774002660));
+			SearchLabel = Localization.Text(LookupStrings.Get(1774002248));
+			RefreshLabel = Localization.Text(LookupStrings.Get(1774002214));
+			OpenLabel = Localization.Text(LookupStrings.Get(1774002228));
+			LeftLimitLabel.Content = Localization.Text(LookupStrings.Get(1774002191)) + LookupStrings.Get(1774004667);
+			RightLimitLabel.Content = Localization.Text(LookupStrings.Get(1774002402)) + LookupStrings.Get(1774004667);
 			Binding binding = new Binding();
-			binding.ElementName = diq.xum(1774002375);
-			binding.Path = new PropertyPath(diq.xum(1774002399));
-			binding.StringFormat = Capitalize(Localization.Text(diq.xum(1774002565))) + diq.xum(1774002345);
+			binding.ElementName = LookupStrings.Get(1774002375);
+			binding.Path = new PropertyPath(LookupStrings.Get(1774002399));
+			binding.StringFormat = Capitalize(Localization.Text(LookupStrings.Get(1774002565))) + LookupStrings.Get(1774002345);
 			TotalSizeText.SetBinding(TextBlock.TextProperty, binding);
 			Binding binding2 = new Binding();
-			binding2.ElementName = diq.xum(1774002366);
-			binding2.Path = new PropertyPath(diq.xum(1774002399));
-			binding2.StringFormat = Localization.Text(diq.xum(1774005146)) + diq.xum(1774002345);
+			binding2.ElementName = LookupStrings.Get(1774002366);
+			binding2.Path = new PropertyPath(LookupStrings.Get(1774002399));
+			binding2.StringFormat = Localization.Text(LookupStrings.Get(1774005146)) + LookupStrings.Get(1774002345);
 			SpeedText.SetBinding(TextBlock.TextProperty, binding2);
 			Binding binding3 = new Binding();
-			binding3.ElementName = diq.xum(1774002325);
-			binding3.Path = new PropertyPath(diq.xum(1774002399));
-			binding3.StringFormat = Capitalize(Localization.Text(diq.xum(1774003041))) + diq.xum(1774002345);
+			binding3.ElementName = LookupStrings.Get(1774002325);
+			binding3.Path = new PropertyPath(LookupStrings.Get(1774002399));
+			binding3.StringFormat = Capitalize(Localization.Text(LookupStrings.Get(1774003041))) + LookupStrings.Get(1774002345);
 			TrashCountText.SetBinding(TextBlock.TextProperty, binding3);
-			ActionLabel.Content = Localization.Text(diq.xum(1774003062)) + diq.xum(1774159690);
-			FooterLabel.Content = Localization.Text(diq.xum(1774003062)) + diq.xum(1774159690);
-			AdminMenu.Header = diq.xum(1774172526) + Localization.Text(diq.xum(1774003021));
-			ResumeButton.ToolTip = diq.xum(1774003026);
+			ActionLabel.Content = Localization.Text(LookupStrings.Get(1774003062)) + LookupStrings.Get(1774159690);
+			FooterLabel.Content = Localization.Text(LookupStrings.Get(1774003062)) + LookupStrings.Get(1774159690);
+			AdminMenu.Header = LookupStrings.Get(1774172526) + Localization.Text(LookupStrings.Get(1774003021));
+			ResumeButton.ToolTip = LookupStrings.Get(1774003026);
 		}
 
 		/// <summary>
@@ -250,7 +250,7 @@ namespace FileBrowser
 				}
 				CurrentArchive = source.GetAccount();
 				CurrentArchiveKey = source.GetKey();
-				ActionLog.Record(diq.xum(1774002981));
+				ActionLog.Record(LookupStrings.Get(1774002981));
 				DisableControls();
 				// Centres the 250×100 loading panel over the overlay grid. In an 800×600 grid its
 				// margin is Left 275 and Top 250.
@@ -290,7 +290,7 @@ namespace FileBrowser
 
 		private void OnHomepageClick(object sender, RoutedEventArgs e)
 		{
-			Process.Start(diq.xum(1774003000));
+			Process.Start(LookupStrings.Get(1774003000));
 		}
 
 		/// <summary>
@@ -299,79 +299,79 @@ namespace FileBrowser
 		/// </summary>
 		private void OnViewOption1Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774003138), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774003138), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption2Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774003152), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774003152), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption3Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774003110), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774003110), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption4Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774003115), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774003115), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption5Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774003129), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774003129), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption6Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774003086), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774003086), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption7Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774003097), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774003097), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption8Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774002799), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774002799), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption9Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774002812), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774002812), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption10Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774002752), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774002752), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption11Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774002771), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774002771), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption12Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774002733), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774002733), CurrentFolder);
 			ApplyTexts();
 		}
 
 		private void OnViewOption13Click(object sender, RoutedEventArgs e)
 		{
-			Localization.Load(diq.xum(1774002748), CurrentFolder);
+			Localization.Load(LookupStrings.Get(1774002748), CurrentFolder);
 			ApplyTexts();
 		}
 
@@ -443,12 +443,12 @@ namespace FileBrowser
 			if (!found)
 			{
 				string text = name.ToLower();
-				if (text == diq.xum(1774002689))
+				if (text == LookupStrings.Get(1774002689))
 				{
 					storage = new BlobStorage(this);
 					storages.Add(storage);
 				}
-				else if (text != diq.xum(1774002709))
+				else if (text != LookupStrings.Get(1774002709))
 				{
 					HideLoading();
 					return;
@@ -470,7 +470,7 @@ namespace FileBrowser
 			}
 			catch (Exception ex)
 			{
-				StatusLabel.Content = Localization.Text(diq.xum(1774005099)) + diq.xum(1774004667) + ex.Message;
+				StatusLabel.Content = Localization.Text(LookupStrings.Get(1774005099)) + LookupStrings.Get(1774004667) + ex.Message;
 				isLoading = false;
 				EntryList.Items.Clear();
 				QueueList.Items.Clear();
@@ -484,7 +484,7 @@ namespace FileBrowser
 				EntryList.SelectedValue = SelectedTarget;
 				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
 			}
-			StatusLabel.Content = Localization.Text(diq.xum(1774002718));
+			StatusLabel.Content = Localization.Text(LookupStrings.Get(1774002718));
 		}
 
 		private void HideLoading()
@@ -547,7 +547,7 @@ namespace FileBrowser
 			// is already false and the message is not shown.
 			if (!listingSucceeded && isLoading)
 			{
-				StatusLabel.Content = Localization.Text(diq.xum(1774005099));
+				StatusLabel.Content = Localization.Text(LookupStrings.Get(1774005099));
 			}
 			isLoading = false;
 		}
@@ -606,10 +606,10 @@ namespace FileBrowser
 			}
 			else
 			{
-				text = currentPath + diq.xum(1774168040) + folder;
+				text = currentPath + LookupStrings.Get(1774168040) + folder;
 			}
 			currentPath = text;
-			if (currentPath.EndsWith(diq.xum(1774168040)))
+			if (currentPath.EndsWith(LookupStrings.Get(1774168040)))
 			{
 				currentPath = currentPath.Substring(0, currentPath.Length - 1);
 			}
@@ -682,7 +682,7 @@ namespace FileBrowser
 						}
 						catch (Exception)
 						{
-							extension = diq.xum(1774002925);
+							extension = LookupStrings.Get(1774002925);
 						}
 						try
 						{
@@ -766,7 +766,7 @@ namespace FileBrowser
 
 		private void OnNewFolderClick(object sender, RoutedEventArgs e)
 		{
-			InputDialog inputDialog = new InputDialog(Localization.Text(diq.xum(1774002885)), Localization.Text(diq.xum(1774002844)), IsElevated);
+			InputDialog inputDialog = new InputDialog(Localization.Text(LookupStrings.Get(1774002885)), Localization.Text(LookupStrings.Get(1774002844)), IsElevated);
 			inputDialog.Owner = this;
 			inputDialog.ShowDialog();
 			if (inputDialog.GetText().Length > 0)
@@ -779,7 +779,7 @@ namespace FileBrowser
 					}
 					else
 					{
-						MessageBox.Show(Localization.Text(diq.xum(1774009706)));
+						MessageBox.Show(Localization.Text(LookupStrings.Get(1774009706)));
 					}
 				}
 				catch (Exception ex)
@@ -800,7 +800,7 @@ namespace FileBrowser
 			{
 				return;
 			}
-			if (MessageBox.Show(Localization.Text(diq.xum(1774009694)), Localization.Text(diq.xum(1774009617)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.No)
+			if (MessageBox.Show(Localization.Text(LookupStrings.Get(1774009694)), Localization.Text(LookupStrings.Get(1774009617)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.No)
 			{
 				if (storage.DeleteRoot(name))
 				{
@@ -809,7 +809,7 @@ namespace FileBrowser
 				}
 				else
 				{
-					MessageBox.Show(Localization.Text(diq.xum(1774009824)));
+					MessageBox.Show(Localization.Text(LookupStrings.Get(1774009824)));
 				}
 			}
 		}
@@ -833,7 +833,7 @@ namespace FileBrowser
 			{
 				return;
 			}
-			InputDialog inputDialog = new InputDialog(Localization.Text(diq.xum(1774009802)), Localization.Text(diq.xum(1774002447)), IsElevated);
+			InputDialog inputDialog = new InputDialog(Localization.Text(LookupStrings.Get(1774009802)), Localization.Text(LookupStrings.Get(1774002447)), IsElevated);
 			inputDialog.Owner = this;
 			inputDialog.ShowDialog();
 			if (inputDialog.GetText().Length == 0)
@@ -843,7 +843,7 @@ namespace FileBrowser
 			string text = currentPath;
 			if (text.Length > 0)
 			{
-				text += diq.xum(1774168040);
+				text += LookupStrings.Get(1774168040);
 			}
 			try
 			{
@@ -853,7 +853,7 @@ namespace FileBrowser
 				}
 				else
 				{
-					MessageBox.Show(Localization.Text(diq.xum(1774009784)));
+					MessageBox.Show(Localization.Text(LookupStrings.Get(1774009784)));
 				}
 			}
 			catch (Exception ex)
@@ -878,8 +878,8 @@ namespace FileBrowser
 			{
 				return;
 			}
-			string text = Localization.Text(diq.xum(1774009452)) + diq.xum(1774117714) + Localization.Text(diq.xum(1774009431)) + diq.xum(1774004667) + selectedItems.Count;
-			if (MessageBox.Show(text, Localization.Text(diq.xum(1774009386)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+			string text = Localization.Text(LookupStrings.Get(1774009452)) + LookupStrings.Get(1774117714) + Localization.Text(LookupStrings.Get(1774009431)) + LookupStrings.Get(1774004667) + selectedItems.Count;
+			if (MessageBox.Show(text, Localization.Text(LookupStrings.Get(1774009386)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
 			{
 				return;
 			}
@@ -896,7 +896,7 @@ namespace FileBrowser
 			// Cancel is disabled during a delete, since that button only cancels root loading.
 			// OnDeleteCompleted enables it again.
 			CancelButton.IsEnabled = false;
-			LoadingLabel.Content = Localization.Text(diq.xum(1774009359)) + diq.xum(1774159690);
+			LoadingLabel.Content = Localization.Text(LookupStrings.Get(1774009359)) + LookupStrings.Get(1774159690);
 			ShowLoading();
 			BackgroundWorker backgroundWorker = new BackgroundWorker();
 			backgroundWorker.DoWork += DeleteItemsWork;
@@ -913,14 +913,14 @@ namespace FileBrowser
 			// is shown and the list is left as it was.
 			if (FailureCount > 0)
 			{
-				MessageBox.Show(Localization.Text(diq.xum(1774009568)) + diq.xum(1774004667) + FailureCount, Localization.Text(diq.xum(1774004988)), MessageBoxButton.OK, MessageBoxImage.Hand);
+				MessageBox.Show(Localization.Text(LookupStrings.Get(1774009568)) + LookupStrings.Get(1774004667) + FailureCount, Localization.Text(LookupStrings.Get(1774004988)), MessageBoxButton.OK, MessageBoxImage.Hand);
 			}
 			else
 			{
 				OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
 			}
 			HideLoading();
-			LoadingLabel.Content = Localization.Text(diq.xum(1774002293)) + diq.xum(1774159690);
+			LoadingLabel.Content = Localization.Text(LookupStrings.Get(1774002293)) + LookupStrings.Get(1774159690);
 			CancelButton.IsEnabled = true;
 		}
 
@@ -943,7 +943,7 @@ namespace FileBrowser
 				string text = string.Empty;
 				if (currentPath.Length > 0)
 				{
-					text = currentPath + diq.xum(1774168040) + item.fileName;
+					text = currentPath + LookupStrings.Get(1774168040) + item.fileName;
 				}
 				else
 				{
@@ -1000,7 +1000,7 @@ namespace FileBrowser
 				return;
 			}
 			context.destinationPath = string.Empty;
-			ActionLog.Record(diq.xum(1774009565));
+			ActionLog.Record(LookupStrings.Get(1774009565));
 			context.selectedItems = new List<StorageEntry>();
 			try
 			{
@@ -1026,7 +1026,7 @@ namespace FileBrowser
 			catch (Exception)
 			{
 				System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-				folderBrowserDialog.Description = diq.xum(1774009512);
+				folderBrowserDialog.Description = LookupStrings.Get(1774009512);
 				// This is the folder picker used when anw throws. An empty selection cancels the
 				// download.
 				folderBrowserDialog.ShowDialog();
@@ -1082,13 +1082,13 @@ namespace FileBrowser
 						text2 = ((!(currentPath == string.Empty)) ? (EntryList.SelectedValue.ToString() + '/' + currentPath + '/' + entry.fileName + '/') : (EntryList.SelectedValue.ToString() + '/' + entry.fileName + '/'));
 						foreach (StorageEntry child in storage.List(text2, true, false))
 						{
-							QueueDownload(child, destination + diq.xum(1774158564) + entry.fileName);
+							QueueDownload(child, destination + LookupStrings.Get(1774158564) + entry.fileName);
 						}
 						return;
 					}
 					catch (Exception ex2)
 					{
-						MessageBox.Show(ex2.Message, Localization.Text(diq.xum(1774004988)), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+						MessageBox.Show(ex2.Message, Localization.Text(LookupStrings.Get(1774004988)), MessageBoxButton.OK, MessageBoxImage.Asterisk);
 						if (EntryList.SelectedValue == null)
 						{
 							return;
@@ -1097,7 +1097,7 @@ namespace FileBrowser
 					}
 				}
 			}
-			if (entry.SizeText != null && !entry.fileName.EndsWith(diq.xum(1774168040)))
+			if (entry.SizeText != null && !entry.fileName.EndsWith(LookupStrings.Get(1774168040)))
 			{
 				text = entry.GetPath();
 				bool alreadyQueued = false;
@@ -1128,7 +1128,7 @@ namespace FileBrowser
 				context.item.RemotePath = text;
 				context.item.LocalPath = storage.GetLocalPath(text, destination, entry.fileName);
 				context.item.SetState(Transfer.State.Queued);
-				context.item.StateText = Localization.Text(diq.xum(1774005146));
+				context.item.StateText = Localization.Text(LookupStrings.Get(1774005146));
 				context.item.SizeText = entry.SizeText;
 				context.item.SetDate(DateTime.Now);
 				context.item.SetSize(entry.GetSize());
@@ -1159,7 +1159,7 @@ namespace FileBrowser
 			{
 				foreach (StorageEntry child in storage.List(entry.GetPath(), true, false))
 				{
-					QueueDownload(child, destination + diq.xum(1774158564) + entry.fileName);
+					QueueDownload(child, destination + LookupStrings.Get(1774158564) + entry.fileName);
 				}
 			}
 		}
@@ -1176,12 +1176,12 @@ namespace FileBrowser
 			FileAttributes attributes = File.GetAttributes(localPath);
 			if ((attributes & FileAttributes.Directory) == FileAttributes.Directory)
 			{
-				IEnumerator<string> enumerator = Directory.EnumerateFiles(localPath, diq.xum(1774009493), SearchOption.TopDirectoryOnly).GetEnumerator();
+				IEnumerator<string> enumerator = Directory.EnumerateFiles(localPath, LookupStrings.Get(1774009493), SearchOption.TopDirectoryOnly).GetEnumerator();
 				while (enumerator.MoveNext())
 				{
 					string current = enumerator.Current;
 					// Avoids a doubled separator when the remote path already ends with one.
-					if (remotePath.EndsWith(diq.xum(1774168040)))
+					if (remotePath.EndsWith(LookupStrings.Get(1774168040)))
 					{
 						QueueUpload(current, remotePath + localPath.Substring(localPath.LastIndexOf('\\') + 1));
 					}
@@ -1193,7 +1193,7 @@ namespace FileBrowser
 				IEnumerable<string> enumerable = Directory.EnumerateDirectories(localPath);
 				foreach (string item in enumerable)
 				{
-					if (remotePath.EndsWith(diq.xum(1774168040)))
+					if (remotePath.EndsWith(LookupStrings.Get(1774168040)))
 					{
 						QueueUpload(item, remotePath + localPath.Substring(localPath.LastIndexOf('\\') + 1));
 					}
@@ -1214,7 +1214,7 @@ namespace FileBrowser
 					return;
 				}
 				string text = string.Empty;
-				if (remotePath.EndsWith(diq.xum(1774168040)))
+				if (remotePath.EndsWith(LookupStrings.Get(1774168040)))
 				{
 					text = remotePath + entry.fileName;
 				}
@@ -1246,7 +1246,7 @@ namespace FileBrowser
 				context.item.RemotePath = text;
 				context.item.LocalPath = localPath;
 				context.item.SetState(Transfer.State.Queued);
-				context.item.StateText = Localization.Text(diq.xum(1774005146));
+				context.item.StateText = Localization.Text(LookupStrings.Get(1774005146));
 				context.item.SizeText = entry.SizeText;
 				context.item.SetDate(DateTime.Now);
 				context.item.SetSize(entry.GetSize());
@@ -1489,7 +1489,7 @@ namespace FileBrowser
 						continue;
 					}
 					context.item.SetState(Transfer.State.Running);
-					context.item.StateText = Localization.Text(diq.xum(1774002293));
+					context.item.StateText = Localization.Text(LookupStrings.Get(1774002293));
 					context.item.SetProgress(0);
 					if (autoRefresh)
 					{
@@ -1511,7 +1511,7 @@ namespace FileBrowser
 					{
 						LeftLimiter.Release();
 						context.item.SetState(Transfer.State.Failed);
-						context.item.StateText = Localization.Text(diq.xum(1774004988));
+						context.item.StateText = Localization.Text(LookupStrings.Get(1774004988));
 						if (autoRefresh)
 						{
 							Dispatcher dispatcher6 = QueueListView.Dispatcher;
@@ -1640,7 +1640,7 @@ namespace FileBrowser
 						monitorThread.Start();
 					}
 					context.item.SetState(Transfer.State.Running);
-					context.item.StateText = Localization.Text(diq.xum(1774002293));
+					context.item.StateText = Localization.Text(LookupStrings.Get(1774002293));
 					context.item.SetProgress(0);
 					if (autoRefresh)
 					{
@@ -1660,7 +1660,7 @@ namespace FileBrowser
 					{
 						RightLimiter.Release();
 						context.item.SetState(Transfer.State.Failed);
-						context.item.StateText = Localization.Text(diq.xum(1774004988));
+						context.item.StateText = Localization.Text(LookupStrings.Get(1774004988));
 						if (autoRefresh)
 						{
 							Dispatcher dispatcher4 = QueueListView.Dispatcher;
@@ -1761,7 +1761,7 @@ namespace FileBrowser
 			{
 				DropUploadContext context = new DropUploadContext();
 				context.owner = this;
-				ActionLog.Record(diq.xum(1774009503));
+				ActionLog.Record(LookupStrings.Get(1774009503));
 				context.fileNames = openFileDialog.FileNames;
 				FooterPanel.Visibility = Visibility.Visible;
 				FooterProgress.IsIndeterminate = true;
@@ -1782,19 +1782,19 @@ namespace FileBrowser
 		{
 			string[] array = new string[7]
 			{
-				diq.xum(1774063485),
-				diq.xum(1774010216),
-				diq.xum(1774010225),
-				diq.xum(1774010234),
-				diq.xum(1774010179),
-				diq.xum(1774010196),
-				diq.xum(1774010205)
+				LookupStrings.Get(1774063485),
+				LookupStrings.Get(1774010216),
+				LookupStrings.Get(1774010225),
+				LookupStrings.Get(1774010234),
+				LookupStrings.Get(1774010179),
+				LookupStrings.Get(1774010196),
+				LookupStrings.Get(1774010205)
 			};
 			// Zero is handled separately because Math.Log(0) is negative infinity, and that would
 			// not convert to a usable index.
 			if (bytes == 0L)
 			{
-				return diq.xum(1774010150) + array[0];
+				return LookupStrings.Get(1774010150) + array[0];
 			}
 			// The size is formatted from its magnitude, and Math.Sign puts the sign back on the
 			// result. A value of -2048 comes out as -2 in the second unit.
@@ -1805,7 +1805,7 @@ namespace FileBrowser
 			int num = Convert.ToInt32(Math.Floor(Math.Log(value, 1024.0)));
 			// Rounds to two decimals, so 1,234,567 bytes shows as 1.18 in the third unit.
 			double num2 = Math.Round((double)value / Math.Pow(1024.0, num), 2);
-			return (Math.Sign(bytes) * num2) + diq.xum(1774117714) + array[num];
+			return (Math.Sign(bytes) * num2) + LookupStrings.Get(1774117714) + array[num];
 		}
 
 		private void OnQueueMouseDown(object sender, MouseButtonEventArgs e)
@@ -1882,7 +1882,7 @@ namespace FileBrowser
 				context.localPaths = (string[])e.Data.GetData(DataFormats.FileDrop, autoConvert: false);
 				if (context.localPaths.Length > 0)
 				{
-					ActionLog.Record(diq.xum(1774009503));
+					ActionLog.Record(LookupStrings.Get(1774009503));
 				}
 				uploadPrepareThread = new Thread(context.CopyFilesWork);
 				uploadPrepareThread.SetApartmentState(ApartmentState.STA);
@@ -1933,7 +1933,7 @@ namespace FileBrowser
 					rootWorker.Dispose();
 				}
 				HideLoading();
-				StatusLabel.Content = Localization.Text(diq.xum(1774010159));
+				StatusLabel.Content = Localization.Text(LookupStrings.Get(1774010159));
 			}
 		}
 
@@ -2020,7 +2020,7 @@ namespace FileBrowser
 		{
 			if (isQueueing)
 			{
-				MessageBox.Show(Localization.Text(diq.xum(1774010175)), Localization.Text(diq.xum(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+				MessageBox.Show(Localization.Text(LookupStrings.Get(1774010175)), Localization.Text(LookupStrings.Get(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
 			}
 			else
 			{
@@ -2071,7 +2071,7 @@ namespace FileBrowser
 		{
 			if (isQueueing)
 			{
-				MessageBox.Show(Localization.Text(diq.xum(1774010175)), Localization.Text(diq.xum(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+				MessageBox.Show(Localization.Text(LookupStrings.Get(1774010175)), Localization.Text(LookupStrings.Get(1774009617)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
 				return;
 			}
 			isQueueing = true;
@@ -2244,20 +2244,20 @@ namespace FileBrowser
 		{
 			BitmapImage bitmapImage = new BitmapImage();
 			bitmapImage.BeginInit();
-			bitmapImage.UriSource = new Uri(diq.xum(1774010141));
+			bitmapImage.UriSource = new Uri(LookupStrings.Get(1774010141));
 			bitmapImage.EndInit();
 			ToggleIcon.Source = bitmapImage;
-			ToggleButton.ToolTip = Localization.Text(diq.xum(1774010330));
+			ToggleButton.ToolTip = Localization.Text(LookupStrings.Get(1774010330));
 		}
 
 		private void SetPausedIcon()
 		{
 			BitmapImage bitmapImage = new BitmapImage();
 			bitmapImage.BeginInit();
-			bitmapImage.UriSource = new Uri(diq.xum(1774010286));
+			bitmapImage.UriSource = new Uri(LookupStrings.Get(1774010286));
 			bitmapImage.EndInit();
 			ToggleIcon.Source = bitmapImage;
-			ToggleButton.ToolTip = diq.xum(1774009962);
+			ToggleButton.ToolTip = LookupStrings.Get(1774009962);
 		}
 
 		private void ClearQueueList()
