@@ -225,9 +225,9 @@ namespace FileBrowser
 			{
 				return string.Empty;
 			}
-			char[] array = text.ToCharArray();
-			array[0] = char.ToUpper(array[0]);
-			return new string(array);
+			char[] characters = text.ToCharArray();
+			characters[0] = char.ToUpper(characters[0]);
+			return new string(characters);
 		}
 
 		private void OnWindowLoaded(object sender, RoutedEventArgs e)
@@ -442,13 +442,13 @@ namespace FileBrowser
 			}
 			if (!found)
 			{
-				string text = name.ToLower();
-				if (text == LookupStrings.Get(1774002689))
+				string lowerName = name.ToLower();
+				if (lowerName == LookupStrings.Get(1774002689))
 				{
 					storage = new BlobStorage(this);
 					storages.Add(storage);
 				}
-				else if (text != LookupStrings.Get(1774002709))
+				else if (lowerName != LookupStrings.Get(1774002709))
 				{
 					HideLoading();
 					return;
@@ -599,16 +599,16 @@ namespace FileBrowser
 		/// </summary>
 		private void OpenFolder(string root, string folder)
 		{
-			string text = string.Empty;
+			string path = string.Empty;
 			if (currentPath.Length == 0)
 			{
-				text = folder;
+				path = folder;
 			}
 			else
 			{
-				text = currentPath + LookupStrings.Get(1774168040) + folder;
+				path = currentPath + LookupStrings.Get(1774168040) + folder;
 			}
-			currentPath = text;
+			currentPath = path;
 			if (currentPath.EndsWith(LookupStrings.Get(1774168040)))
 			{
 				currentPath = currentPath.Substring(0, currentPath.Length - 1);
@@ -663,10 +663,10 @@ namespace FileBrowser
 			// Invoke blocks until the list is cleared, so no entry from this listing can be added
 			// before the clear.
 			QueueList.Dispatcher.Invoke(new Action(ClearQueueList));
-			string text = (string)e.Argument;
+			string folderPath = (string)e.Argument;
 			try
 			{
-				foreach (StorageEntry item in storage.List(text, false, true))
+				foreach (StorageEntry item in storage.List(folderPath, false, true))
 				{
 					ItemIconContext itemContext = new ItemIconContext();
 					itemContext.iconContext = iconContext;
@@ -692,9 +692,7 @@ namespace FileBrowser
 								// A frozen ImageSource can be shared across threads. Without
 								// Freeze the UI thread could not read an icon created here.
 								iconContext.icon.Freeze();
-								Dispatcher dispatcher = Dispatcher;
-								Action method = itemContext.ApplyIcon;
-								dispatcher.Invoke(method);
+								Dispatcher.Invoke(new Action(itemContext.ApplyIcon));
 							}
 						}
 						catch (Exception)
@@ -709,27 +707,23 @@ namespace FileBrowser
 							{
 								iconContext.icon = IconConverter.ToImageSource(iconHelper.GetFolderIcon(iconHelper.IconSize.Small));
 								iconContext.icon.Freeze();
-								Dispatcher dispatcher2 = Dispatcher;
-								Action method2 = itemContext.ApplyIconFallback;
-								dispatcher2.Invoke(method2);
+								Dispatcher.Invoke(new Action(itemContext.ApplyIconFallback));
 							}
 						}
 						catch (Exception)
 						{
 						}
 					}
-					Dispatcher dispatcher3 = QueueList.Dispatcher;
-					Action method3 = itemContext.AddEntryToList;
-					dispatcher3.Invoke(method3);
+					QueueList.Dispatcher.Invoke(new Action(itemContext.AddEntryToList));
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				// A failed listing only writes its message to the status label. The entries
 				// already added stay in the list.
 				ErrorContext errorContext = new ErrorContext();
 				errorContext.iconContext = iconContext;
-				errorContext.error = ex2;
+				errorContext.error = ex;
 				StatusLabel.Dispatcher.Invoke(new Action(errorContext.ShowError));
 			}
 		}
@@ -738,19 +732,19 @@ namespace FileBrowser
 		{
 			if (currentPath.Length > 0)
 			{
-				int num = -1;
+				int slash = -1;
 				try
 				{
-					num = currentPath.LastIndexOf('/');
+					slash = currentPath.LastIndexOf('/');
 				}
 				catch (Exception)
 				{
 				}
-				if (num != -1)
+				if (slash != -1)
 				{
-					string text = currentPath.Substring(0, num);
+					string parent = currentPath.Substring(0, slash);
 					currentPath = string.Empty;
-					OpenFolder(EntryList.SelectedValue.ToString(), text);
+					OpenFolder(EntryList.SelectedValue.ToString(), parent);
 				}
 				else
 				{
@@ -840,14 +834,14 @@ namespace FileBrowser
 			{
 				return;
 			}
-			string text = currentPath;
-			if (text.Length > 0)
+			string parentPath = currentPath;
+			if (parentPath.Length > 0)
 			{
-				text += LookupStrings.Get(1774168040);
+				parentPath += LookupStrings.Get(1774168040);
 			}
 			try
 			{
-				if (storage.CreateFolder(text + inputDialog.GetText()))
+				if (storage.CreateFolder(parentPath + inputDialog.GetText()))
 				{
 					OpenFolder(EntryList.SelectedValue.ToString(), string.Empty);
 				}
@@ -878,8 +872,8 @@ namespace FileBrowser
 			{
 				return;
 			}
-			string text = Localization.Text(LookupStrings.Get(1774009452)) + LookupStrings.Get(1774117714) + Localization.Text(LookupStrings.Get(1774009431)) + LookupStrings.Get(1774004667) + selectedItems.Count;
-			if (MessageBox.Show(text, Localization.Text(LookupStrings.Get(1774009386)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+			string question = Localization.Text(LookupStrings.Get(1774009452)) + LookupStrings.Get(1774117714) + Localization.Text(LookupStrings.Get(1774009431)) + LookupStrings.Get(1774004667) + selectedItems.Count;
+			if (MessageBox.Show(question, Localization.Text(LookupStrings.Get(1774009386)), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
 			{
 				return;
 			}
@@ -926,33 +920,23 @@ namespace FileBrowser
 
 		private void DeleteItemsWork(object sender, DoWorkEventArgs e)
 		{
-			IList iList = (IList)e.Argument;
-			foreach (StorageEntry item in iList)
+			foreach (StorageEntry item in (IList)e.Argument)
 			{
-				int result;
 				// An entry with no SizeText value is treated as a folder when it is deleted.
-				if (item.SizeText != null)
-				{
-					result = 0;
-				}
-				else
-				{
-					result = 1;
-				}
-				bool isFolder = result != 0;
-				string text = string.Empty;
+				bool isFolder = item.SizeText == null;
+				string path = string.Empty;
 				if (currentPath.Length > 0)
 				{
-					text = currentPath + LookupStrings.Get(1774168040) + item.fileName;
+					path = currentPath + LookupStrings.Get(1774168040) + item.fileName;
 				}
 				else
 				{
-					text = item.fileName;
+					path = item.fileName;
 				}
 				// A delete that throws counts as failed, and the remaining items are still deleted.
 				try
 				{
-					if (!storage.Delete(text, isFolder))
+					if (!storage.Delete(path, isFolder))
 					{
 						FailureCount++;
 					}
@@ -1065,7 +1049,7 @@ namespace FileBrowser
 			{
 				return;
 			}
-			string text;
+			string path;
 			// An entry without a path is looked up again by name. If that lookup fails, its
 			// children are listed and queued instead.
 			if (entry.GetPath() == string.Empty)
@@ -1078,17 +1062,16 @@ namespace FileBrowser
 				{
 					try
 					{
-						string text2 = string.Empty;
-						text2 = ((!(currentPath == string.Empty)) ? (EntryList.SelectedValue.ToString() + '/' + currentPath + '/' + entry.fileName + '/') : (EntryList.SelectedValue.ToString() + '/' + entry.fileName + '/'));
-						foreach (StorageEntry child in storage.List(text2, true, false))
+						string folderPath = currentPath != string.Empty ? EntryList.SelectedValue.ToString() + '/' + currentPath + '/' + entry.fileName + '/' : EntryList.SelectedValue.ToString() + '/' + entry.fileName + '/';
+						foreach (StorageEntry child in storage.List(folderPath, true, false))
 						{
 							QueueDownload(child, destination + LookupStrings.Get(1774158564) + entry.fileName);
 						}
 						return;
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
-						MessageBox.Show(ex2.Message, Localization.Text(LookupStrings.Get(1774004988)), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+						MessageBox.Show(ex.Message, Localization.Text(LookupStrings.Get(1774004988)), MessageBoxButton.OK, MessageBoxImage.Asterisk);
 						if (EntryList.SelectedValue == null)
 						{
 							return;
@@ -1099,7 +1082,7 @@ namespace FileBrowser
 			}
 			if (entry.SizeText != null && !entry.fileName.EndsWith(LookupStrings.Get(1774168040)))
 			{
-				text = entry.GetPath();
+				path = entry.GetPath();
 				bool alreadyQueued = false;
 				try
 				{
@@ -1107,7 +1090,7 @@ namespace FileBrowser
 					// failed copies of it may be queued again.
 					foreach (Transfer item in QueueListView.Items)
 					{
-						if (item.RemotePath == text && (item.GetState() == Transfer.State.Downloading || item.GetState() == Transfer.State.Queued))
+						if (item.RemotePath == path && (item.GetState() == Transfer.State.Downloading || item.GetState() == Transfer.State.Queued))
 						{
 							alreadyQueued = true;
 						}
@@ -1125,8 +1108,8 @@ namespace FileBrowser
 				context.item.SetStorageName(storage.Name);
 				context.item.SetStorage(storage);
 				context.item.fileName = entry.fileName;
-				context.item.RemotePath = text;
-				context.item.LocalPath = storage.GetLocalPath(text, destination, entry.fileName);
+				context.item.RemotePath = path;
+				context.item.LocalPath = storage.GetLocalPath(path, destination, entry.fileName);
 				context.item.SetState(Transfer.State.Queued);
 				context.item.StateText = Localization.Text(LookupStrings.Get(1774005146));
 				context.item.SizeText = entry.SizeText;
@@ -1176,10 +1159,8 @@ namespace FileBrowser
 			FileAttributes attributes = File.GetAttributes(localPath);
 			if ((attributes & FileAttributes.Directory) == FileAttributes.Directory)
 			{
-				IEnumerator<string> enumerator = Directory.EnumerateFiles(localPath, LookupStrings.Get(1774009493), SearchOption.TopDirectoryOnly).GetEnumerator();
-				while (enumerator.MoveNext())
+				foreach (string current in Directory.EnumerateFiles(localPath, LookupStrings.Get(1774009493), SearchOption.TopDirectoryOnly))
 				{
-					string current = enumerator.Current;
 					// Avoids a doubled separator when the remote path already ends with one.
 					if (remotePath.EndsWith(LookupStrings.Get(1774168040)))
 					{
@@ -1190,8 +1171,7 @@ namespace FileBrowser
 						QueueUpload(current, remotePath + '/' + localPath.Substring(localPath.LastIndexOf('\\') + 1));
 					}
 				}
-				IEnumerable<string> enumerable = Directory.EnumerateDirectories(localPath);
-				foreach (string item in enumerable)
+				foreach (string item in Directory.EnumerateDirectories(localPath))
 				{
 					if (remotePath.EndsWith(LookupStrings.Get(1774168040)))
 					{
@@ -1213,20 +1193,20 @@ namespace FileBrowser
 				{
 					return;
 				}
-				string text = string.Empty;
+				string remoteFile = string.Empty;
 				if (remotePath.EndsWith(LookupStrings.Get(1774168040)))
 				{
-					text = remotePath + entry.fileName;
+					remoteFile = remotePath + entry.fileName;
 				}
 				else
 				{
-					text = remotePath + '/' + entry.fileName;
+					remoteFile = remotePath + '/' + entry.fileName;
 				}
 				try
 				{
 					foreach (Transfer item2 in QueueListView.Items)
 					{
-						if (item2.RemotePath == text && (item2.GetState() == Transfer.State.Uploading || item2.GetState() == Transfer.State.Queued))
+						if (item2.RemotePath == remoteFile && (item2.GetState() == Transfer.State.Uploading || item2.GetState() == Transfer.State.Queued))
 						{
 							alreadyQueued = true;
 						}
@@ -1243,7 +1223,7 @@ namespace FileBrowser
 				context.item.SetStorageName(storage.Name);
 				context.item.SetStorage(storage);
 				context.item.fileName = entry.fileName;
-				context.item.RemotePath = text;
+				context.item.RemotePath = remoteFile;
 				context.item.LocalPath = localPath;
 				context.item.SetState(Transfer.State.Queued);
 				context.item.StateText = Localization.Text(LookupStrings.Get(1774005146));
@@ -1276,7 +1256,6 @@ namespace FileBrowser
 		/// </summary>
 		private Transfer NextItem(bool download)
 		{
-			Transfer item = new Transfer();
 			if (pausedItems.Count == 0)
 			{
 				return DequeueItem(download);
@@ -1289,18 +1268,16 @@ namespace FileBrowser
 					{
 						if (paused.GetDirection() == Transfer.Direction.Download)
 						{
-							item = paused;
 							// Removing inside the foreach is allowed here only because the method
 							// returns straight away, before the enumerator moves on.
 							pausedItems.Remove(paused);
-							return item;
+							return paused;
 						}
 					}
 					else if (paused.GetDirection() == Transfer.Direction.Upload)
 					{
-						item = paused;
 						pausedItems.Remove(paused);
-						return item;
+						return paused;
 					}
 				}
 			}
@@ -1313,7 +1290,7 @@ namespace FileBrowser
 		/// </summary>
 		private Transfer DequeueItem(bool download)
 		{
-			Transfer result = new Transfer();
+			Transfer result;
 			if (download)
 			{
 				lock (downloadQueue)
@@ -1350,9 +1327,8 @@ namespace FileBrowser
 				StorageEntry entry = new StorageEntry();
 				bool rememberChoice = false;
 				bool overwrite = false;
-				Transfer next = new Transfer();
 				bool hasNext = true;
-				next = NextItem(true);
+				Transfer next = NextItem(true);
 				if (next == null)
 				{
 					hasNext = false;
@@ -1393,9 +1369,7 @@ namespace FileBrowser
 							{
 								if (!entry.ReadLocalFile(context.item.LocalPath))
 								{
-									Dispatcher dispatcher = QueueListView.Dispatcher;
-									Action method = context.SkipUnreadable;
-									dispatcher.BeginInvoke(method);
+									QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipUnreadable));
 									LeftLimiter.Release();
 									next = NextItem(true);
 									if (next == null)
@@ -1427,9 +1401,7 @@ namespace FileBrowser
 								if (overwriteDialog.Overwrite == 0)
 								{
 									overwrite = false;
-									Dispatcher dispatcher2 = QueueListView.Dispatcher;
-									Action method2 = context.SkipDeclined;
-									dispatcher2.BeginInvoke(method2);
+									QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipDeclined));
 									LeftLimiter.Release();
 									next = NextItem(true);
 									if (next == null)
@@ -1441,9 +1413,7 @@ namespace FileBrowser
 							}
 							else if (!overwrite)
 							{
-								Dispatcher dispatcher3 = QueueListView.Dispatcher;
-								Action method3 = context.SkipRemembered;
-								dispatcher3.BeginInvoke(method3);
+								QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipRemembered));
 								LeftLimiter.Release();
 								next = NextItem(true);
 								if (next == null)
@@ -1477,9 +1447,7 @@ namespace FileBrowser
 					// starting a worker.
 					if (context.item.GetEntry().SizeText == null)
 					{
-						Dispatcher dispatcher4 = QueueListView.Dispatcher;
-						Action method4 = context.SkipNoFile;
-						dispatcher4.BeginInvoke(method4);
+						QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipNoFile));
 						LeftLimiter.Release();
 						next = NextItem(true);
 						if (next == null)
@@ -1493,14 +1461,11 @@ namespace FileBrowser
 					context.item.SetProgress(0);
 					if (autoRefresh)
 					{
-						Dispatcher dispatcher5 = QueueListView.Dispatcher;
-						Action method5 = RefreshOnDownloadStart;
-						dispatcher5.BeginInvoke(method5);
+						QueueListView.Dispatcher.BeginInvoke(new Action(RefreshOnDownloadStart));
 					}
 					try
 					{
-						ThreadStart start = context.Download;
-						Thread thread = new Thread(start);
+						Thread thread = new Thread(context.Download);
 						thread.SetApartmentState(ApartmentState.STA);
 						// The worker is a foreground thread, so the process keeps running until a
 						// transfer that has started either finishes or is released.
@@ -1514,9 +1479,7 @@ namespace FileBrowser
 						context.item.StateText = Localization.Text(LookupStrings.Get(1774004988));
 						if (autoRefresh)
 						{
-							Dispatcher dispatcher6 = QueueListView.Dispatcher;
-							Action method6 = RefreshOnDownloadError;
-							dispatcher6.BeginInvoke(method6);
+							QueueListView.Dispatcher.BeginInvoke(new Action(RefreshOnDownloadError));
 						}
 					}
 					next = NextItem(true);
@@ -1542,9 +1505,8 @@ namespace FileBrowser
 				StorageEntry entry = new StorageEntry();
 				bool rememberChoice = false;
 				bool overwrite = false;
-				Transfer next = new Transfer();
 				bool hasNext = true;
-				next = NextItem(false);
+				Transfer next = NextItem(false);
 				if (next == null)
 				{
 					hasNext = false;
@@ -1595,9 +1557,7 @@ namespace FileBrowser
 								if (overwriteDialog.Overwrite == 0)
 								{
 									overwrite = false;
-									Dispatcher dispatcher = QueueListView.Dispatcher;
-									Action method = context.SkipDeclined;
-									dispatcher.BeginInvoke(method);
+									QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipDeclined));
 									RightLimiter.Release();
 									next = NextItem(false);
 									if (next == null)
@@ -1609,9 +1569,7 @@ namespace FileBrowser
 							}
 							else if (!overwrite)
 							{
-								Dispatcher dispatcher2 = QueueListView.Dispatcher;
-								Action method2 = context.SkipRemembered;
-								dispatcher2.BeginInvoke(method2);
+								QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipRemembered));
 								RightLimiter.Release();
 								next = NextItem(false);
 								if (next == null)
@@ -1644,14 +1602,11 @@ namespace FileBrowser
 					context.item.SetProgress(0);
 					if (autoRefresh)
 					{
-						Dispatcher dispatcher3 = QueueListView.Dispatcher;
-						Action method3 = RefreshOnUploadStart;
-						dispatcher3.BeginInvoke(method3);
+						QueueListView.Dispatcher.BeginInvoke(new Action(RefreshOnUploadStart));
 					}
 					try
 					{
-						ThreadStart start = context.Upload;
-						Thread thread = new Thread(start);
+						Thread thread = new Thread(context.Upload);
 						thread.SetApartmentState(ApartmentState.STA);
 						thread.IsBackground = false;
 						thread.Start();
@@ -1663,9 +1618,7 @@ namespace FileBrowser
 						context.item.StateText = Localization.Text(LookupStrings.Get(1774004988));
 						if (autoRefresh)
 						{
-							Dispatcher dispatcher4 = QueueListView.Dispatcher;
-							Action method4 = RefreshOnUploadError;
-							dispatcher4.BeginInvoke(method4);
+							QueueListView.Dispatcher.BeginInvoke(new Action(RefreshOnUploadError));
 						}
 					}
 					next = NextItem(false);
@@ -1686,30 +1639,28 @@ namespace FileBrowser
 		/// </summary>
 		private void MonitorTransfers(MainWindow window)
 		{
-			int num = 0;
+			int pass = 0;
 			bool running = true;
 			while (running)
 			{
 				Thread.Sleep(300);
-				Dispatcher dispatcher = QueueListView.Dispatcher;
-				Action method = RefreshActiveList;
-				dispatcher.BeginInvoke(method);
+				QueueListView.Dispatcher.BeginInvoke(new Action(RefreshActiveList));
 				// With a 300 ms sleep, the thread scan below runs every 7th pass, which is roughly
 				// every 2.1 seconds. The list refresh above runs on every pass.
-				if (num % 7 == 0)
+				if (pass % 7 == 0)
 				{
-					List<int> list = new List<int>();
+					List<int> ended = new List<int>();
 					ProcessThreadCollection threads = Process.GetCurrentProcess().Threads;
 					// The ids are pruned under the lock, so threads that add or remove ids never
 					// see the list part-way through an update.
 					lock (processIds)
 					{
-						foreach (int item in processIds)
+						foreach (int id in processIds)
 						{
 							bool alive = false;
-							foreach (ProcessThread item2 in threads)
+							foreach (ProcessThread thread in threads)
 							{
-								if (item2.Id == item)
+								if (thread.Id == id)
 								{
 									alive = true;
 									break;
@@ -1717,12 +1668,12 @@ namespace FileBrowser
 							}
 							if (!alive)
 							{
-								list.Add(item);
+								ended.Add(id);
 							}
 						}
-						foreach (int item3 in list)
+						foreach (int id in ended)
 						{
-							processIds.Remove(item3);
+							processIds.Remove(id);
 						}
 					}
 					// The monitor ends only after every recorded thread id has disappeared from
@@ -1732,12 +1683,12 @@ namespace FileBrowser
 						running = false;
 					}
 				}
-				num++;
-				// Wrapping well before int.MaxValue keeps num++ from overflowing on very long
+				pass++;
+				// Wrapping well before int.MaxValue keeps pass++ from overflowing on very long
 				// runs. After the wrap the modulo-7 cadence simply restarts.
-				if (num > 2000000000)
+				if (pass > 2000000000)
 				{
-					num = 0;
+					pass = 0;
 				}
 			}
 			QueueList.Dispatcher.BeginInvoke(new Action(ReloadCurrentFolder));
@@ -1755,9 +1706,7 @@ namespace FileBrowser
 			}
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			openFileDialog.Multiselect = true;
-			bool? flag = openFileDialog.ShowDialog();
-			bool? flag2 = flag;
-			if (flag2 == true)
+			if (openFileDialog.ShowDialog() == true)
 			{
 				DropUploadContext context = new DropUploadContext();
 				context.owner = this;
@@ -1780,7 +1729,7 @@ namespace FileBrowser
 
 		public static string FormatBytes(long bytes)
 		{
-			string[] array = new string[7]
+			string[] units = new string[7]
 			{
 				LookupStrings.Get(1774063485),
 				LookupStrings.Get(1774010216),
@@ -1794,18 +1743,18 @@ namespace FileBrowser
 			// not convert to a usable index.
 			if (bytes == 0L)
 			{
-				return LookupStrings.Get(1774010150) + array[0];
+				return LookupStrings.Get(1774010150) + units[0];
 			}
 			// The size is formatted from its magnitude, and Math.Sign puts the sign back on the
 			// result. A value of -2048 comes out as -2 in the second unit.
-			long value = Math.Abs(bytes);
+			long magnitude = Math.Abs(bytes);
 			// The unit index is the floor of log base 1024 of the size. For 1536 bytes that gives
 			// 1, and the value becomes 1536 / 1024 = 1.5. The largest long is about 8·1024^6, so
 			// the index never goes above 6, the last of the seven units.
-			int num = Convert.ToInt32(Math.Floor(Math.Log(value, 1024.0)));
+			int unit = Convert.ToInt32(Math.Floor(Math.Log(magnitude, 1024.0)));
 			// Rounds to two decimals, so 1,234,567 bytes shows as 1.18 in the third unit.
-			double num2 = Math.Round((double)value / Math.Pow(1024.0, num), 2);
-			return (Math.Sign(bytes) * num2) + LookupStrings.Get(1774117714) + array[num];
+			double scaled = Math.Round((double)magnitude / Math.Pow(1024.0, unit), 2);
+			return (Math.Sign(bytes) * scaled) + LookupStrings.Get(1774117714) + units[unit];
 		}
 
 		private void OnQueueMouseDown(object sender, MouseButtonEventArgs e)
@@ -2042,8 +1991,8 @@ namespace FileBrowser
 		{
 			// The selection is copied first, since removing items from the list changes
 			// SelectedItems.
-			ArrayList arrayList = new ArrayList(TrashList.SelectedItems);
-			foreach (Transfer item in arrayList)
+			ArrayList selection = new ArrayList(TrashList.SelectedItems);
+			foreach (Transfer item in selection)
 			{
 				TrashList.Items.Remove(item);
 			}
@@ -2051,8 +2000,8 @@ namespace FileBrowser
 
 		private void OnRemoveHistoryClick(object sender, RoutedEventArgs e)
 		{
-			ArrayList arrayList = new ArrayList(HistoryList.SelectedItems);
-			foreach (Transfer item in arrayList)
+			ArrayList selection = new ArrayList(HistoryList.SelectedItems);
+			foreach (Transfer item in selection)
 			{
 				HistoryList.Items.Remove(item);
 			}
@@ -2092,8 +2041,8 @@ namespace FileBrowser
 				}
 				// The selection is copied before removal, because removing items changes
 				// SelectedItems while it is being enumerated.
-				ArrayList arrayList = new ArrayList(HistoryList.SelectedItems);
-				foreach (Transfer item in arrayList)
+				ArrayList selection = new ArrayList(HistoryList.SelectedItems);
+				foreach (Transfer item in selection)
 				{
 					HistoryList.Items.Remove(item);
 				}
