@@ -25,30 +25,24 @@ public sealed class CryptoHelper
 	public static string Encrypt(string text, string password)
 	{
 		byte[] bytes = Encoding.Unicode.GetBytes(text);
-		checked
+		string result;
+		using (ICryptoTransform cryptoTransform = CreateTransform(password, false))
 		{
-			string result;
-			using (ICryptoTransform cryptoTransform = CreateTransform(password, false))
-			{
-				byte[] inArray = cryptoTransform.TransformFinalBlock(bytes, 0, bytes.Length);
-				result = Convert.ToBase64String(inArray);
-			}
-			return result;
+			byte[] inArray = cryptoTransform.TransformFinalBlock(bytes, 0, bytes.Length);
+			result = Convert.ToBase64String(inArray);
 		}
+		return result;
 	}
 
 	public static string Decrypt(string text, string password)
 	{
 		byte[] array = Convert.FromBase64String(text);
-		checked
+		string result;
+		using (ICryptoTransform cryptoTransform = CreateTransform(password, true))
 		{
-			string result;
-			using (ICryptoTransform cryptoTransform = CreateTransform(password, true))
-			{
-				byte[] bytes = cryptoTransform.TransformFinalBlock(array, 0, array.Length);
-				result = Encoding.Unicode.GetString(bytes);
-			}
-			return result;
+			byte[] bytes = cryptoTransform.TransformFinalBlock(array, 0, array.Length);
+			result = Encoding.Unicode.GetString(bytes);
 		}
+		return result;
 	}
 }

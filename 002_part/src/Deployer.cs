@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Microsoft.VisualBasic.CompilerServices;
-using Microsoft.VisualBasic;
 
 public sealed class Deployer
 {
@@ -71,86 +70,75 @@ public sealed class Deployer
 		Deployer.ErrorCode = LookupStrings.Get(-865958560);
 		Deployer.ErrorMessage = string.Empty;
 	}
+
 	private static void ParseArguments(string[] args)
 	{
-		int start = 0;
+		for (int index = 0; index <= args.Length - 1; index += 2)
 		{
-			int index;
-			int last = checked(unchecked(args.Length) - 1);
-			index = start;
-			for (; index <= last; index = checked(index + 2))
+			if (Operators.CompareString(args[index], LookupStrings.Get(-865958544), false) == 0)
 			{
-				bool match = true;
-				if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958544), false) == 0))
-				{
-					Deployer.Server = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958524), false) == 0))
-				{
-					Deployer.UserName = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958505), false) == 0))
-				{
-					Deployer.Password = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958490), false) == 0))
-				{
-					Deployer.Operation = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958480), false) == 0))
-				{
-					Deployer.BackupCount = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958457), false) == 0))
-				{
-					Deployer.PowerOff = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958441), false) == 0))
-				{
-					Deployer.Snapshot = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958422), false) == 0))
-				{
-					Deployer.SnapshotMemory = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958407), false) == 0))
-				{
-					Deployer.PowerOn = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958385), false) == 0))
-				{
-					Deployer.NameValuePairs = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958370), false) == 0))
-				{
-					Deployer.HostAndPool = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958357), false) == 0))
-				{
-					Deployer.DatastoreNames = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958347), false) == 0))
-				{
-					Deployer.DatastoreAndFolder = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958330), false) == 0))
-				{
-					Deployer.Target = args[checked(index + 1)];
-				}
-				else if (match == (Operators.CompareString(args[index], LookupStrings.Get(-865958313), false) == 0))
-				{
-					Deployer.Location = args[checked(index + 1)];
-				}
-				else
-				{
-					if (match != (Operators.CompareString(args[index], LookupStrings.Get(-865958303), false) == 0))
-					{
-						continue;
-					}
-					Deployer.Quiesce = args[checked(index + 1)];
-				}
+				Deployer.Server = args[index + 1];
 			}
-			return;
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958524), false) == 0)
+			{
+				Deployer.UserName = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958505), false) == 0)
+			{
+				Deployer.Password = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958490), false) == 0)
+			{
+				Deployer.Operation = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958480), false) == 0)
+			{
+				Deployer.BackupCount = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958457), false) == 0)
+			{
+				Deployer.PowerOff = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958441), false) == 0)
+			{
+				Deployer.Snapshot = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958422), false) == 0)
+			{
+				Deployer.SnapshotMemory = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958407), false) == 0)
+			{
+				Deployer.PowerOn = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958385), false) == 0)
+			{
+				Deployer.NameValuePairs = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958370), false) == 0)
+			{
+				Deployer.HostAndPool = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958357), false) == 0)
+			{
+				Deployer.DatastoreNames = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958347), false) == 0)
+			{
+				Deployer.DatastoreAndFolder = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958330), false) == 0)
+			{
+				Deployer.Target = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958313), false) == 0)
+			{
+				Deployer.Location = args[index + 1];
+			}
+			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958303), false) == 0)
+			{
+				Deployer.Quiesce = args[index + 1];
+			}
 		}
 	}
 
@@ -181,35 +169,31 @@ public sealed class Deployer
 			Deployer.Context.Connection.Connect();
 			AppLogger.Log(LookupStrings.Get(-865958180) + Deployer.Server + LookupStrings.Get(-865955944) + Deployer.Context.Connection.GetServiceContent().about.fullName);
 		}
-		catch (Exception obj)
+		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(obj);
-			object message = obj.Message;
-			ProjectData.ClearProjectError();
-			Deployer.ReportAndWait(LookupStrings.Get(-865958228) + Conversions.ToString(5) + LookupStrings.Get(-865955944) + Conversions.ToString(message));
+			Deployer.ReportAndWait(LookupStrings.Get(-865958228) + Conversions.ToString(5) + LookupStrings.Get(-865955944) + ex.Message);
 			return;
 		}
-		string text = Deployer.Operation;
-		if (Operators.CompareString(text, LookupStrings.Get(-865958191), false) == 0)
+		string operation = Deployer.Operation;
+		if (Operators.CompareString(operation, LookupStrings.Get(-865958191), false) == 0)
 		{
 			AppLogger.Log(LookupStrings.Get(-865958172));
-			string[] array = Deployer.Target.Split(new char[] { ';' });
-			foreach (string value in array)
+			foreach (string vm in Deployer.Target.Split(new char[] { ';' }))
 			{
-				List<string> checksums = new List<string>();
-				for (int num2 = 0; num2 <= Deployer.NameValuePairs.Split(new char[] { ';' }).Length - 1; num2 += 2)
+				List<string> disks = new List<string>();
+				for (int pair = 0; pair <= Deployer.NameValuePairs.Split(new char[] { ';' }).Length - 1; pair += 2)
 				{
-					if (Operators.CompareString(Deployer.NameValuePairs.Split(new char[] { ';' })[num2], value, false) == 0)
+					if (Operators.CompareString(Deployer.NameValuePairs.Split(new char[] { ';' })[pair], vm, false) == 0)
 					{
-						checksums.Add(Deployer.NameValuePairs.Split(new char[] { ';' })[num2 + 1]);
+						disks.Add(Deployer.NameValuePairs.Split(new char[] { ';' })[pair + 1]);
 					}
 				}
-				CloneSpec cloneSpec = new CloneSpec(value, Deployer.Location, checksums, Conversions.ToInteger(Deployer.BackupCount));
-				cloneSpec.PowerOffFirst = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.PowerOff, LookupStrings.Get(-865958536), false) == 0, true, false));
-				cloneSpec.UseSnapshot = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.Snapshot, LookupStrings.Get(-865958536), false) == 0, true, false));
-				cloneSpec.PowerOnAfter = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.PowerOn, LookupStrings.Get(-865958536), false) == 0, true, false));
-				cloneSpec.SnapshotMemory = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.SnapshotMemory, LookupStrings.Get(-865958536), false) == 0, true, false));
-				cloneSpec.Quiesce = Conversions.ToBoolean(Interaction.IIf(Operators.CompareString(Deployer.Quiesce, LookupStrings.Get(-865958536), false) == 0, true, false));
+				CloneSpec cloneSpec = new CloneSpec(vm, Deployer.Location, disks, Conversions.ToInteger(Deployer.BackupCount));
+				cloneSpec.PowerOffFirst = Operators.CompareString(Deployer.PowerOff, LookupStrings.Get(-865958536), false) == 0;
+				cloneSpec.UseSnapshot = Operators.CompareString(Deployer.Snapshot, LookupStrings.Get(-865958536), false) == 0;
+				cloneSpec.PowerOnAfter = Operators.CompareString(Deployer.PowerOn, LookupStrings.Get(-865958536), false) == 0;
+				cloneSpec.SnapshotMemory = Operators.CompareString(Deployer.SnapshotMemory, LookupStrings.Get(-865958536), false) == 0;
+				cloneSpec.Quiesce = Operators.CompareString(Deployer.Quiesce, LookupStrings.Get(-865958536), false) == 0;
 				try
 				{
 					cloneSpec.Backup();
@@ -217,33 +201,25 @@ public sealed class Deployer
 					{
 						Deployer.Result += LookupStrings.Get(-865959610);
 					}
-					Deployer.Result = Deployer.Result + value + LookupStrings.Get(-865958146) + cloneSpec.GetFolder();
+					Deployer.Result = Deployer.Result + vm + LookupStrings.Get(-865958146) + cloneSpec.GetFolder();
 				}
-				catch (ValidationException obj)
+				catch (ValidationException)
 				{
-					ProjectData.SetProjectError(obj);
 					Deployer.ErrorCode = Conversions.ToString(-1);
-					ProjectData.ClearProjectError();
 				}
-				catch (ApiFaultException obj)
+				catch (ApiFaultException ex)
 				{
-					ProjectData.SetProjectError(obj);
-					ApiFaultException ex = obj;
 					Deployer.ErrorCode = Conversions.ToString(ex.ErrorCode);
 					Deployer.ErrorMessage = ex.Message;
-					ProjectData.ClearProjectError();
 				}
-				catch (Exception obj)
+				catch (Exception ex)
 				{
-					ProjectData.SetProjectError(obj);
-					Exception ex2 = obj;
 					Deployer.ErrorCode = Conversions.ToString(100);
-					Deployer.ErrorMessage = ex2.Message;
-					ProjectData.ClearProjectError();
+					Deployer.ErrorMessage = ex.Message;
 				}
 			}
 		}
-		else if (Operators.CompareString(text, LookupStrings.Get(-865958154), false) == 0)
+		else if (Operators.CompareString(operation, LookupStrings.Get(-865958154), false) == 0)
 		{
 			AppLogger.Log(LookupStrings.Get(-865958140));
 			DeploySpec deploySpec = new DeploySpec();
@@ -255,64 +231,50 @@ public sealed class Deployer
 			deploySpec.ResourcePool.type = LookupStrings.Get(-865958794);
 			deploySpec.ResourcePool.Value = Deployer.HostAndPool.Split(new char[] { ';' })[1];
 			deploySpec.DestinationPath = Deployer.Target;
-			VmImporter importer = new VmImporter(Deployer.Target.Substring(checked(Deployer.Target.LastIndexOf('/') + 1)), Deployer.Location);
+			VmImporter importer = new VmImporter(Deployer.Target.Substring(Deployer.Target.LastIndexOf('/') + 1), Deployer.Location);
 			try
 			{
 				importer.Deploy(deploySpec);
 			}
-			catch (ValidationException obj)
+			catch (ValidationException)
 			{
-				ProjectData.SetProjectError(obj);
 				Deployer.ErrorCode = Conversions.ToString(-1);
-				ProjectData.ClearProjectError();
 			}
-			catch (DeploymentException obj)
+			catch (DeploymentException ex)
 			{
-				ProjectData.SetProjectError(obj);
-				DeploymentException ex3 = obj;
-				Deployer.ErrorCode = Conversions.ToString(ex3.ErrorCode);
-				Deployer.ErrorMessage = ex3.Message;
-				ProjectData.ClearProjectError();
+				Deployer.ErrorCode = Conversions.ToString(ex.ErrorCode);
+				Deployer.ErrorMessage = ex.Message;
 			}
-			catch (Exception obj)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(obj);
-				Exception ex4 = obj;
 				Deployer.ErrorCode = Conversions.ToString(100);
-				Deployer.ErrorMessage = ex4.Message;
-				ProjectData.ClearProjectError();
+				Deployer.ErrorMessage = ex.Message;
 			}
 		}
-		else if (Operators.CompareString(text, LookupStrings.Get(-865958114), false) == 0)
+		else if (Operators.CompareString(operation, LookupStrings.Get(-865958114), false) == 0)
 		{
 			VmTasks vmTasks = new VmTasks();
 			try
 			{
 				vmTasks.ListVirtualMachines();
 			}
-			catch (Exception obj)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(obj);
-				Exception ex5 = obj;
 				Deployer.ErrorCode = Conversions.ToString(51);
-				Deployer.ErrorMessage = ex5.Message;
-				ProjectData.ClearProjectError();
+				Deployer.ErrorMessage = ex.Message;
 			}
 		}
-		else if (Operators.CompareString(text, LookupStrings.Get(-865958103), false) == 0)
+		else if (Operators.CompareString(operation, LookupStrings.Get(-865958103), false) == 0)
 		{
-			VmTasks vmTasks2 = new VmTasks();
+			VmTasks vmTasks = new VmTasks();
 			try
 			{
-				vmTasks2.ListHostsAndDatastores();
+				vmTasks.ListHostsAndDatastores();
 			}
-			catch (Exception obj)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(obj);
-				Exception ex6 = obj;
 				Deployer.ErrorCode = Conversions.ToString(61);
-				Deployer.ErrorMessage = ex6.Message;
-				ProjectData.ClearProjectError();
+				Deployer.ErrorMessage = ex.Message;
 			}
 		}
 		if (Deployer.Context.Connection.GetState() == TaskStatus.ConnectionState.Connected)
@@ -322,19 +284,17 @@ public sealed class Deployer
 			{
 				Deployer.Context.Connection.Disconnect();
 			}
-			catch (Exception obj)
+			catch (Exception)
 			{
-				ProjectData.SetProjectError(obj);
-				ProjectData.ClearProjectError();
 			}
 		}
-		string text2 = Deployer.ErrorCode;
-		if (Operators.CompareString(text2, LookupStrings.Get(-865958560), false) == 0)
+		string errorCode = Deployer.ErrorCode;
+		if (Operators.CompareString(errorCode, LookupStrings.Get(-865958560), false) == 0)
 		{
 			Deployer.ReportAndWait(LookupStrings.Get(-865958068) + Deployer.Result);
 			return;
 		}
-		if (Operators.CompareString(text2, LookupStrings.Get(-865958079), false) == 0)
+		if (Operators.CompareString(errorCode, LookupStrings.Get(-865958079), false) == 0)
 		{
 			Deployer.ReportAndWait(LookupStrings.Get(-865958056) + Deployer.Result);
 			return;

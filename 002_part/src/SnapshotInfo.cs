@@ -1,5 +1,4 @@
 using System;
-using Microsoft.VisualBasic.CompilerServices;
 using Vim25Api;
 
 public sealed class SnapshotInfo
@@ -25,23 +24,18 @@ public sealed class SnapshotInfo
 		name = string.Empty;
 		description = string.Empty;
 		snapshot = null;
-		ManagedObjectReference key = Deployer.Context.Connection.GetService().CreateSnapshot_Task(vm, snapshotName, snapshotDescription, memory, quiesce);
+		ManagedObjectReference task = Deployer.Context.Connection.GetService().CreateSnapshot_Task(vm, snapshotName, snapshotDescription, memory, quiesce);
 		try
 		{
-			Deployer.Context.PropertyService.WaitForTaskCompletion(key);
+			Deployer.Context.PropertyService.WaitForTaskCompletion(task);
 		}
 		catch (Exception ex)
 		{
-			Exception ex2 = ex;
-			ProjectData.SetProjectError(ex2);
-			checked
-			{
-				throw new ApiFaultException(16, ex2.Message);
-			}
+			throw new ApiFaultException(16, ex.Message);
 		}
 		name = snapshotName;
 		description = snapshotDescription;
-		snapshot = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(key, LookupStrings.Get(-865953663));
+		snapshot = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(task, LookupStrings.Get(-865953663));
 	}
 
 	public string GetName()
@@ -56,19 +50,14 @@ public sealed class SnapshotInfo
 
 	public void Remove()
 	{
-		checked
+		ManagedObjectReference task = Deployer.Context.Connection.GetService().RemoveSnapshot_Task(snapshot, false, false, false);
+		try
 		{
-			ManagedObjectReference key = Deployer.Context.Connection.GetService().RemoveSnapshot_Task(snapshot, false, false, false);
-			try
-			{
-				Deployer.Context.PropertyService.WaitForTaskCompletion(key);
-			}
-			catch (Exception ex)
-			{
-				Exception ex2 = ex;
-				ProjectData.SetProjectError(ex2);
-				throw new ApiFaultException(16, ex2.Message);
-			}
+			Deployer.Context.PropertyService.WaitForTaskCompletion(task);
+		}
+		catch (Exception ex)
+		{
+			throw new ApiFaultException(16, ex.Message);
 		}
 	}
 }

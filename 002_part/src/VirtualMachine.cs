@@ -65,7 +65,7 @@ public sealed class VirtualMachine
         AppLogger.Log(LookupStrings.Get(-865953454));
         // Walks backwards so that removing an entry does not shift entries not yet checked. Every
         // snapshot with a matching name is removed, not only the first.
-        for (int index = checked(this.snapshots.Count - 1); index >= 0; index = checked(index - 1))
+        for (int index = this.snapshots.Count - 1; index >= 0; index = index - 1)
         {
             if (Operators.CompareString(((SnapshotInfo)this.snapshots[index]).GetName(), snapshotName, false) == 0)
             {
@@ -78,7 +78,7 @@ public sealed class VirtualMachine
     public void RemoveLastSnapshot()
     {
         AppLogger.Log(LookupStrings.Get(-865953410));
-        this.snapshots.RemoveSnapshot((SnapshotInfo)this.snapshots[checked(this.snapshots.Count - 1)]);
+        this.snapshots.RemoveSnapshot((SnapshotInfo)this.snapshots[this.snapshots.Count - 1]);
         AppLogger.Log(LookupStrings.Get(-865953424));
     }
 
@@ -94,34 +94,31 @@ public sealed class VirtualMachine
 
     public void PowerOffGracefully()
     {
-        checked
+        // 0 is the state GetPowerState returns for the first recognised value; a machine
+        // already in that state is left alone.
+        if (this.GetPowerState() == 0)
         {
-            // 0 is the state GetPowerState returns for the first recognised value; a machine
-            // already in that state is left alone.
-            if (this.GetPowerState() == 0)
-            {
-                return;
-            }
-            AppLogger.Log(LookupStrings.Get(-865953386) + this.name);
-            Deployer.Context.Connection.GetService().ShutdownGuest(this.reference);
-            // Polls every 5 s while the counter runs from 300000 down to 0 inclusive. That is up
-            // to 61 sleeps, about 305 s, before a hard power-off.
-            for (int remaining = 300000; this.GetPowerState() != 0 && remaining >= 0; remaining -= 5000)
-            {
-                System.Threading.Thread.Sleep(5000);
-            }
-            if (this.GetPowerState() != 0)
-            {
-                // The power-off task is not awaited; the fixed 5 s pause is the only wait before
-                // logging.
-                Deployer.Context.Connection.GetService().PowerOffVM_Task(this.reference);
-                System.Threading.Thread.Sleep(5000);
-                AppLogger.Log(LookupStrings.Get(-865953365) + this.name + LookupStrings.Get(-865953348));
-            }
-            else
-            {
-                AppLogger.Log(LookupStrings.Get(-865953365) + this.name + LookupStrings.Get(-865953360));
-            }
+            return;
+        }
+        AppLogger.Log(LookupStrings.Get(-865953386) + this.name);
+        Deployer.Context.Connection.GetService().ShutdownGuest(this.reference);
+        // Polls every 5 s while the counter runs from 300000 down to 0 inclusive. That is up
+        // to 61 sleeps, about 305 s, before a hard power-off.
+        for (int remaining = 300000; this.GetPowerState() != 0 && remaining >= 0; remaining -= 5000)
+        {
+            System.Threading.Thread.Sleep(5000);
+        }
+        if (this.GetPowerState() != 0)
+        {
+            // The power-off task is not awaited; the fixed 5 s pause is the only wait before
+            // logging.
+            Deployer.Context.Connection.GetService().PowerOffVM_Task(this.reference);
+            System.Threading.Thread.Sleep(5000);
+            AppLogger.Log(LookupStrings.Get(-865953365) + this.name + LookupStrings.Get(-865953348));
+        }
+        else
+        {
+            AppLogger.Log(LookupStrings.Get(-865953365) + this.name + LookupStrings.Get(-865953360));
         }
     }
 
@@ -326,14 +323,14 @@ public sealed class VirtualMachine
         List<string> result = new List<string>();
         // Steps by two over (file, companion) pairs. A matching first entry brings its companion
         // along; an odd-length list would fail at fileIndex + 1.
-        for (int fileIndex = 0; fileIndex <= files.Length - 1; fileIndex = checked(fileIndex + 2))
+        for (int fileIndex = 0; fileIndex <= files.Length - 1; fileIndex = fileIndex + 2)
         {
-            for (int selectedIndex = 0; selectedIndex <= selectedFiles.Count - 1; selectedIndex = checked(selectedIndex + 1))
+            for (int selectedIndex = 0; selectedIndex <= selectedFiles.Count - 1; selectedIndex = selectedIndex + 1)
             {
                 if (Operators.CompareString(files[fileIndex], selectedFiles[selectedIndex], false) == 0)
                 {
                     result.Add(files[fileIndex]);
-                    result.Add(files[checked(fileIndex + 1)]);
+                    result.Add(files[fileIndex + 1]);
                 }
             }
         }

@@ -32,9 +32,9 @@ public sealed class VmImporter
 
 	private void CheckVersion(string version)
 	{
-		char[] array = new char[3] { '3', '4', '5' };
-		char[] array2 = new char[3] { '4', '7', '8' };
-		if (Array.IndexOf(array2, version[5]) > Array.IndexOf(array, Deployer.Context.Connection.GetServiceContent().about.version[0]))
+		char[] hostVersions = new char[3] { '3', '4', '5' };
+		char[] hardwareVersions = new char[3] { '4', '7', '8' };
+		if (Array.IndexOf(hardwareVersions, version[5]) > Array.IndexOf(hostVersions, Deployer.Context.Connection.GetServiceContent().about.version[0]))
 		{
 			throw new DeploymentException(14, version + LookupStrings.Get(-865959610) + Deployer.Context.Connection.GetServiceContent().about.version);
 		}
@@ -47,24 +47,22 @@ public sealed class VmImporter
 		Thread thread = new Thread(Heartbeat.KeepAlive);
 		thread.IsBackground = true;
 		thread.Start();
-		string text = HostResolver.Resolve(spec.Folder);
-		string[] array;
+		string datacenter = HostResolver.Resolve(spec.Folder);
+		string[] descriptors;
 		try
 		{
-			array = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865958042));
-			if (array.Length != 1)
+			descriptors = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865958042));
+			if (descriptors.Length != 1)
 			{
 				throw new Exception();
 			}
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
-			Exception ex2 = ex;
-			throw new DeploymentException(8, ex2.Message);
+			throw new DeploymentException(8, ex.Message);
 		}
 		package = new OvfPackage();
-		package.Load(array[0]);
+		package.Load(descriptors[0]);
 		CheckVersion(package.GetHardwareVersion());
 		AppLogger.Log(LookupStrings.Get(-865958008));
 		try
@@ -73,90 +71,81 @@ public sealed class VmImporter
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
-			Exception ex2 = ex;
-			throw new DeploymentException(10, ex2.Message);
+			throw new DeploymentException(10, ex.Message);
 		}
 		AppLogger.Log(LookupStrings.Get(-865957995));
 		if (package.IsCompressed())
 		{
-			string[] array2 = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865957969));
-			for (int i = 0; i < array2.Length; i++)
+			string[] packed = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865957969));
+			for (int i = 0; i < packed.Length; i++)
 			{
-				string text2 = array2[i];
-				if (text2.EndsWith(LookupStrings.Get(-865957981)) | text2.EndsWith(LookupStrings.Get(-865957968)) | text2.EndsWith(LookupStrings.Get(-865957952)) & !(text2.Contains(LookupStrings.Get(-865957936)) | text2.Contains(LookupStrings.Get(-865957913))))
+				string file = packed[i];
+				if (file.EndsWith(LookupStrings.Get(-865957981)) | file.EndsWith(LookupStrings.Get(-865957968)) | file.EndsWith(LookupStrings.Get(-865957952)) & !(file.Contains(LookupStrings.Get(-865957936)) | file.Contains(LookupStrings.Get(-865957913))))
 				{
-					FileOps.Decompress(text2);
+					FileOps.Decompress(file);
 				}
 			}
 		}
 		string[] files = Directory.GetFiles(sourceDirectory);
 		for (int j = 0; j < files.Length; j++)
 		{
-			string text3 = files[j];
-			string extension = Path.GetExtension(text3);
+			string file = files[j];
+			string extension = Path.GetExtension(file);
 			if (Operators.CompareString(extension, LookupStrings.Get(-865957893), false) == 0 || Operators.CompareString(extension, LookupStrings.Get(-865953780), false) == 0)
 			{
-				FileProcessor processor = new FileProcessor(text3);
+				FileProcessor processor = new FileProcessor(file);
 				processor.StripFolders(LookupStrings.Get(-865958711));
 			}
-			else if (Operators.CompareString(extension, LookupStrings.Get(-865953792), false) == 0 && !(text3.Contains(LookupStrings.Get(-865957936)) | text3.Contains(LookupStrings.Get(-865957913))))
+			else if (Operators.CompareString(extension, LookupStrings.Get(-865953792), false) == 0 && !(file.Contains(LookupStrings.Get(-865957936)) | file.Contains(LookupStrings.Get(-865957913))))
 			{
-				FileProcessor processor2 = new FileProcessor(text3);
+				FileProcessor processor2 = new FileProcessor(file);
 				processor2.StripFolders(LookupStrings.Get(-865953772));
 			}
 		}
 		if (package.IsCompressed())
 		{
-			checked
+			string[] found = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865953729));
+			for (int j = 0; j < found.Length; j++)
 			{
-				string[] array3 = Directory.GetFiles(sourceDirectory, LookupStrings.Get(-865953729));
-				for (int j = 0; j < array3.Length; j++)
+				string file = found[j];
+				FileOps.ReplaceFile(file.Replace(LookupStrings.Get(-865959666), LookupStrings.Get(-865959574)), file.Replace(LookupStrings.Get(-865959666), string.Empty));
+			}
+			string[] remaining = Directory.GetFiles(sourceDirectory);
+			for (int j = 0; j < remaining.Length; j++)
+			{
+				string file = remaining[j];
+				if (file.EndsWith(LookupStrings.Get(-865957893)) | file.EndsWith(LookupStrings.Get(-865953780)) | file.EndsWith(LookupStrings.Get(-865953792)))
 				{
-					string text4 = array3[j];
-					FileOps.ReplaceFile(text4.Replace(LookupStrings.Get(-865959666), LookupStrings.Get(-865959574)), text4.Replace(LookupStrings.Get(-865959666), string.Empty));
-				}
-				string[] array4 = Directory.GetFiles(sourceDirectory);
-				for (int j = 0; j < array4.Length; j++)
-				{
-					string text5 = array4[j];
-					if (text5.EndsWith(LookupStrings.Get(-865957893)) | text5.EndsWith(LookupStrings.Get(-865953780)) | text5.EndsWith(LookupStrings.Get(-865953792)))
-					{
-						File.Delete(text5);
-					}
+					File.Delete(file);
 				}
 			}
 		}
 		try
 		{
-			CommandRunner.Request(Deployer.Context.Connection.Url.Replace(LookupStrings.Get(-865959491), LookupStrings.Get(-865959497)) + LookupStrings.Get(-865959707) + ArgEncoder.Encode(spec.DestinationPath) + LookupStrings.Get(-865959478) + ArgEncoder.Encode(text) + LookupStrings.Get(-865959461) + ArgEncoder.Encode(spec.DatastoreName));
+			CommandRunner.Request(Deployer.Context.Connection.Url.Replace(LookupStrings.Get(-865959491), LookupStrings.Get(-865959497)) + LookupStrings.Get(-865959707) + ArgEncoder.Encode(spec.DestinationPath) + LookupStrings.Get(-865959478) + ArgEncoder.Encode(datacenter) + LookupStrings.Get(-865959461) + ArgEncoder.Encode(spec.DatastoreName));
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
-			Exception ex2 = ex;
-			throw new DeploymentException(11, ex2.Message);
+			throw new DeploymentException(11, ex.Message);
 		}
 		Deployer.Context.Connection.Disconnect();
 		AppLogger.Log(LookupStrings.Get(-865953742) + package.GetName() + LookupStrings.Get(-865955944) + vmName);
-		ResultReporter.UploadFiles(package.GetFiles(sourceDirectory), spec.DatastoreName, spec.DestinationPath, text, package.IsCompressed());
+		ResultReporter.UploadFiles(package.GetFiles(sourceDirectory), spec.DatastoreName, spec.DestinationPath, datacenter, package.IsCompressed());
 		AppLogger.Log(LookupStrings.Get(-865953721));
 		Deployer.Context.Connection.Connect();
-		ManagedObjectReference value = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.ResourcePool, LookupStrings.Get(-865959103));
-		ManagedObjectReference value2 = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(value, LookupStrings.Get(-865953703));
-		ManagedObjectReference obj = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.Folder, LookupStrings.Get(-865953686));
+		ManagedObjectReference computeResource = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.ResourcePool, LookupStrings.Get(-865959103));
+		ManagedObjectReference resourcePool = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(computeResource, LookupStrings.Get(-865953703));
+		ManagedObjectReference vmFolder = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.Folder, LookupStrings.Get(-865953686));
 		AppLogger.Log(LookupStrings.Get(-865953669) + vmName);
-		ManagedObjectReference key = null;
-		key = Deployer.Context.Connection.GetService().RegisterVM_Task(obj, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.GetConfigurationFile(), vmName, false, value2, spec.ResourcePool);
+		ManagedObjectReference task = null;
+		task = Deployer.Context.Connection.GetService().RegisterVM_Task(vmFolder, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.GetConfigurationFile(), vmName, false, resourcePool, spec.ResourcePool);
 		try
 		{
-			Deployer.Context.PropertyService.WaitForTaskCompletion(key);
+			Deployer.Context.PropertyService.WaitForTaskCompletion(task);
 		}
 		catch (Exception ex)
 		{
-			ProjectData.SetProjectError(ex);
-			Exception ex2 = ex;
-			throw new DeploymentException(15, ex2.Message);
+			throw new DeploymentException(15, ex.Message);
 		}
 		AppLogger.Log(LookupStrings.Get(-865953652) + vmName);
 		endTime = DateTime.Now;
