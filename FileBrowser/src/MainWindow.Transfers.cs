@@ -182,7 +182,7 @@ namespace FileBrowser
 			/// <summary>The download worker.</summary>
 			public void Download()
 			{
-				owner.RunTransfer(item, owner.LeftLimiter, Transfer.State.Downloading, () => item.Storage.OpenRead(item.RemotePath), () =>
+				owner.RunTransfer(item, owner.DownloadLimiter, Transfer.State.Downloading, () => item.Storage.OpenRead(item.RemotePath), () =>
 				{
 					Directory.CreateDirectory(Path.GetDirectoryName(item.LocalPath));
 					return File.Create(item.LocalPath);
@@ -207,7 +207,7 @@ namespace FileBrowser
 			/// <summary>The upload worker.</summary>
 			public void Upload()
 			{
-				owner.RunTransfer(item, owner.RightLimiter, Transfer.State.Uploading, () => File.OpenRead(item.LocalPath), () => item.Storage.OpenWrite(item.RemotePath));
+				owner.RunTransfer(item, owner.UploadLimiter, Transfer.State.Uploading, () => File.OpenRead(item.LocalPath), () => item.Storage.OpenWrite(item.RemotePath));
 			}
 		}
 	}

@@ -41,9 +41,9 @@ namespace FileBrowser
 
 		private static ConcurrentQueue<Transfer> uploadQueue = new ConcurrentQueue<Transfer>();
 
-		public TransferLimiter LeftLimiter;
+		public TransferLimiter DownloadLimiter;
 
-		public TransferLimiter RightLimiter;
+		public TransferLimiter UploadLimiter;
 
 		private Thread downloadThread;
 
@@ -65,9 +65,9 @@ namespace FileBrowser
 
 		private string currentPath = string.Empty;
 
-		private int leftLimit = 2;
+		private int downloadLimit = 2;
 
-		private int rightLimit = 2;
+		private int uploadLimit = 2;
 
 		public List<int> processIds = new List<int>();
 
@@ -234,8 +234,8 @@ namespace FileBrowser
 		{
 			RootWindow.Focus();
 			LoadingProgress.IsIndeterminate = false;
-			LeftLimiter = new TransferLimiter(leftLimit);
-			RightLimiter = new TransferLimiter(rightLimit);
+			DownloadLimiter = new TransferLimiter(downloadLimit);
+			UploadLimiter = new TransferLimiter(uploadLimit);
 			if (CurrentArchive == null)
 			{
 				SourceDialog dialog = new SourceDialog(BasePath, IsElevated);
@@ -1316,7 +1316,7 @@ namespace FileBrowser
 
 		/// <summary>
 		/// Runs on the download thread. It takes items one at a time and starts one worker thread
-		/// per item, within the limit held by LeftLimiter. Every path that does not start a worker
+		/// per item, within the limit held by DownloadLimiter. Every path that does not start a worker
 		/// calls Release to give back the slot taken by Take. Any path that skipped Release would slowly
 		/// shrink the number of parallel transfers.
 		/// </summary>
@@ -1340,7 +1340,7 @@ namespace FileBrowser
 					context.item = next;
 					// Takes a slot before checking pause and stop, so both of those branches must
 					// release it again.
-					LeftLimiter.Take();
+					DownloadLimiter.Take();
 					if (isPaused)
 					{
 						// The event stays set from a resume until the next pause, so one Set
@@ -1355,7 +1355,7 @@ namespace FileBrowser
 						{
 							pausedItems.Add(context.item);
 						}
-						LeftLimiter.Release();
+						DownloadLimiter.Release();
 						break;
 					}
 					try
@@ -1370,7 +1370,7 @@ namespace FileBrowser
 								if (!entry.ReadLocalFile(context.item.LocalPath))
 								{
 									QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipUnreadable));
-									LeftLimiter.Release();
+									DownloadLimiter.Release();
 									next = NextItem(true);
 									if (next == null)
 									{
@@ -1402,7 +1402,7 @@ namespace FileBrowser
 								{
 									overwrite = false;
 									QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipDeclined));
-									LeftLimiter.Release();
+									DownloadLimiter.Release();
 									next = NextItem(true);
 									if (next == null)
 									{
@@ -1414,7 +1414,7 @@ namespace FileBrowser
 							else if (!overwrite)
 							{
 								QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipRemembered));
-								LeftLimiter.Release();
+								DownloadLimiter.Release();
 								next = NextItem(true);
 								if (next == null)
 								{
@@ -1426,7 +1426,7 @@ namespace FileBrowser
 					}
 					catch (Exception)
 					{
-						LeftLimiter.Release();
+						DownloadLimiter.Release();
 						next = NextItem(true);
 						if (next == null)
 						{
@@ -1448,7 +1448,7 @@ namespace FileBrowser
 					if (context.item.GetEntry().SizeText == null)
 					{
 						QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipNoFile));
-						LeftLimiter.Release();
+						DownloadLimiter.Release();
 						next = NextItem(true);
 						if (next == null)
 						{
@@ -1474,7 +1474,7 @@ namespace FileBrowser
 					}
 					catch (Exception)
 					{
-						LeftLimiter.Release();
+						DownloadLimiter.Release();
 						context.item.SetState(Transfer.State.Failed);
 						context.item.StateText = Localization.Text(LookupStrings.Get(1774004988));
 						if (autoRefresh)
@@ -1495,7 +1495,7 @@ namespace FileBrowser
 		}
 
 		/// <summary>
-		/// The upload counterpart of ProcessDownloads, limited by RightLimiter. Here a conflict
+		/// The upload counterpart of ProcessDownloads, limited by UploadLimiter. Here a conflict
 		/// means the remote path already exists in storage, not the local file.
 		/// </summary>
 		private void ProcessUploads()
@@ -1516,7 +1516,7 @@ namespace FileBrowser
 					ActiveItemContext context = new ActiveItemContext();
 					context.owner = this;
 					context.item = next;
-					RightLimiter.Take();
+					UploadLimiter.Take();
 					if (isPaused)
 					{
 						resumeEvent.WaitOne();
@@ -1527,7 +1527,7 @@ namespace FileBrowser
 						{
 							pausedItems.Add(context.item);
 						}
-						RightLimiter.Release();
+						UploadLimiter.Release();
 						break;
 					}
 					try
@@ -1558,7 +1558,7 @@ namespace FileBrowser
 								{
 									overwrite = false;
 									QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipDeclined));
-									RightLimiter.Release();
+									UploadLimiter.Release();
 									next = NextItem(false);
 									if (next == null)
 									{
@@ -1570,7 +1570,7 @@ namespace FileBrowser
 							else if (!overwrite)
 							{
 								QueueListView.Dispatcher.BeginInvoke(new Action(context.SkipRemembered));
-								RightLimiter.Release();
+								UploadLimiter.Release();
 								next = NextItem(false);
 								if (next == null)
 								{
@@ -1582,7 +1582,7 @@ namespace FileBrowser
 					}
 					catch (Exception)
 					{
-						RightLimiter.Release();
+						UploadLimiter.Release();
 						next = NextItem(false);
 						if (next == null)
 						{
@@ -1613,7 +1613,7 @@ namespace FileBrowser
 					}
 					catch (Exception)
 					{
-						RightLimiter.Release();
+						UploadLimiter.Release();
 						context.item.SetState(Transfer.State.Failed);
 						context.item.StateText = Localization.Text(LookupStrings.Get(1774004988));
 						if (autoRefresh)
@@ -1913,50 +1913,50 @@ namespace FileBrowser
 		}
 
 		/// <summary>
-		/// The count can only be set between 1 and 10. The value is also kept in rightLimit so that
+		/// The count can only be set between 1 and 10. The value is also kept in uploadLimit so that
 		/// the limiter can be rebuilt after a stop.
 		/// </summary>
 		private void OnLeftLimitUpClick(object sender, RoutedEventArgs e)
 		{
-			if (RightLimiter.GetLimit() < 10)
+			if (UploadLimiter.GetLimit() < 10)
 			{
-				RightLimiter.SetLimit(RightLimiter.GetLimit() + 1);
-				LeftLimitText.Text = RightLimiter.GetLimit().ToString();
-				rightLimit = RightLimiter.GetLimit();
+				UploadLimiter.SetLimit(UploadLimiter.GetLimit() + 1);
+				LeftLimitText.Text = UploadLimiter.GetLimit().ToString();
+				uploadLimit = UploadLimiter.GetLimit();
 			}
 		}
 
 		private void OnLeftLimitDownClick(object sender, RoutedEventArgs e)
 		{
-			if (RightLimiter.GetLimit() > 1)
+			if (UploadLimiter.GetLimit() > 1)
 			{
-				RightLimiter.SetLimit(RightLimiter.GetLimit() - 1);
-				LeftLimitText.Text = RightLimiter.GetLimit().ToString();
-				rightLimit = RightLimiter.GetLimit();
+				UploadLimiter.SetLimit(UploadLimiter.GetLimit() - 1);
+				LeftLimitText.Text = UploadLimiter.GetLimit().ToString();
+				uploadLimit = UploadLimiter.GetLimit();
 			}
 		}
 
 		/// <summary>
-		/// The count can only be set between 1 and 10, and it is kept in leftLimit for rebuilding
+		/// The count can only be set between 1 and 10, and it is kept in downloadLimit for rebuilding
 		/// the limiter after a stop.
 		/// </summary>
 		private void OnRightLimitUpClick(object sender, RoutedEventArgs e)
 		{
-			if (LeftLimiter.GetLimit() < 10)
+			if (DownloadLimiter.GetLimit() < 10)
 			{
-				LeftLimiter.SetLimit(LeftLimiter.GetLimit() + 1);
-				RightLimitText.Text = LeftLimiter.GetLimit().ToString();
-				leftLimit = LeftLimiter.GetLimit();
+				DownloadLimiter.SetLimit(DownloadLimiter.GetLimit() + 1);
+				RightLimitText.Text = DownloadLimiter.GetLimit().ToString();
+				downloadLimit = DownloadLimiter.GetLimit();
 			}
 		}
 
 		private void OnRightLimitDownClick(object sender, RoutedEventArgs e)
 		{
-			if (LeftLimiter.GetLimit() > 1)
+			if (DownloadLimiter.GetLimit() > 1)
 			{
-				LeftLimiter.SetLimit(LeftLimiter.GetLimit() - 1);
-				RightLimitText.Text = LeftLimiter.GetLimit().ToString();
-				leftLimit = LeftLimiter.GetLimit();
+				DownloadLimiter.SetLimit(DownloadLimiter.GetLimit() - 1);
+				RightLimitText.Text = DownloadLimiter.GetLimit().ToString();
+				downloadLimit = DownloadLimiter.GetLimit();
 			}
 		}
 
@@ -2070,8 +2070,8 @@ namespace FileBrowser
 			{
 				isStopped = false;
 				isPaused = true;
-				LeftLimiter = new TransferLimiter(leftLimit);
-				RightLimiter = new TransferLimiter(rightLimit);
+				DownloadLimiter = new TransferLimiter(downloadLimit);
+				UploadLimiter = new TransferLimiter(uploadLimit);
 			}
 			if (isPaused)
 			{
