@@ -90,8 +90,8 @@ public class DeployerTests
 		File.WriteAllText(Path.Combine(source, LookupStrings.Get(-865958042)),
 			"<Envelope xmlns:ovf=\"o\"><VirtualSystem ovf:id=\"web02\"><VirtualSystemType>" + hardware + "</VirtualSystemType></VirtualSystem></Envelope>");
 		DeploySpec spec = new DeploySpec();
-		spec.Folder.type = LookupStrings.Get(-865959210);
-		spec.Folder.Value = "datacenter-2";
+		spec.Datacenter.type = LookupStrings.Get(-865959210);
+		spec.Datacenter.Value = "datacenter-2";
 		DeploymentException error = Assert.Throws<DeploymentException>(() => new VmImporter("web02", source).Deploy(spec));
 		Assert.Equal(code, error.ErrorCode);
 	}

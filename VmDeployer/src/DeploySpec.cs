@@ -2,13 +2,13 @@ using Vim25Api;
 
 public sealed class DeploySpec
 {
-	public ManagedObjectReference Folder;
+	public ManagedObjectReference Datacenter;
 
 	public string Datastore;
 
 	public string DatastoreName;
 
-	public ManagedObjectReference ResourcePool;
+	public ManagedObjectReference Host;
 
 	public string HostName;
 
@@ -16,10 +16,10 @@ public sealed class DeploySpec
 
 	public DeploySpec()
 	{
-		Folder = new ManagedObjectReference();
+		Datacenter = new ManagedObjectReference();
 		Datastore = string.Empty;
 		DatastoreName = string.Empty;
-		ResourcePool = new ManagedObjectReference();
+		Host = new ManagedObjectReference();
 		HostName = string.Empty;
 		DestinationPath = string.Empty;
 	}

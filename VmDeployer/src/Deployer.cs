@@ -36,11 +36,11 @@ public sealed class Deployer
 
 	private static string NameValuePairs;
 
-	private static string HostAndPool;
+	private static string HostAndId;
 
 	private static string DatastoreNames;
 
-	private static string DatastoreAndFolder;
+	private static string DatastoreAndDatacenter;
 
 	private static string Result;
 
@@ -63,9 +63,9 @@ public sealed class Deployer
 		Deployer.SnapshotMemory = LookupStrings.Get(-865958560);
 		Deployer.PowerOn = LookupStrings.Get(-865958560);
 		Deployer.NameValuePairs = string.Empty;
-		Deployer.HostAndPool = string.Empty;
+		Deployer.HostAndId = string.Empty;
 		Deployer.DatastoreNames = string.Empty;
-		Deployer.DatastoreAndFolder = string.Empty;
+		Deployer.DatastoreAndDatacenter = string.Empty;
 		Deployer.Result = string.Empty;
 		Deployer.ErrorCode = LookupStrings.Get(-865958560);
 		Deployer.ErrorMessage = string.Empty;
@@ -117,7 +117,7 @@ public sealed class Deployer
 			}
 			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958370), false) == 0)
 			{
-				Deployer.HostAndPool = args[index + 1];
+				Deployer.HostAndId = args[index + 1];
 			}
 			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958357), false) == 0)
 			{
@@ -125,7 +125,7 @@ public sealed class Deployer
 			}
 			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958347), false) == 0)
 			{
-				Deployer.DatastoreAndFolder = args[index + 1];
+				Deployer.DatastoreAndDatacenter = args[index + 1];
 			}
 			else if (Operators.CompareString(args[index], LookupStrings.Get(-865958330), false) == 0)
 			{
@@ -224,12 +224,12 @@ public sealed class Deployer
 			AppLogger.Log(LookupStrings.Get(-865958140));
 			DeploySpec deploySpec = new DeploySpec();
 			deploySpec.DatastoreName = Deployer.DatastoreNames.Split(new char[] { ';' })[0];
-			deploySpec.Datastore = Deployer.DatastoreAndFolder.Split(new char[] { ';' })[0];
-			deploySpec.Folder.type = LookupStrings.Get(-865959210);
-			deploySpec.Folder.Value = Deployer.DatastoreAndFolder.Split(new char[] { ';' })[1];
-			deploySpec.HostName = Deployer.HostAndPool.Split(new char[] { ';' })[0];
-			deploySpec.ResourcePool.type = LookupStrings.Get(-865958794);
-			deploySpec.ResourcePool.Value = Deployer.HostAndPool.Split(new char[] { ';' })[1];
+			deploySpec.Datastore = Deployer.DatastoreAndDatacenter.Split(new char[] { ';' })[0];
+			deploySpec.Datacenter.type = LookupStrings.Get(-865959210);
+			deploySpec.Datacenter.Value = Deployer.DatastoreAndDatacenter.Split(new char[] { ';' })[1];
+			deploySpec.HostName = Deployer.HostAndId.Split(new char[] { ';' })[0];
+			deploySpec.Host.type = LookupStrings.Get(-865958794);
+			deploySpec.Host.Value = Deployer.HostAndId.Split(new char[] { ';' })[1];
 			deploySpec.DestinationPath = Deployer.Target;
 			VmImporter importer = new VmImporter(Deployer.Target.Substring(Deployer.Target.LastIndexOf('/') + 1), Deployer.Location);
 			try

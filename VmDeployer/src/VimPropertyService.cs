@@ -32,7 +32,7 @@ public sealed class VimPropertyService
         objectSpec.skip = true;
 
         TraversalSpec traversal = new TraversalSpec();
-        ((SelectionSpec)traversal).name = LookupStrings.Get(-865953588);
+        traversal.name = LookupStrings.Get(-865953588);
         traversal.path = LookupStrings.Get(-865953579);
         traversal.skip = false;
         traversal.type = LookupStrings.Get(-865953554);

@@ -47,7 +47,7 @@ public sealed class VmImporter
 		Thread thread = new Thread(Heartbeat.KeepAlive);
 		thread.IsBackground = true;
 		thread.Start();
-		string datacenter = HostResolver.Resolve(spec.Folder);
+		string datacenter = HostResolver.Resolve(spec.Datacenter);
 		string[] descriptors;
 		try
 		{
@@ -67,7 +67,7 @@ public sealed class VmImporter
 		AppLogger.Log(LookupStrings.Get(-865958008));
 		try
 		{
-			Deployer.Context.Connection.GetService().MakeDirectory(Deployer.Context.Connection.GetServiceContent().fileManager, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath, spec.Folder, false, false);
+			Deployer.Context.Connection.GetService().MakeDirectory(Deployer.Context.Connection.GetServiceContent().fileManager, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath, spec.Datacenter, false, false);
 		}
 		catch (Exception ex)
 		{
@@ -133,12 +133,12 @@ public sealed class VmImporter
 		ResultReporter.UploadFiles(package.GetFiles(sourceDirectory), spec.DatastoreName, spec.DestinationPath, datacenter, package.IsCompressed());
 		AppLogger.Log(LookupStrings.Get(-865953721));
 		Deployer.Context.Connection.Connect();
-		ManagedObjectReference computeResource = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.ResourcePool, LookupStrings.Get(-865959103));
+		ManagedObjectReference computeResource = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.Host, LookupStrings.Get(-865959103));
 		ManagedObjectReference resourcePool = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(computeResource, LookupStrings.Get(-865953703));
-		ManagedObjectReference vmFolder = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.Folder, LookupStrings.Get(-865953686));
+		ManagedObjectReference vmFolder = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.Datacenter, LookupStrings.Get(-865953686));
 		AppLogger.Log(LookupStrings.Get(-865953669) + vmName);
 		ManagedObjectReference task = null;
-		task = Deployer.Context.Connection.GetService().RegisterVM_Task(vmFolder, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.GetConfigurationFile(), vmName, false, resourcePool, spec.ResourcePool);
+		task = Deployer.Context.Connection.GetService().RegisterVM_Task(vmFolder, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.GetConfigurationFile(), vmName, false, resourcePool, spec.Host);
 		try
 		{
 			Deployer.Context.PropertyService.WaitForTaskCompletion(task);
