@@ -194,21 +194,21 @@ namespace FileBrowser
 			OpenLabel = Localization.Text(LookupStrings.Get(1774002228));
 			LeftLimitLabel.Content = Localization.Text(LookupStrings.Get(1774002191)) + LookupStrings.Get(1774004667);
 			RightLimitLabel.Content = Localization.Text(LookupStrings.Get(1774002402)) + LookupStrings.Get(1774004667);
-			Binding binding = new Binding();
-			binding.ElementName = LookupStrings.Get(1774002375);
-			binding.Path = new PropertyPath(LookupStrings.Get(1774002399));
-			binding.StringFormat = Capitalize(Localization.Text(LookupStrings.Get(1774002565))) + LookupStrings.Get(1774002345);
-			TotalSizeText.SetBinding(TextBlock.TextProperty, binding);
-			Binding binding2 = new Binding();
-			binding2.ElementName = LookupStrings.Get(1774002366);
-			binding2.Path = new PropertyPath(LookupStrings.Get(1774002399));
-			binding2.StringFormat = Localization.Text(LookupStrings.Get(1774005146)) + LookupStrings.Get(1774002345);
-			SpeedText.SetBinding(TextBlock.TextProperty, binding2);
-			Binding binding3 = new Binding();
-			binding3.ElementName = LookupStrings.Get(1774002325);
-			binding3.Path = new PropertyPath(LookupStrings.Get(1774002399));
-			binding3.StringFormat = Capitalize(Localization.Text(LookupStrings.Get(1774003041))) + LookupStrings.Get(1774002345);
-			TrashCountText.SetBinding(TextBlock.TextProperty, binding3);
+			Binding sizeBinding = new Binding();
+			sizeBinding.ElementName = LookupStrings.Get(1774002375);
+			sizeBinding.Path = new PropertyPath(LookupStrings.Get(1774002399));
+			sizeBinding.StringFormat = Capitalize(Localization.Text(LookupStrings.Get(1774002565))) + LookupStrings.Get(1774002345);
+			TotalSizeText.SetBinding(TextBlock.TextProperty, sizeBinding);
+			Binding speedBinding = new Binding();
+			speedBinding.ElementName = LookupStrings.Get(1774002366);
+			speedBinding.Path = new PropertyPath(LookupStrings.Get(1774002399));
+			speedBinding.StringFormat = Localization.Text(LookupStrings.Get(1774005146)) + LookupStrings.Get(1774002345);
+			SpeedText.SetBinding(TextBlock.TextProperty, speedBinding);
+			Binding trashBinding = new Binding();
+			trashBinding.ElementName = LookupStrings.Get(1774002325);
+			trashBinding.Path = new PropertyPath(LookupStrings.Get(1774002399));
+			trashBinding.StringFormat = Capitalize(Localization.Text(LookupStrings.Get(1774003041))) + LookupStrings.Get(1774002345);
+			TrashCountText.SetBinding(TextBlock.TextProperty, trashBinding);
 			ActionLabel.Content = Localization.Text(LookupStrings.Get(1774003062)) + LookupStrings.Get(1774159690);
 			FooterLabel.Content = Localization.Text(LookupStrings.Get(1774003062)) + LookupStrings.Get(1774159690);
 			AdminMenu.Header = LookupStrings.Get(1774172526) + Localization.Text(LookupStrings.Get(1774003021));
@@ -1204,9 +1204,9 @@ namespace FileBrowser
 				}
 				try
 				{
-					foreach (Transfer item2 in QueueListView.Items)
+					foreach (Transfer queued in QueueListView.Items)
 					{
-						if (item2.RemotePath == remoteFile && (item2.GetState() == Transfer.State.Uploading || item2.GetState() == Transfer.State.Queued))
+						if (queued.RemotePath == remoteFile && (queued.GetState() == Transfer.State.Uploading || queued.GetState() == Transfer.State.Queued))
 						{
 							alreadyQueued = true;
 						}
@@ -2104,13 +2104,13 @@ namespace FileBrowser
 				bool hasUploads = false;
 				lock (pausedItems)
 				{
-					foreach (Transfer item2 in pausedItems)
+					foreach (Transfer paused in pausedItems)
 					{
-						if (item2.GetDirection() == Transfer.Direction.Download)
+						if (paused.GetDirection() == Transfer.Direction.Download)
 						{
 							hasDownloads = true;
 						}
-						if (item2.GetDirection() == Transfer.Direction.Upload)
+						if (paused.GetDirection() == Transfer.Direction.Upload)
 						{
 							hasUploads = true;
 						}
@@ -2140,9 +2140,9 @@ namespace FileBrowser
 				{
 					lock (activeItems)
 					{
-						foreach (Transfer item3 in activeItems)
+						foreach (Transfer active in activeItems)
 						{
-							item3.SetPaused(true);
+							active.SetPaused(true);
 						}
 					}
 				}

@@ -10,16 +10,16 @@ public sealed class CryptoHelper
 
 	private static ICryptoTransform CreateTransform(string password, bool decrypt)
 	{
-		SHA256Managed sHA256Managed = new SHA256Managed();
-		byte[] array = sHA256Managed.ComputeHash(Encoding.Unicode.GetBytes(password));
-		byte[] array2 = new byte[16];
-		byte[] array3 = new byte[16];
-		Buffer.BlockCopy(array, 0, array2, 0, 16);
+		SHA256Managed sha256 = new SHA256Managed();
+		byte[] hash = sha256.ComputeHash(Encoding.Unicode.GetBytes(password));
+		byte[] key = new byte[16];
+		byte[] iv = new byte[16];
+		Buffer.BlockCopy(hash, 0, key, 0, 16);
 		if (decrypt)
 		{
-			return new RijndaelManaged().CreateDecryptor(array2, array3);
+			return new RijndaelManaged().CreateDecryptor(key, iv);
 		}
-		return new RijndaelManaged().CreateEncryptor(array2, array3);
+		return new RijndaelManaged().CreateEncryptor(key, iv);
 	}
 
 	public static string Encrypt(string text, string password)
@@ -36,11 +36,11 @@ public sealed class CryptoHelper
 
 	public static string Decrypt(string text, string password)
 	{
-		byte[] array = Convert.FromBase64String(text);
+		byte[] encrypted = Convert.FromBase64String(text);
 		string result;
 		using (ICryptoTransform cryptoTransform = CreateTransform(password, true))
 		{
-			byte[] bytes = cryptoTransform.TransformFinalBlock(array, 0, array.Length);
+			byte[] bytes = cryptoTransform.TransformFinalBlock(encrypted, 0, encrypted.Length);
 			result = Encoding.Unicode.GetString(bytes);
 		}
 		return result;

@@ -98,8 +98,8 @@ public sealed class VmImporter
 			}
 			else if (Operators.CompareString(extension, LookupStrings.Get(-865953792), false) == 0 && !(file.Contains(LookupStrings.Get(-865957936)) | file.Contains(LookupStrings.Get(-865957913))))
 			{
-				FileProcessor processor2 = new FileProcessor(file);
-				processor2.StripFolders(LookupStrings.Get(-865953772));
+				FileProcessor processor = new FileProcessor(file);
+				processor.StripFolders(LookupStrings.Get(-865953772));
 			}
 		}
 		if (package.IsCompressed())
