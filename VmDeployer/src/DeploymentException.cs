@@ -7,7 +7,6 @@ public sealed class DeploymentException : ApplicationException
 	public DeploymentException(int code, string message)
 		: base(message)
 	{
-		ErrorCode = 0;
 		ErrorCode = code;
 		AppLogger.Log(LookupStrings.Get(-865955961) + code.ToString() + LookupStrings.Get(-865955944) + message);
 	}

@@ -11,9 +11,6 @@ public sealed class SnapshotInfo
 
 	public SnapshotInfo(VirtualMachineSnapshotTree tree)
 	{
-		name = string.Empty;
-		description = string.Empty;
-		snapshot = null;
 		name = tree.name;
 		description = tree.description;
 		snapshot = tree.snapshot;
@@ -21,9 +18,6 @@ public sealed class SnapshotInfo
 
 	public SnapshotInfo(ManagedObjectReference vm, string snapshotName, string snapshotDescription, bool memory, bool quiesce)
 	{
-		name = string.Empty;
-		description = string.Empty;
-		snapshot = null;
 		ManagedObjectReference task = Deployer.Context.Connection.GetService().CreateSnapshot_Task(vm, snapshotName, snapshotDescription, memory, quiesce);
 		try
 		{

@@ -20,12 +20,7 @@ public sealed class VmImporter
 
 	public VmImporter(string name, string directory)
 	{
-		startTime = default(DateTime);
-		endTime = default(DateTime);
 		status = string.Empty;
-		vmName = string.Empty;
-		sourceDirectory = string.Empty;
-		package = null;
 		vmName = name;
 		sourceDirectory = directory;
 	}
@@ -137,8 +132,7 @@ public sealed class VmImporter
 		ManagedObjectReference resourcePool = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(computeResource, LookupStrings.Get(-865953703));
 		ManagedObjectReference vmFolder = (ManagedObjectReference)Deployer.Context.PropertyService.GetPropertyValue(spec.Datacenter, LookupStrings.Get(-865953686));
 		AppLogger.Log(LookupStrings.Get(-865953669) + vmName);
-		ManagedObjectReference task = null;
-		task = Deployer.Context.Connection.GetService().RegisterVM_Task(vmFolder, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.GetConfigurationFile(), vmName, false, resourcePool, spec.Host);
+		ManagedObjectReference task = Deployer.Context.Connection.GetService().RegisterVM_Task(vmFolder, LookupStrings.Get(-865959156) + spec.DatastoreName + LookupStrings.Get(-865958014) + spec.DestinationPath + LookupStrings.Get(-865959707) + package.GetConfigurationFile(), vmName, false, resourcePool, spec.Host);
 		try
 		{
 			Deployer.Context.PropertyService.WaitForTaskCompletion(task);
